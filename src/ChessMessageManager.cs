@@ -1,0 +1,53 @@
+using UnityEngine;
+using Unity.Netcode;
+using System;
+using UnityEngine.Events;
+using Random = UnityEngine.Random;
+
+
+
+/// <summary>
+/// 本脚本负责网络交互消息。
+/// </summary>
+public class ChessMessageManager : NetworkBehaviour
+{
+    public static ChessMessageManager Instance;
+    public static UnityEvent<ChessGameType, string, NetworkParas> OnMessageReceived = new UnityEvent<ChessGameType, string, NetworkParas>();
+    private void Awake()
+    {
+        Instance = this;
+    }
+    //在客户端调用的函数。本质上是向服务端发送消息。
+    public void SendMessageToRoomPlayer(string funcName, params object[] p)
+    {
+        if (GameManagerBase.offlineMode) return;//在离线模式下不会给其他成员发送消息。
+
+        string s = funcName;
+        SendMessageToRoomPlayer(s, new NetworkParas(p).GetStr());
+    }
+    public void SendMessageToRoomPlayer(string funcName, string message)
+    {
+        if (GameManagerBase.offlineMode) return;
+        ChessGameType gameManagerIndex = FindAnyObjectByType<GameManagerBase>().gameType;
+        SendMessageViaServerRpc(NetworkManager.Singleton.LocalClientId, gameManagerIndex, funcName, message);
+    }
+    //服务器消息。由客户端发送消息至服务器，再转发给全体客户端，含自己。
+    [ServerRpc(RequireOwnership = false)]
+    private void SendMessageViaServerRpc(ulong id, ChessGameType gType, string funcName, string message)
+    {
+        SendMessageToClientRpc(id, gType, funcName, message);
+    }
+    [ClientRpc]
+    private void SendMessageToClientRpc(ulong id, ChessGameType gType, string funcName, string message)
+    {
+        Debug.Log($"{id},{funcName},{gType},{message}");
+        if (gType != (ChessGameType)999)
+        {
+            RoomInfo roomInfo = FindFirstObjectByType<ChessRoomManager>().roomInfos.Find(v => v.roomUnique.type == gType);
+            if (roomInfo == null) return;
+        }
+        
+        OnMessageReceived.Invoke(gType, funcName, new NetworkParas(message));
+    }
+
+}

@@ -1,0 +1,56 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class LoopChineseChessGameUI : ChineseChessGameUI
+{
+    public System.Action<int> onScroll;
+    public EventTrigger e_up;
+    public EventTrigger e_down;
+    
+    public Slider slider_scale;
+
+    /// <summary>
+    /// -1 while e_up is held, 1 while e_down is held, 0 otherwise.
+    /// </summary>
+    private int dir;
+    protected override void Start()
+    {
+        base.Start();
+        EventTrigger.Entry entry0 = new EventTrigger.Entry();
+        entry0.eventID = EventTriggerType.PointerDown;
+        entry0.callback.AddListener((v) => { dir = -1; });
+        EventTrigger.Entry entry1 = new EventTrigger.Entry();
+        entry1.eventID = EventTriggerType.PointerUp;
+        entry1.callback.AddListener((v) => { dir = 0; });
+        e_up.triggers.Add(entry0);
+        e_up.triggers.Add(entry1);
+        
+        EventTrigger.Entry entry_0 = new EventTrigger.Entry();
+        entry_0.eventID = EventTriggerType.PointerDown;
+        entry_0.callback.AddListener((v) => { dir = 1; });
+        EventTrigger.Entry entry_1 = new EventTrigger.Entry();
+        entry_1.eventID = EventTriggerType.PointerUp;
+        entry_1.callback.AddListener((v) => { dir = 0; });
+        e_down.triggers.Add(entry_0);
+        e_down.triggers.Add(entry_1);
+        
+        slider_scale.onValueChanged.AddListener((v) =>
+        {
+            // Slider 0 gives a field of view of 60 and 1 gives 30, so 0.5 gives 45. A narrower
+            // view zooms in.
+            Camera.main.fieldOfView = Mathf.Lerp(60, 30, v);
+        });
+    }
+
+    protected override void Update()
+    {
+        base.Update();
+        // onScroll fires once per frame while a button is held, so the pan speed follows the frame
+        // rate.
+        if (dir != 0)
+        {
+            onScroll?.Invoke(dir);
+        }
+    }
+}

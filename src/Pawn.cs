@@ -1,0 +1,58 @@
+using UnityEngine;
+
+[System.Serializable]
+public class Pawn
+{
+    public int index = 0;
+    public bool isDead;
+    public bool takeOver;
+    public ulong playerID;
+    // 棋子名称
+    public string pawnName;
+    public float timeTotal;
+    public float timeThisTurn;
+
+    public Color pawnColor;
+
+    public int playerIndexInRoom;
+
+    public void Init(int index, ulong playerID, int pidInRoom)
+    {
+        this.index = index;
+        this.playerID = playerID;
+        this.playerIndexInRoom = pidInRoom;
+    }
+
+    /// <summary>
+    /// Only pawnName counts, so pawns with the same name are equal whatever their index, owner or
+    /// colour.
+    /// </summary>
+    public override bool Equals(object obj)
+    {
+        return pawnName == (obj as Pawn).pawnName;
+    }
+
+    public override int GetHashCode()
+    {
+        return System.HashCode.Combine(pawnName);
+    }
+
+    /// <summary>
+    /// Two nulls are equal, and a null never equals a pawn.
+    /// </summary>
+    public static bool operator ==(Pawn left, Pawn right)
+    {
+        if (ReferenceEquals(left, right))
+            return true;
+    
+        if (ReferenceEquals(left, null) || ReferenceEquals(right, null))
+            return false;
+    
+        return left.pawnName == right.pawnName;
+    }
+    
+    public static bool operator !=(Pawn left, Pawn right)
+    {
+        return !(left == right);
+    }
+}
