@@ -49,5 +49,10 @@ public class ChessMessageManager : NetworkBehaviour
         
         OnMessageReceived.Invoke(gType, funcName, new NetworkParas(message));
     }
+    [Rpc(SendTo.SpecifiedInParams)]
+    public void SendMessageToClientRpc(ChessGameType gType, string funcName, string message, RpcParams rpcParams)
+    {
+        OnMessageReceived.Invoke(gType, funcName, new NetworkParas(message));
+    }
 
 }

@@ -534,6 +534,31 @@ public class DBManager : NetworkBehaviour
         var scores = JArray.ParseString(scoresJ).Deserialize<UserGameScore[]>().ToList();
         Rank100Callback?.Invoke(scores, JSON.ParseString(myScore).Deserialize<UserGameScore>());
     }
+    [Rpc(SendTo.Server)]
+    public void Rank100RequestServerRpc(ulong user, ChessGameType type)
+    {
+        if (!ChessRoomManager.Instance.userIdToUserName.TryGetValue(user, out string userName))
+        {
+            return;
+        }
+        var table = Utility.GetSubclassNames(typeof(UserGameScore)).First(v => v.Name == "UserGameScore_" + type);
+        var best = _connection.Query(new TableMapping(table), $"SELECT * FROM {table.Name} ORDER BY Score DESC LIMIT ?", 100);
+        Rank100ClientRpc(JArray.Serialize(best).CreateString(), JSON.Serialize(GetUserGameScore(type, userName)).CreateString(),
+            RpcTarget.Single(user, RpcTargetUse.Temp));
+    }
+    [Rpc(SendTo.Server)]
+    public void ClearNegScoreServerRpc(ulong user, ChessGameType type)
+    {
+        if (!ChessRoomManager.Instance.userIdToUserName.TryGetValue(user, out string userName))
+        {
+            return;
+        }
+        var score = GetUserGameScore(type, userName);
+        if (score != null && score.Score < 0)
+        {
+            ScoreChange(userName, (int)type, -score.Score, 0, 0, 0);
+        }
+    }
     public UserGameScore GetUserGameScore(ChessGameType type, string userName)
     {
         string gameName = type.ToString();

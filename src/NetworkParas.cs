@@ -12,6 +12,11 @@ public class NetworkParas
         this.data = j;
     }
 
+    public NetworkParas(string json)
+    {
+        data = JSON.ParseString(json);
+    }
+
     /// <summary>
     /// Each argument is stored under its position as key: "0", "1" and so on.
     /// </summary>

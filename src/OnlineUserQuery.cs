@@ -93,7 +93,7 @@ public class OnlineUserQuery : MonoBehaviour, ILocalized
         this.counters = e.data.GetJArray("0").Deserialize<List<UserCountInGame>>();
         
         // For other game types the entry is matched on type, isMini and mapId only.
-        if(myRoom.type != GameType.InternationalChess)
+        if(myRoom.type != ChessGameType.InternationalChess)
         {
             txt_count.text = $"{LanguageDic.Instance.GetCurrentLanguage("用户人数")}：{counters.FirstOrDefault((v) => IsSameGame(v.roomUnique, myRoom)).count}";
         }

@@ -5,7 +5,7 @@ using Unity.Netcode;
 using UnityEngine.SceneManagement;
 using Random = System.Random;
 
-public enum RoomState { Preparing, Playing, Closed }
+public enum RoomState { Preparing, Playing, Closed, Wait = Preparing, Start = Playing }
 
 [System.Serializable]
 public struct RoomUnique : INetworkSerializable

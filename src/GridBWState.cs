@@ -1,0 +1,7 @@
+public enum GridBWState
+{
+    Null = 0,
+    None = Null,
+    Black,
+    White
+}

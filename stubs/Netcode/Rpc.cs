@@ -1,0 +1,91 @@
+// Stand-in for Unity Netcode: RPC attributes, targets and parameters.
+using System;
+using System.Collections.Generic;
+
+namespace Unity.Netcode
+{
+    /// <summary>Where an [Rpc] method's call goes. Only the server-authoritative cases are supported.</summary>
+    public enum SendTo
+    {
+        /// <summary>Runs on the server: at once when called there, sent to it when called on a client.</summary>
+        Server,
+        /// <summary>Called on the server: sent to every connected client.</summary>
+        NotServer,
+        /// <summary>As NotServer (the stand-in has no host).</summary>
+        ClientsAndHost,
+        /// <summary>Called on the server: runs there and is sent to every connected client.</summary>
+        Everyone,
+        /// <summary>Runs where it is called.</summary>
+        Me,
+        /// <summary>Called on the server: sent to the clients named by the RpcParams argument.</summary>
+        SpecifiedInParams,
+    }
+
+    public enum RpcTargetUse
+    {
+        Temp,
+        Persistent,
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class RpcAttribute : Attribute
+    {
+        public readonly SendTo Target;
+        public bool RequireOwnership { get; set; }
+
+        public RpcAttribute(SendTo target)
+        {
+            Target = target;
+        }
+    }
+
+    /// <summary>Runs on the server; a client's call is sent there. Ownership is not checked.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ServerRpcAttribute : Attribute
+    {
+        public bool RequireOwnership { get; set; } = true;
+    }
+
+    /// <summary>Called on the server: sent to every connected client, where the body runs.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ClientRpcAttribute : Attribute
+    {
+    }
+
+    /// <summary>A set of client ids an RPC is sent to.</summary>
+    public abstract class BaseRpcTarget
+    {
+        internal abstract IReadOnlyList<ulong> ClientIds { get; }
+    }
+
+    internal sealed class ListRpcTarget : BaseRpcTarget
+    {
+        private readonly ulong[] ids;
+        internal ListRpcTarget(ulong[] ids) { this.ids = ids; }
+        internal override IReadOnlyList<ulong> ClientIds => ids;
+    }
+
+    /// <summary>Builds targets. Reached through NetworkBehaviour.RpcTarget or NetworkManager.RpcTarget.</summary>
+    public class RpcTarget
+    {
+        internal static readonly RpcTarget Shared = new RpcTarget();
+
+        public BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new ListRpcTarget(new[] { clientId });
+
+        public BaseRpcTarget Group(IEnumerable<ulong> clientIds, RpcTargetUse use)
+            => new ListRpcTarget(clientIds == null ? Array.Empty<ulong>() : new List<ulong>(clientIds).ToArray());
+    }
+
+    /// <summary>
+    /// Extra parameter of an RPC. Its Target names the clients of a SendTo.SpecifiedInParams call. It is not
+    /// sent: the receiving side gets default.
+    /// </summary>
+    public struct RpcParams
+    {
+        public BaseRpcTarget Target;
+
+        public IReadOnlyList<ulong> TargetClientIds => Target?.ClientIds ?? Array.Empty<ulong>();
+
+        public static implicit operator RpcParams(BaseRpcTarget target) => new RpcParams { Target = target };
+    }
+}

@@ -1,0 +1,128 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+
+/// <summary>Starts the built start program as a server or a client process and talks to its driver.</summary>
+public sealed class Proc : IDisposable
+{
+    readonly Process process;
+    readonly BlockingCollection<string> lines = new();
+    public readonly string DataDir;
+
+    Proc(string args, string dataDir, string lang)
+    {
+        DataDir = dataDir;
+        string start = Path.Combine(AppContext.BaseDirectory, "Start.dll");
+        var info = new ProcessStartInfo("dotnet", $"\"{start}\" {args} --data \"{dataDir}\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        info.Environment["LANG"] = lang;
+        process = Process.Start(info)!;
+        process.OutputDataReceived += (_, e) => { if (e.Data != null) lines.Add(e.Data); };
+        process.ErrorDataReceived += (_, e) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+    }
+
+    public static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    public static string NewDataDir()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "boardgames-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static Proc Server(int port) => new($"--server --port {port}", NewDataDir(), "en_US.UTF-8");
+
+    public static Proc Client(int port, string lang = "zh_CN.UTF-8", string dataDir = null)
+        => new($"--port {port}", dataDir ?? NewDataDir(), lang);
+
+    public bool Exited => process.HasExited;
+
+    public void Send(string command)
+    {
+        process.StandardInput.WriteLine(command);
+        process.StandardInput.Flush();
+    }
+
+    /// <summary>The screen: every active Text as path → text.</summary>
+    public Dictionary<string, string> Show()
+    {
+        Send("show");
+        var screen = new Dictionary<string, string>();
+        while (lines.TryTake(out var line, TimeSpan.FromSeconds(20)))
+        {
+            if (line == "--") return screen;
+            int sep = line.IndexOf(": ", StringComparison.Ordinal);
+            if (sep > 0) screen[line[..sep]] = line[(sep + 2)..];
+        }
+        throw new TimeoutException("no screen from the client");
+    }
+
+    /// <summary>Shows the screen until a Text at the path holds the text, or the time is up.</summary>
+    public Dictionary<string, string> WaitFor(string path, string text, double seconds = 15)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        Dictionary<string, string> screen;
+        do
+        {
+            screen = Show();
+            if (screen.TryGetValue(path, out var t) && t.Contains(text)) return screen;
+            Thread.Sleep(200);
+        }
+        while (DateTime.UtcNow < until);
+        throw new TimeoutException($"{path} never showed '{text}'; screen:\n" + string.Join("\n", screen.Select(p => $"{p.Key}: {p.Value}")));
+    }
+
+    public void Dispose()
+    {
+        try
+        {
+            if (!process.HasExited) process.Kill(true);
+            process.WaitForExit(5000);
+        }
+        catch (InvalidOperationException) { }
+        process.Dispose();
+    }
+}
+
+/// <summary>A server on a free port, for the tests of one class.</summary>
+public sealed class ServerFixture : IDisposable
+{
+    public readonly int Port = Proc.FreePort();
+    public readonly Proc Server;
+
+    public ServerFixture()
+    {
+        Server = Proc.Server(Port);
+    }
+
+    public string Db => Path.Combine(Server.DataDir, "UserDB");
+
+    /// <summary>A client logged in as the given user, on the menu.</summary>
+    public Proc LoggedIn(string user, string password)
+    {
+        var client = Proc.Client(Port);
+        client.WaitFor("Canvas/txt_status", "已连接");
+        client.Send($"type Canvas/panel_login/input_userName {user}");
+        client.Send($"type Canvas/panel_login/input_password {password}");
+        client.Send("click Canvas/panel_login/btn_login");
+        client.WaitFor("Canvas/panel_start/btn_selectGame/Text", "开始游戏");
+        return client;
+    }
+
+    public void Dispose() => Server.Dispose();
+}
