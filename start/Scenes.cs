@@ -108,7 +108,8 @@ public static class Scenes
         Button(c, "btn_yes", "确定", "Yes");
         Switch(c, "btn_no", "取消", "No", null, panelConfirm);
 
-        var panelGames = Node("panel_selectGame", canvas, false);
+        var panelGames = Node("panel_selectGame", canvas);
+        panelGames.AddComponent<HideAfterStart>();
         var panelTime = Node("panel_selectTimeLimit", canvas, false);
         var panelMatching = Node("panel_matching", canvas, false);
         menu.panel_start = panelStart;
@@ -151,8 +152,9 @@ public static class Scenes
 }
 
 /// <summary>
-/// Scene-side stand-in: MenuLogin reads the confirm panel's buttons in Start, which finds them only
-/// while the panel is active, so the panel is active at load and hidden once the first frame is done.
+/// Scene-side stand-in: MenuLogin and Menu read the buttons of the delete-confirm and game panels in
+/// Start, which finds them only while the panel is active, so those panels are active at load and
+/// hidden once the first frame is done.
 /// </summary>
 public class HideAfterStart : MonoBehaviour
 {

@@ -1,4 +1,4 @@
-// Stand-in for small packages src/ uses: SerializedDictionary, two Visual Scripting extensions, using-only namespaces.
+// Stand-in for small packages src/ uses: SerializedDictionary and two Visual Scripting extensions.
 using System;
 using System.Collections.Generic;
 
@@ -39,8 +39,3 @@ namespace Unity.VisualScripting
     }
 }
 
-namespace Unity.VisualScripting.FullSerializer { internal static class NamespaceMarker { } }
-namespace PluginUtilities { internal static class NamespaceMarker { } }
-namespace Miscs { internal static class NamespaceMarker { } }
-namespace ExitGames.Client.Photon.StructWrapping { internal static class NamespaceMarker { } }
-namespace UnityEngine.Playables { internal static class NamespaceMarker { } }

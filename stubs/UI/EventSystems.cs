@@ -110,20 +110,5 @@ namespace UnityEngine.EventSystems
             get => m_Delegates ??= new List<Entry>();
             set => m_Delegates = value;
         }
-
-        /// <summary>Invokes the callback of every entry for that event, in list order.</summary>
-        void Execute(EventTriggerType id, BaseEventData eventData)
-        {
-            foreach (var entry in triggers.ToArray())
-            {
-                if (entry != null && entry.eventID == id) entry.callback?.Invoke(eventData);
-            }
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
-        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
-        public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
-        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
-        public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
     }
 }

@@ -3,7 +3,7 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : Behaviour
     {
-        Color m_Color = Color.white;
+        [SerializeField] Color m_Color = Color.white;
 
         public virtual Color color
         {
@@ -18,7 +18,7 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        string m_Text = "";
+        [SerializeField] string m_Text = "";
 
         /// <summary>Never null: setting null stores an empty string, as Unity does.</summary>
         public virtual string text

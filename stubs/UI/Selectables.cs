@@ -1,14 +1,13 @@
 // Stand-in for UnityEngine.UI's controls: Selectable, Button, Toggle, Slider, InputField.
 using System;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     public class Selectable : Behaviour
     {
-        bool m_Interactable = true;
-        Image m_Image;
+        [SerializeField] bool m_Interactable = true;
+        [SerializeField] Image m_Image;
 
         public bool interactable
         {
@@ -22,8 +21,6 @@ namespace UnityEngine.UI
             get => m_Image != null ? m_Image : GetComponent<Image>();
             set => m_Image = value;
         }
-
-        public virtual bool IsInteractable() => m_Interactable;
     }
 
     public class Button : Selectable
@@ -31,20 +28,12 @@ namespace UnityEngine.UI
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
-        ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
         public ButtonClickedEvent onClick
         {
             get => m_OnClick ??= new ButtonClickedEvent();
             set => m_OnClick = value;
-        }
-
-        /// <summary>A left click: onClick, only while the button is active, enabled and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
-            if (!isActiveAndEnabled || !IsInteractable()) return;
-            onClick.Invoke();
         }
     }
 
@@ -53,8 +42,8 @@ namespace UnityEngine.UI
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
-        bool m_IsOn;
-        ToggleEvent m_OnValueChanged = new ToggleEvent();
+        [SerializeField] bool m_IsOn;
+        [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
 
         public ToggleEvent onValueChanged
         {
@@ -84,11 +73,11 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        float m_MinValue;
-        float m_MaxValue = 1f;
-        bool m_WholeNumbers;
-        float m_Value;
-        SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] float m_MinValue;
+        [SerializeField] float m_MaxValue = 1f;
+        [SerializeField] bool m_WholeNumbers;
+        [SerializeField] float m_Value;
+        [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged
         {
@@ -140,7 +129,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        string m_Text = "";
+        [SerializeField] string m_Text = "";
 
         /// <summary>Never null: setting null stores an empty string.</summary>
         public string text
