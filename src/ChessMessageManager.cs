@@ -31,11 +31,16 @@ public class ChessMessageManager : NetworkBehaviour
         ChessGameType gameManagerIndex = FindAnyObjectByType<GameManagerBase>().gameType;
         SendMessageViaServerRpc(NetworkManager.Singleton.LocalClientId, gameManagerIndex, funcName, message);
     }
-    //服务器消息。由客户端发送消息至服务器，再转发给全体客户端，含自己。
+    //服务器消息。由客户端发送消息至服务器，再转发给同一房间的其他玩家，不含自己。
     [ServerRpc(RequireOwnership = false)]
     private void SendMessageViaServerRpc(ulong id, ChessGameType gType, string funcName, string message)
     {
-        SendMessageToClientRpc(id, gType, funcName, message);
+        var others = FindFirstObjectByType<ChessRoomManager>().GetRoomOtherPlayerId(id);
+        if (others == null) return;
+        foreach (var other in others)
+        {
+            SendMessageToClientRpc(gType, funcName, message, RpcTarget.Single(other, RpcTargetUse.Temp));
+        }
     }
     [ClientRpc]
     private void SendMessageToClientRpc(ulong id, ChessGameType gType, string funcName, string message)

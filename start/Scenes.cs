@@ -12,6 +12,7 @@ public static class Scenes
     {
         SceneRegistry.Register(0, "network", Network);
         SceneRegistry.Register(1, "menu", MenuScene);
+        Games.RegisterAll();
     }
 
     /// <summary>Scene 0: the network objects, kept across scene loads.</summary>

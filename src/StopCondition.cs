@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate bool StopCondition(Vector2Int coord);
