@@ -235,8 +235,10 @@ public abstract class LoopChineseChessAIBase
     }
 
     /// <summary>
-    /// A side whose general is missing, off its list or off the board counts as in check. Facing
-    /// generals are not tested here; see IsGeneralsFacing.
+    /// A side whose general is missing, off its list or off the board counts as in check. A side
+    /// that has just taken the other general is never in check, since taking the general ends the
+    /// game at once; so a capture of the general is always a legal move. Facing generals are not
+    /// tested here; see IsGeneralsFacing.
     /// </summary>
     protected virtual bool IsInCheck(bool aiSide)
     {
@@ -250,6 +252,13 @@ public abstract class LoopChineseChessAIBase
         if (!list.Contains(general))
         {
             return true;
+        }
+
+        ChinesePieceBase otherGeneral = aiSide ? enemyGeneral : aiGeneral;
+        List<ChinesePieceBase> otherList = aiSide ? enemyPieces : aiPieces;
+        if (otherGeneral == null || !otherList.Contains(otherGeneral))
+        {
+            return false;
         }
 
         ChineseChessGrid generalGrid = general.ParentGrid as ChineseChessGrid;

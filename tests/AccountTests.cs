@@ -39,7 +39,6 @@ public class AccountTests : IClassFixture<ServerFixture>
     public void LogInChecksThePasswordTheNameAndWhoIsOnlineAndIsRemembered()
     {
         using var client = Connected();
-        client.Send("wait 3.5");
         Login(client, "score250", "");
         Assert.False(client.Show().ContainsKey(Info));
         Login(client, "score250", "wrong");
@@ -120,7 +119,6 @@ public class AccountTests : IClassFixture<ServerFixture>
     public void LogOutReturnsToTheLoginPanelAndFreesTheName()
     {
         using var client = Connected();
-        client.Send("wait 3.5");
         Login(client, "score475", "score475");
         client.WaitFor(Start, "开始游戏");
         client.Send("click Canvas/panel_start/btn_exitLogin");

@@ -8,6 +8,7 @@ public sealed class Proc : IDisposable
 {
     readonly Process process;
     readonly BlockingCollection<string> lines = new();
+    readonly ConcurrentQueue<string> log = new();
     public readonly string DataDir;
 
     Proc(string args, string dataDir, string lang)
@@ -24,7 +25,7 @@ public sealed class Proc : IDisposable
         info.Environment["LANG"] = lang;
         process = Process.Start(info)!;
         process.OutputDataReceived += (_, e) => { if (e.Data != null) lines.Add(e.Data); };
-        process.ErrorDataReceived += (_, e) => { };
+        process.ErrorDataReceived += (_, e) => { if (e.Data != null) log.Enqueue(e.Data); };
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
     }
@@ -67,25 +68,33 @@ public sealed class Proc : IDisposable
         {
             if (line == "--") return screen;
             int sep = line.IndexOf(": ", StringComparison.Ordinal);
-            if (sep > 0) screen[line[..sep]] = line[(sep + 2)..];
+            if (sep > 0) screen.TryAdd(line[..sep], line[(sep + 2)..]);
         }
         throw new TimeoutException("no screen from the client");
     }
 
     /// <summary>Shows the screen until a Text at the path holds the text, or the time is up.</summary>
     public Dictionary<string, string> WaitFor(string path, string text, double seconds = 15)
+        => WaitFor(path, t => t.Contains(text), $"'{text}'", seconds);
+
+    /// <summary>Shows the screen until the Text at the path meets the condition, or the time is up.</summary>
+    public Dictionary<string, string> WaitFor(string path, Func<string, bool> condition, string what, double seconds = 15)
     {
         var until = DateTime.UtcNow.AddSeconds(seconds);
         Dictionary<string, string> screen;
         do
         {
             screen = Show();
-            if (screen.TryGetValue(path, out var t) && t.Contains(text)) return screen;
+            if (screen.TryGetValue(path, out var t) && condition(t)) return screen;
             Thread.Sleep(200);
         }
         while (DateTime.UtcNow < until);
-        throw new TimeoutException($"{path} never showed '{text}'; screen:\n" + string.Join("\n", screen.Select(p => $"{p.Key}: {p.Value}")));
+        throw new TimeoutException($"{path} never showed {what}; screen:\n" + string.Join("\n", screen.Select(p => $"{p.Key}: {p.Value}"))
+            + "\nlog:\n" + string.Join("\n", log.TakeLast(30)));
     }
+
+    /// <summary>The seconds a time Text shows ("29s" gives 29).</summary>
+    public static int Seconds(string text) => int.Parse(text.TrimEnd('s'));
 
     public void Dispose()
     {
@@ -105,9 +114,29 @@ public sealed class ServerFixture : IDisposable
     public readonly int Port = Proc.FreePort();
     public readonly Proc Server;
 
+    /// <summary>Starts the server and waits until it has seeded the test accounts.</summary>
     public ServerFixture()
     {
         Server = Proc.Server(Port);
+        var until = DateTime.UtcNow.AddSeconds(30);
+        while (DateTime.UtcNow < until && SeededUsers().Count < 7)
+        {
+            Thread.Sleep(300);
+        }
+    }
+
+    public List<string> SeededUsers()
+    {
+        if (!File.Exists(Db)) return new();
+        try
+        {
+            using var db = new SQLite.SQLiteConnection(Db, SQLite.SQLiteOpenFlags.ReadOnly);
+            return db.QueryScalars<string>("SELECT UserName FROM User WHERE UserName LIKE 'score%'");
+        }
+        catch (SQLite.SQLiteException)
+        {
+            return new();
+        }
     }
 
     public string Db => Path.Combine(Server.DataDir, "UserDB");

@@ -13,19 +13,7 @@ public class StartTests : IClassFixture<ServerFixture>
     [Fact]
     public void ServerCreatesTheDatabaseAndSeedsTheTestAccounts()
     {
-        var until = DateTime.UtcNow.AddSeconds(20);
-        List<string> users = new();
-        while (DateTime.UtcNow < until && users.Count < 7)
-        {
-            Thread.Sleep(500);
-            if (!File.Exists(fixture.Db)) continue;
-            using var db = new SQLiteConnection(fixture.Db, SQLiteOpenFlags.ReadOnly);
-            try
-            {
-                users = db.QueryScalars<string>("SELECT UserName FROM User WHERE UserName LIKE 'score%'");
-            }
-            catch (SQLiteException) { }
-        }
+        var users = fixture.SeededUsers();
         Assert.Equal(new[] { "score1025", "score125", "score1725", "score250", "score475", "score675", "score725" }, users.OrderBy(u => u));
         using var check = new SQLiteConnection(fixture.Db, SQLiteOpenFlags.ReadOnly);
         var tables = check.QueryScalars<string>("SELECT name FROM sqlite_master WHERE type='table' AND name LIKE 'UserGameScore_%'");

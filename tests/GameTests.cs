@@ -1,0 +1,119 @@
+using SQLite;
+using Xunit;
+
+/// <summary>The jobs every game shares, played through Loop Chinese chess from a client.</summary>
+public class GameTests : IClassFixture<ServerFixture>
+{
+    const string Result = "Canvas/panel_over/txt_result";
+    const string Current = "Canvas/txt_current";
+    readonly ServerFixture fixture;
+
+    public GameTests(ServerFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    /// <summary>A logged-in client in a single-mode game of the given type and time limit (button index).</summary>
+    Proc SingleGame(string user, string game = "Loop_ChineseChess", int timeLimit = 0)
+    {
+        var client = fixture.LoggedIn(user, user);
+        client.Send("click Canvas/panel_start/btn_selectGame");
+        client.Send("toggle Canvas/panel_start/toggle_singleMode on");
+        client.Send($"click Canvas/panel_selectGame/btn_{game}");
+        client.Send("wait 1");
+        client.Send($"click Canvas/panel_selectTimeLimit/btn_time{timeLimit}");
+        client.WaitFor(Current, "黑方");
+        return client;
+    }
+
+    /// <summary>Taps a grid of board 0, then another: select and move.</summary>
+    static void Move(Proc client, int fx, int fy, int tx, int ty)
+    {
+        float z = Games.LoopChineseBoardZ;
+        client.Send($"tap {fx} 0 {fy + z}");
+        client.Send($"tap {tx} 0 {ty + z}");
+    }
+
+    int Score(string user, string column)
+    {
+        using var db = new SQLiteConnection(fixture.Db, SQLiteOpenFlags.ReadOnly);
+        return db.ExecuteScalar<int>($"SELECT {column} FROM UserGameScore_Loop_ChineseChess WHERE UserName = ?", user);
+    }
+
+    [Fact]
+    public void SingleModeMovesBothSidesUntilTheGeneralsFace()
+    {
+        using var client = SingleGame("score125");
+        Move(client, 4, 8, 4, 9);
+        client.WaitFor(Current, "红方");
+        Move(client, 4, 11, 4, 10);
+        client.WaitFor(Current, "黑方");
+        Move(client, 4, 9, 4, 10);
+        client.WaitFor(Current, "红方");
+        Move(client, 0, 11, 0, 10);
+        client.WaitFor(Current, "黑方");
+        Move(client, 4, 10, 5, 10);
+        client.WaitFor(Result, "您失败了");
+    }
+
+    [Fact]
+    public void TimeLimitCountsDownTheTurnAndResetsItForTheNextSide()
+    {
+        using var client = SingleGame("score250", timeLimit: 1);
+        client.WaitFor("Canvas/txt_timeTotal", "180s");
+        var screen = client.WaitFor("Canvas/txt_timeCurrentLoop", t => Proc.Seconds(t) <= 27, "27s or less");
+        Assert.Equal("180s", screen["Canvas/txt_timeTotal"]);
+        Move(client, 4, 8, 4, 9);
+        client.WaitFor(Current, "红方");
+        client.WaitFor("Canvas/txt_timeCurrentLoop", t => Proc.Seconds(t) >= 28, "a new turn's 30s");
+    }
+
+    [Fact]
+    public void ResignShowsTheResultCountsTheGameAndGoesBackToTheMenu()
+    {
+        int draws = Score("score475", "Draw");
+        using var client = SingleGame("score475");
+        client.Send("click Canvas/btn_lose");
+        client.WaitFor(Result, "您失败了");
+        client.Send("click Canvas/panel_over/btn_back");
+        client.WaitFor("Canvas/panel_start/btn_selectGame/Text", "开始游戏");
+        Assert.Equal(draws + 1, Score("score475", "Draw"));
+    }
+
+    [Fact]
+    public void ReplayStepsThroughTheRecordedPositions()
+    {
+        using var client = SingleGame("score675");
+        Move(client, 4, 8, 4, 9);
+        client.WaitFor(Current, "红方");
+        Move(client, 4, 11, 4, 10);
+        client.WaitFor(Current, "黑方");
+        client.Send("click Canvas/btn_lose");
+        client.WaitFor(Result, "您失败了");
+        client.Send("click Canvas/panel_over/btn_replay");
+        client.Send("slide Canvas/slider_replayProgress/slider 0");
+        client.WaitFor(Current, "黑方");
+        client.Send("click Canvas/slider_replayProgress/btn_next");
+        client.WaitFor(Current, "红方");
+        client.Send("slide Canvas/slider_replayProgress/slider 1");
+        client.WaitFor(Current, "黑方");
+        client.Send("click Canvas/slider_replayProgress/btn_previous");
+        client.WaitFor(Current, "红方");
+    }
+
+    [Fact]
+    public void RankListShowsMyRowFirstAndClearsMyNegativeScore()
+    {
+        using var client = SingleGame("score725");
+        using (var db = new SQLiteConnection(fixture.Db))
+        {
+            db.Execute("UPDATE UserGameScore_Loop_ChineseChess SET Score = -5 WHERE UserName = ?", "score725");
+        }
+        client.Send("click Canvas/btn_rank100");
+        var screen = client.WaitFor("Canvas/panel_rank100/scroll/content/RankPanel(Clone)/txt_username", "score725");
+        Assert.Equal("-5", screen["Canvas/panel_rank100/scroll/content/RankPanel(Clone)/txt_score"]);
+        client.Send("click Canvas/panel_rank100/btn_clearNegScore");
+        client.WaitFor("Canvas/panel_rank100/scroll/content/RankPanel(Clone)/txt_score", "0");
+        Assert.Equal(0, Score("score725", "Score"));
+    }
+}
