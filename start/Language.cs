@@ -17,6 +17,8 @@ public static class Language
         P("平局", "Draw"),
         P("旋转\n缩放", "Rotate\nZoom"),
         P("落子\n模式", "Place\nmode"),
+        P("黑方", "Black"),
+        P("红方", "Red"),
         P("黑子", "Black"),
         P("白子", "White"),
     };
