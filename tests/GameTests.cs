@@ -13,32 +13,18 @@ public class GameTests : IClassFixture<ServerFixture>
         this.fixture = fixture;
     }
 
-    /// <summary>A logged-in client in a single-mode game of the given type and time limit (button index).</summary>
-    Proc SingleGame(string user, string game = "Loop_ChineseChess", int timeLimit = 0)
+    /// <summary>A logged-in client in a single-mode game of Loop Chinese chess with the time limit (button index).</summary>
+    Proc SingleGame(string user, int timeLimit = 0)
     {
         var client = fixture.LoggedIn(user, user);
-        client.Send("click Canvas/panel_start/btn_selectGame");
-        client.Send("toggle Canvas/panel_start/toggle_singleMode on");
-        client.Send($"click Canvas/panel_selectGame/btn_{game}");
-        client.Send("wait 1");
-        client.Send($"click Canvas/panel_selectTimeLimit/btn_time{timeLimit}");
+        client.Pick("Loop_ChineseChess", timeLimit, single: true);
         client.WaitFor(Current, "黑方");
         return client;
     }
 
-    /// <summary>Taps a grid of board 0, then another: select and move.</summary>
-    static void Move(Proc client, int fx, int fy, int tx, int ty)
-    {
-        float z = Games.LoopChineseBoardZ;
-        client.Send($"tap {fx} 0 {fy + z}");
-        client.Send($"tap {tx} 0 {ty + z}");
-    }
+    static void Move(Proc client, int fx, int fy, int tx, int ty) => client.Move(fx, fy, tx, ty);
 
-    int Score(string user, string column)
-    {
-        using var db = new SQLiteConnection(fixture.Db, SQLiteOpenFlags.ReadOnly);
-        return db.ExecuteScalar<int>($"SELECT {column} FROM UserGameScore_Loop_ChineseChess WHERE UserName = ?", user);
-    }
+    int Score(string user, string column) => fixture.Score(user, column);
 
     [Fact]
     public void SingleModeMovesBothSidesUntilTheGeneralsFace()

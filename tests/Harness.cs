@@ -11,7 +11,7 @@ public sealed class Proc : IDisposable
     readonly ConcurrentQueue<string> log = new();
     public readonly string DataDir;
 
-    Proc(string args, string dataDir, string lang)
+    Proc(string args, string dataDir, string lang, string proxy = null)
     {
         DataDir = dataDir;
         string start = Path.Combine(AppContext.BaseDirectory, "Start.dll");
@@ -23,6 +23,7 @@ public sealed class Proc : IDisposable
             UseShellExecute = false,
         };
         info.Environment["LANG"] = lang;
+        info.Environment["HTTP_PROXY"] = proxy ?? "";
         process = Process.Start(info)!;
         process.OutputDataReceived += (_, e) => { if (e.Data != null) lines.Add(e.Data); };
         process.ErrorDataReceived += (_, e) => { if (e.Data != null) log.Enqueue(e.Data); };
@@ -48,10 +49,10 @@ public sealed class Proc : IDisposable
 
     public static Proc Server(int port) => new($"--server --port {port}", NewDataDir(), "en_US.UTF-8");
 
-    public static Proc Client(int port, string lang = "zh_CN.UTF-8", string dataDir = null)
-        => new($"--port {port}", dataDir ?? NewDataDir(), lang);
+    public static Proc Client(int port, string lang = "zh_CN.UTF-8", string dataDir = null, string proxy = null)
+        => new($"--port {port}", dataDir ?? NewDataDir(), lang, proxy);
 
-    public bool Exited => process.HasExited;
+    public bool WaitExit(double seconds) => process.WaitForExit(TimeSpan.FromSeconds(seconds));
 
     public void Send(string command)
     {
@@ -91,6 +92,24 @@ public sealed class Proc : IDisposable
         while (DateTime.UtcNow < until);
         throw new TimeoutException($"{path} never showed {what}; screen:\n" + string.Join("\n", screen.Select(p => $"{p.Key}: {p.Value}"))
             + "\nlog:\n" + string.Join("\n", log.TakeLast(30)));
+    }
+
+    /// <summary>Taps a grid of Loop Chinese chess's board 0, then another: select and move.</summary>
+    public void Move(int fx, int fy, int tx, int ty)
+    {
+        float z = Games.LoopChineseBoardZ;
+        Send($"tap {fx} 0 {fy + z}");
+        Send($"tap {tx} 0 {ty + z}");
+    }
+
+    /// <summary>From the menu's start panel: a game, single mode or not, and a time limit (button index).</summary>
+    public void Pick(string game, int timeLimit, bool single = false)
+    {
+        Send("click Canvas/panel_start/btn_selectGame");
+        Send($"toggle Canvas/panel_start/toggle_singleMode {(single ? "on" : "off")}");
+        Send($"click Canvas/panel_selectGame/btn_{game}");
+        Send("wait 1");
+        Send($"click Canvas/panel_selectTimeLimit/btn_time{timeLimit}");
     }
 
     /// <summary>The seconds a time Text shows ("29s" gives 29).</summary>
@@ -151,6 +170,12 @@ public sealed class ServerFixture : IDisposable
         client.Send("click Canvas/panel_login/btn_login");
         client.WaitFor("Canvas/panel_start/btn_selectGame/Text", "开始游戏");
         return client;
+    }
+
+    public int Score(string user, string column, string game = "Loop_ChineseChess")
+    {
+        using var db = new SQLite.SQLiteConnection(Db, SQLite.SQLiteOpenFlags.ReadOnly);
+        return db.ExecuteScalar<int>($"SELECT {column} FROM UserGameScore_{game} WHERE UserName = ?", user);
     }
 
     public void Dispose() => Server.Dispose();

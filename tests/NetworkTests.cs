@@ -1,0 +1,201 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+/// <summary>Matching, rooms, the AI seat and two players, between real clients.</summary>
+public class NetworkTests : IClassFixture<ServerFixture>
+{
+    const string Current = "Canvas/txt_current";
+    const string Result = "Canvas/panel_over/txt_result";
+    const string Timer = "Canvas/panel_matching/txt_matchingTimer";
+    const string StartPanel = "Canvas/panel_start/btn_selectGame/Text";
+    readonly ServerFixture fixture;
+
+    public NetworkTests(ServerFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    Proc Menu(string user) => fixture.LoggedIn(user, user);
+
+    /// <summary>Two clients matched into one game of Loop Chinese chess: (black, red).</summary>
+    (Proc black, Proc red) Match(Proc a, Proc b)
+    {
+        a.Pick("Loop_ChineseChess", 0);
+        b.Pick("Loop_ChineseChess", 0);
+        var screenA = a.WaitFor(Current, "黑方");
+        b.WaitFor(Current, "黑方");
+        return screenA["Canvas/txt_myChess"] == "黑方" ? (a, b) : (b, a);
+    }
+
+    static void WaitUntil(Func<bool> condition, string what)
+    {
+        var until = DateTime.UtcNow.AddSeconds(15);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > until) throw new TimeoutException(what);
+            Thread.Sleep(200);
+        }
+    }
+
+    [Fact]
+    public void TwoClientsPlayEachOtherAndOnlyTheOtherGetsTheMoves()
+    {
+        using var a = Menu("score125");
+        using var b = Menu("score250");
+        var (black, red) = Match(a, b);
+        string blackUser = black == a ? "score125" : "score250", redUser = black == a ? "score250" : "score125";
+        int blackLosses = fixture.Score(blackUser, "Lose"), redWins = fixture.Score(redUser, "Win");
+        Assert.Equal("红方", red.Show()["Canvas/txt_myChess"]);
+
+        black.Move(4, 8, 4, 9);
+        red.WaitFor(Current, "红方");
+        Assert.Equal("红方", black.Show()[Current]);
+        red.Move(4, 11, 4, 10);
+        black.WaitFor(Current, "黑方");
+        Assert.Equal("黑方", red.Show()[Current]);
+
+        black.Send("click Canvas/btn_lose");
+        black.WaitFor(Result, "您失败了");
+        red.WaitFor(Result, "您胜利了！");
+        WaitUntil(() => fixture.Score(blackUser, "Lose") == blackLosses + 1 && fixture.Score(redUser, "Win") == redWins + 1, "scores");
+    }
+
+    [Fact]
+    public void AloneInATenMinuteRoomTheAITakesTheSeatAndPlays()
+    {
+        using var client = Menu("score475");
+        client.Pick("Loop_ChineseChess", 2);
+        client.WaitFor(Timer, "0");
+        var screen = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20);
+        string me = screen["Canvas/txt_myChess"];
+        if (me == "黑方")
+        {
+            client.Move(4, 8, 4, 9);
+            client.WaitFor(Current, "红方");
+        }
+        client.WaitFor(Current, me, 20);
+    }
+
+    [Fact]
+    public void MatchingCountsSecondsQuitFreesTheSeatAndLockedGamesSaySo()
+    {
+        using var a = Menu("score675");
+        a.Send("click Canvas/panel_start/btn_selectGame");
+        a.Send("click Canvas/panel_selectGame/locked/btn_InternationalChess");
+        a.WaitFor("Canvas/panel_info/txt_info", "您的级别不能解锁此游戏，请继续努力！");
+        a.Send("click Canvas/panel_info/btn_close");
+        a.Send("click Canvas/panel_selectGame/btn_back");
+        a.Pick("Loop_ChineseChess", 1);
+        a.WaitFor(Timer, t => int.Parse(t) >= 1, "a second");
+        a.Send("click Canvas/panel_matching/btn_quitMatch");
+        a.WaitFor(StartPanel, "开始游戏");
+
+        using var b = Menu("score725");
+        b.Pick("Loop_ChineseChess", 1);
+        var screen = b.WaitFor(Timer, t => int.Parse(t) >= 2, "two seconds");
+        Assert.False(screen.ContainsKey(Current));
+    }
+
+    [Fact]
+    public void OnlineCountsComeFromTheServer()
+    {
+        using var a = Menu("score1025");
+        a.Pick("Loop_ChineseChess", 0);
+        a.WaitFor(Timer, "0");
+        using var b = Menu("score1725");
+        b.Send("click Canvas/panel_start/btn_selectGame");
+        b.Send("click Canvas/panel_selectGame/btn_Loop_ChineseChess");
+        var screen = b.WaitFor("Canvas/panel_selectTimeLimit/btn_time0/txt_count", "1 人在线");
+        Assert.InRange(int.Parse(screen["Canvas/panel_selectTimeLimit/btn_time2/txt_count"].Split(' ')[0]), 23, 37);
+        Assert.True(int.Parse(screen["Canvas/txt_userCount"].Split('：')[1]) > 23);
+    }
+
+    [Fact]
+    public void AClientThatDropsOutLosesAPointAndTheOtherGoesBackToTheMenu()
+    {
+        int before = fixture.Score("score125", "Score");
+        var a = Menu("score125");
+        using var b = Menu("score250");
+        Match(a, b);
+        a.Dispose();
+        b.WaitFor(StartPanel, "开始游戏");
+        WaitUntil(() => fixture.Score("score125", "Score") == before - 1, "the leaver's point");
+    }
+
+    [Fact]
+    public void RemoteNoticeShowsTheFetchedText()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var served = Task.Run(() =>
+        {
+            using var socket = listener.AcceptTcpClient();
+            var stream = socket.GetStream();
+            var buffer = new byte[4096];
+            stream.Read(buffer, 0, buffer.Length);
+            var body = Encoding.UTF8.GetBytes("今日公告：欢迎");
+            var head = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n");
+            stream.Write(head);
+            stream.Write(body);
+        });
+        using var client = Proc.Client(fixture.Port, proxy: $"http://127.0.0.1:{port}");
+        client.WaitFor("Canvas/txt_notice", "今日公告：欢迎");
+        listener.Stop();
+    }
+}
+
+/// <summary>Jobs that take the time the code sets: a minute of matching, the server going away.</summary>
+public class NetworkTimeTests : IClassFixture<ServerFixture>
+{
+    readonly ServerFixture fixture;
+
+    public NetworkTimeTests(ServerFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    [Fact]
+    public void MatchingForAMinuteCreditsAMinute()
+    {
+        using var client = fixture.LoggedIn("score125", "score125");
+        client.Pick("Loop_ChineseChess", 0);
+        client.WaitFor("Canvas/panel_matching/txt_matchingTimer", t => int.Parse(t) >= 61, "61 seconds", 75);
+        Thread.Sleep(500);
+        Assert.Equal(1, fixture.Score("score125", "SinglePlayerModeMinutes"));
+    }
+
+    [Fact]
+    public void AClientWhoseServerGoesAwayReturnsToTheMenu()
+    {
+        var server = new ServerFixture();
+        using var client = server.LoggedIn("score250", "score250");
+        client.Pick("Loop_ChineseChess", 0, single: true);
+        client.WaitFor("Canvas/txt_current", "黑方");
+        server.Dispose();
+        client.WaitFor("Canvas/txt_status", "正在连接服务器");
+        Assert.True(client.Show().ContainsKey("Canvas/panel_start/btn_selectGame/Text"));
+    }
+}
+
+/// <summary>WaterMark ends a client 600 seconds after it starts.</summary>
+public class WaterMarkTests : IClassFixture<ServerFixture>
+{
+    readonly ServerFixture fixture;
+
+    public WaterMarkTests(ServerFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    [Fact]
+    public void AClientEndsAfterSixHundredSeconds()
+    {
+        using var client = Proc.Client(fixture.Port);
+        client.WaitFor("Canvas/txt_status", "已连接");
+        Assert.False(client.WaitExit(590));
+        Assert.True(client.WaitExit(20));
+    }
+}
