@@ -5,38 +5,68 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Ui;
 
-/// <summary>The games the menu offers and their scenes (named by ChessGameType) and prefabs.</summary>
-public static class Games
+/// <summary>
+/// The games the menu offers and their scenes (named by ChessGameType) and prefabs. Each game's file
+/// adds its entries and prefabs in its own partial Add method.
+/// </summary>
+public static partial class Games
 {
-    static readonly List<(ChessGameType type, string cn, string en, int maxPlayer, Action build)> all = new()
-    {
-        (ChessGameType.Loop_ChineseChess, "循环象棋", "Loop Chinese chess", 2, () => LoopChineseChess<LoopChineseChessModelManager>(ChessGameType.Loop_ChineseChess)),
-        (ChessGameType.Loop_ChineseChess_MaChe_Ex, "循环象棋(马车)", "Loop Chinese chess (extra)", 2, () => LoopChineseChess<LoopChineseChessMaCheExModelManager>(ChessGameType.Loop_ChineseChess_MaChe_Ex)),
-    };
+    static readonly List<(ChessGameType type, Action build)> scenes = new();
+    static readonly List<(RoomUnique room, string cn, string en, int maxPlayer)> menu = new();
+
+    /// <summary>A game's scene, loaded by its ChessGameType name when the game starts.</summary>
+    static void Scene(ChessGameType type, Action build) => scenes.Add((type, build));
+
+    /// <summary>A ButtonToGameMode in the menu; its name is btn_ and the type, then _mini or _mapN where those are set.</summary>
+    static void MenuEntry(RoomUnique room, string cn, string en, int maxPlayer = 2) => menu.Add((room, cn, en, maxPlayer));
+
+    static partial void AddDoubleLayerChineseChess();
+    static partial void AddVertical4PChineseChess();
+    static partial void AddLoopInternationalChess();
+    static partial void AddVertical4PInternationalChess();
+    static partial void AddGo12();
+    static partial void AddGo3D();
+    static partial void AddWuziqi3D();
+    static partial void AddLoopGo();
+    static partial void AddLoopGoHole();
 
     public static void RegisterAll()
     {
-        int index = 2;
-        foreach (var game in all)
-        {
-            SceneRegistry.Register(index++, game.type.ToString(), game.build);
-        }
         Resources.Register("HighLight", () => new GameObject());
         Resources.Register("LastStepMark", () => new GameObject());
         RankRow = Resources.Register("RankPanel", BuildRankRow);
+        Scene(ChessGameType.Loop_ChineseChess, () => LoopChineseChess<LoopChineseChessModelManager>(ChessGameType.Loop_ChineseChess));
+        MenuEntry(new RoomUnique { type = ChessGameType.Loop_ChineseChess }, "循环象棋", "Loop Chinese chess");
+        Scene(ChessGameType.Loop_ChineseChess_MaChe_Ex, () => LoopChineseChess<LoopChineseChessMaCheExModelManager>(ChessGameType.Loop_ChineseChess_MaChe_Ex));
+        MenuEntry(new RoomUnique { type = ChessGameType.Loop_ChineseChess_MaChe_Ex }, "循环象棋(马车)", "Loop Chinese chess (extra)");
         LoopChinesePieces();
+        AddDoubleLayerChineseChess();
+        AddVertical4PChineseChess();
+        AddLoopInternationalChess();
+        AddVertical4PInternationalChess();
+        AddGo12();
+        AddGo3D();
+        AddWuziqi3D();
+        AddLoopGo();
+        AddLoopGoHole();
+        int index = 2;
+        foreach (var (type, build) in scenes)
+        {
+            SceneRegistry.Register(index++, type.ToString(), build);
+        }
     }
 
     public static ButtonToGameMode[] MenuButtons(Transform parent)
     {
         var buttons = new List<ButtonToGameMode>();
-        foreach (var game in all)
+        foreach (var (room, cn, en, maxPlayer) in menu)
         {
+            string name = "btn_" + room.type + (room.isMini ? "_mini" : "") + (room.type == ChessGameType.Loop_Go_Hole ? "_map" + room.mapId : "");
             buttons.Add(new ButtonToGameMode
             {
-                btn = Button(parent, "btn_" + game.type, game.cn, game.en),
-                roomUnique = new RoomUnique { type = game.type },
-                maxPlayer = game.maxPlayer,
+                btn = Button(parent, name, cn, en),
+                roomUnique = room,
+                maxPlayer = maxPlayer,
             });
         }
         return buttons.ToArray();
@@ -61,7 +91,7 @@ public static class Games
     }
 
     /// <summary>What every game scene holds: the camera, the event system, LastStepMark and the panels GameUIBase indexes.</summary>
-    static T GameUI<T>(Vector3 cameraPosition, Vector3 cameraEuler) where T : GameUIBase
+    internal static T GameUI<T>(Vector3 cameraPosition, Vector3 cameraEuler) where T : GameUIBase
     {
         var camera = Add<Camera>("Main Camera");
         camera.tag = "MainCamera";
@@ -114,10 +144,10 @@ public static class Games
         return ui;
     }
 
-    static Pawn Side(string name) => new Pawn { pawnName = name };
+    internal static Pawn Side(string name) => new Pawn { pawnName = name };
 
     /// <summary>A board of the model: its transform is the origin of grid (0, 0); a "Board" collider covers its grids.</summary>
-    static Transform Board(Transform parent, string name, Vector3 position, Vector2Int size)
+    internal static Transform Board(Transform parent, string name, Vector3 position, Vector2Int size)
     {
         var board = Node(name, parent);
         board.tag = "Board";

@@ -3,7 +3,12 @@ public static class Language
 {
     static CnToEn P(string cn, string en) => new CnToEn { cn = cn, en = en };
 
-    public static readonly CnToEn[] Pairs =
+    public static CnToEn[] Pairs => pairs.ToArray();
+
+    /// <summary>A game's file adds the pairs of the strings its scene shows.</summary>
+    public static void Add(string cn, string en) => pairs.Add(P(cn, en));
+
+    static readonly System.Collections.Generic.List<CnToEn> pairs = new()
     {
         P("正在连接服务器", "Connecting to server"),
         P("已连接", "Connected"),
