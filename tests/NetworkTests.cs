@@ -115,13 +115,35 @@ public class NetworkTests : IClassFixture<ServerFixture>
     [Fact]
     public void AClientThatDropsOutLosesAPointAndTheOtherGoesBackToTheMenu()
     {
-        int before = fixture.Score("score125", "Score");
+        int before = fixture.Score("score125", "Score"), other = fixture.Score("score250", "Score");
         var a = Menu("score125");
         using var b = Menu("score250");
         Match(a, b);
         a.Dispose();
         b.WaitFor(StartPanel, "开始游戏");
         WaitUntil(() => fixture.Score("score125", "Score") == before - 1, "the leaver's point");
+        Assert.Equal(other, fixture.Score("score250", "Score"));
+    }
+
+    [Fact]
+    public void AfterTwentyStepsTheOtherGainsAPointWhenOneDropsOut()
+    {
+        var a = Menu("score475");
+        using var b = Menu("score675");
+        var (black, red) = Match(a, b);
+        var (leaver, stayer) = black == a ? ("score475", "score675") : ("score675", "score475");
+        int before = fixture.Score(leaver, "Score"), other = fixture.Score(stayer, "Score");
+        for (int i = 0; i < 11; i++)
+        {
+            int from = 5 - i % 2, to = 4 + i % 2;
+            black.Move(0, from, 0, to);
+            red.WaitFor(Current, "红方");
+            red.Move(0, 9 + from, 0, 9 + to);
+            black.WaitFor(Current, "黑方");
+        }
+        black.Dispose();
+        red.WaitFor(StartPanel, "开始游戏");
+        WaitUntil(() => fixture.Score(leaver, "Score") == before - 1 && fixture.Score(stayer, "Score") == other + 1, "both points");
     }
 
     [Fact]
@@ -135,7 +157,7 @@ public class NetworkTests : IClassFixture<ServerFixture>
             using var socket = listener.AcceptTcpClient();
             var stream = socket.GetStream();
             var buffer = new byte[4096];
-            stream.Read(buffer, 0, buffer.Length);
+            stream.ReadAtLeast(buffer, 16);
             var body = Encoding.UTF8.GetBytes("今日公告：欢迎");
             var head = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n");
             stream.Write(head);
@@ -165,6 +187,16 @@ public class NetworkTimeTests : IClassFixture<ServerFixture>
         client.WaitFor("Canvas/panel_matching/txt_matchingTimer", t => int.Parse(t) >= 61, "61 seconds", 75);
         Thread.Sleep(500);
         Assert.Equal(1, fixture.Score("score125", "SinglePlayerModeMinutes"));
+    }
+
+    [Fact]
+    public void PlayingForFiveMinutesCreditsFiveMinutes()
+    {
+        using var client = fixture.LoggedIn("score475", "score475");
+        client.Pick("Loop_ChineseChess", 0, single: true);
+        client.WaitFor("Canvas/txt_current", "黑方");
+        Thread.Sleep(TimeSpan.FromSeconds(302));
+        Assert.Equal(5, fixture.Score("score475", "SinglePlayerModeMinutes"));
     }
 
     [Fact]
