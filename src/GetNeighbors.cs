@@ -1,0 +1,3 @@
+using System.Collections.Generic;
+
+public delegate List<ChessGridBase> GetNeighbors(ChessGridBase g);
