@@ -481,7 +481,7 @@ public static class Go12_ResultManager
             var neighbors = getNeighbors(grid); //四边相邻
             var biasNeighbours = getBiasNeighbors(grid);//八边相邻
             int count = 0;
-            GridBWState chessType = region.owner == GridBWState.Black ? GridBWState.Black : GridBWState.White;
+            GridBWState chessType = region.owner == GridBWState.Black ? GridBWState.White : GridBWState.Black;
             foreach (var biasNeighbor in biasNeighbours)
             {
                 if (boardState[biasNeighbor] == chessType)
@@ -490,7 +490,7 @@ public static class Go12_ResultManager
                 }
             }
 
-            // With 4 orthogonal neighbours, 2 or more owner-coloured diagonals set the flag. With
+            // With 4 orthogonal neighbours, 2 or more enemy-coloured diagonals set the flag. With
             // fewer neighbours, 1 is enough.
             if(neighbors.Count == 4)
             {
