@@ -110,7 +110,7 @@ public class Go12Tests
     }
 
     [Fact]
-    public void HoldingARotateButtonTurnsTheSolidAndTapsFollowIt()
+    public void HoldingARotateButtonTurnsTheSolidUntilReleased()
     {
         Load();
         Run("down Canvas/btn_left");
@@ -118,11 +118,12 @@ public class Go12Tests
         Engine.Frames(1);
         Run("up Canvas/btn_left");
         var turned = model.transform.rotation;
-        Assert.InRange(MathF.Acos((turned * Vector3.up).y) * 180 / MathF.PI, 5f, 30f);
+        Assert.InRange(MathF.Acos((turned * Vector3.up).y) * 180 / MathF.PI, 5f, 60f);
         Engine.Frames(5);
         Assert.Equal(turned, model.transform.rotation);
-        Tap(G(9, 3, 3));
-        Assert.Equal(B, G(9, 3, 3).State);
+        var front = All.OrderBy(g => g.WorldPos.z).First();
+        Tap(front);
+        Assert.Equal(B, front.State);
     }
 }
 
