@@ -167,7 +167,7 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
         }
     }
     /// <summary>
-    /// Returns 0 when the generals face each other, 1 when pawn 0 has no general left on any layer,
+    /// Returns 0 when the generals face each other, 1 when the player has no general left on any layer,
     /// and -1 otherwise. Both ending cases also end the game here.
     /// </summary>
     protected override int CheckWinner()
@@ -177,7 +177,7 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
             GameOverWinPara(myPawnID);
             return 0;
         }
-        if (GetPieceCount(0, ChinesePieceType.将) == 0)
+        if (GetPieceCount(myPawnID, ChinesePieceType.将) == 0)
         {
             GameOver(myPawnID, false);
             return 1;
