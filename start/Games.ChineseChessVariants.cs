@@ -103,18 +103,16 @@ public static partial class Games
         CentredChineseBoard(model.transform, "Board");
     }
 
-    /// <summary>Seat 0's 3D view puts board 0 flat and board 1 upright through its river; the flat view lays both side by side.</summary>
-    public static readonly Vector3 V4PCameraEuler = new Vector3(50, 0, 0);
-
+    // In 3D board 1 stands upright through board 0's river; the flat (2D) view lays both side by side, facing this camera.
     static void Vertical4PChineseChess()
     {
-        var ui = GameUI<V4P_ChineseChessGameUI>(Quaternion.Euler(V4PCameraEuler) * Vector3.back * 30, V4PCameraEuler);
+        var euler = new Vector3(50, 0, 0);
+        var ui = GameUI<V4P_ChineseChessGameUI>(Quaternion.Euler(euler) * Vector3.back * 30, euler);
         var canvas = ui.transform;
         ui.btn_switch = Button(canvas, "btn_switch", "旋转\n缩放", "Rotate\nZoom");
         ui.btn_switchCam = Button(canvas, "btn_switchCam", "视角", "View");
         ui.btn_3d = Button(canvas, "btn_3d", "2D", null);
         ui.slider_alpha = Add<Slider>("slider_alpha", canvas);
-        ui.slider_alpha.SetValueWithoutNotify(1);
         ui.txt_diedPawn = Label(canvas, "txt_diedPawn", "");
         ui.txt_wangDanger = Label(canvas, "txt_wangDanger", "");
 

@@ -112,3 +112,82 @@ public class Vertical4PChineseChessTests
         Assert.Equal("您胜利了！", Engine.TextAt(Result));
     }
 }
+
+/// <summary>Four-seat Chinese chess from clients, in the flat view: single mode, the AI and two players with two seats each.</summary>
+public class Vertical4PChineseChessGameTests : IClassFixture<ServerFixture>
+{
+    const string Current = "Canvas/txt_current";
+    const string Result = "Canvas/panel_over/txt_result";
+    readonly ServerFixture fixture;
+
+    public Vertical4PChineseChessGameTests(ServerFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    static void Move(Proc client, int fb, int fx, int fy, int tb, int tx, int ty)
+    {
+        foreach (var p in new[] { Vertical4PChineseChessTests.Flat(fb, fx, fy), Vertical4PChineseChessTests.Flat(tb, tx, ty) })
+        {
+            client.Send(FormattableString.Invariant($"tap {p.x} {p.y} {p.z}"));
+        }
+    }
+
+    /// <summary>One move of each seat in turn, then red's soldier crosses onto board 1 and takes blue's.</summary>
+    static void ARound(Proc redBlack, Proc blueGreen)
+    {
+        Move(redBlack, 0, 4, 3, 0, 4, 4);
+        blueGreen.WaitFor(Current, "蓝方");
+        Move(blueGreen, 1, 4, 6, 1, 4, 5);
+        redBlack.WaitFor(Current, "黑方");
+        Move(redBlack, 0, 0, 6, 0, 0, 5);
+        blueGreen.WaitFor(Current, "绿方");
+        Move(blueGreen, 1, 0, 3, 1, 0, 4);
+        redBlack.WaitFor(Current, "红方");
+        Move(redBlack, 0, 4, 4, 1, 4, 5);
+        blueGreen.WaitFor(Current, "蓝方");
+    }
+
+    [Fact]
+    public void SingleModeMovesEverySeatAcrossTheBoards()
+    {
+        using var client = fixture.LoggedIn("score125", "score125");
+        client.Pick("Vertical_4P_ChineseChess", 0, single: true);
+        client.WaitFor(Current, "红方");
+        client.Send("click Canvas/btn_3d");
+        ARound(client, client);
+        client.Send("click Canvas/btn_lose");
+        client.WaitFor(Result, "您失败了");
+    }
+
+    [Fact]
+    public void AloneInATenMinuteRoomTheAIPlaysBlueAndGreen()
+    {
+        using var client = fixture.LoggedIn("score250", "score250");
+        client.Pick("Vertical_4P_ChineseChess", 2);
+        client.WaitFor("Canvas/txt_myChess", "红方", 20);
+        client.Send("click Canvas/btn_3d");
+        Move(client, 0, 4, 3, 0, 4, 4);
+        client.WaitFor(Current, "黑方", 20);
+        Move(client, 0, 0, 6, 0, 0, 5);
+        client.WaitFor(Current, "红方", 20);
+    }
+
+    [Fact]
+    public void TwoClientsTakeTwoSeatsEachAndTheResignationReachesTheOther()
+    {
+        using var a = fixture.LoggedIn("score475", "score475");
+        using var b = fixture.LoggedIn("score675", "score675");
+        a.Pick("Vertical_4P_ChineseChess", 0);
+        a.WaitFor("Canvas/panel_matching/txt_matchingTimer", "0");
+        b.Pick("Vertical_4P_ChineseChess", 0);
+        Assert.Equal("红方", a.WaitFor(Current, "红方")["Canvas/txt_myChess"]);
+        Assert.Equal("蓝方", b.WaitFor(Current, "红方")["Canvas/txt_myChess"]);
+        a.Send("click Canvas/btn_3d");
+        b.Send("click Canvas/btn_3d");
+        ARound(a, b);
+        b.Send("click Canvas/btn_lose");
+        b.WaitFor(Result, "您失败了");
+        a.WaitFor(Result, "您胜利了！");
+    }
+}
