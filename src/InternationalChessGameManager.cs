@@ -131,9 +131,9 @@ public class InternationalChessGameManager : GameManagerBase
     /// Counts turn changes and is never reset here.
     /// </summary>
     public int currentLoop = 0;
-    protected override void NextPawn()
+    protected override void NextPawnRpc()
     {
-        base.NextPawn();
+        base.NextPawnRpc();
         currentLoop++;
     }
 

@@ -74,6 +74,10 @@ public class InternationalChessModelManager : ModelManagerBase
                         SwapPiecePositionRPC(x1, y1, x2, y2);
                 }
                 break;
+            case "SwitchPieceRPC":
+                if (IsOnBoard(para.data.GetInt("0"), para.data.GetInt("1")))
+                    SwitchPieceRPC(para.data.GetInt("0"), para.data.GetInt("1"), para.data.GetInt("2"));
+                break;
         }
     }
 

@@ -160,16 +160,16 @@ public class InternationalChessPiece_Bing:InternationalChessPieceBase
             InternationalChessGrid offsetLeft = ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(-1, 0));
             InternationalChessGrid offsetRight = ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, 0));
             // En passant applies when an enemy pawn stands beside this one and has just made its
-            // two-row first move. The target is the diagonal square ahead, using the grid's
+            // two-row first move. The target is the diagonal square ahead, using the pawn's
             // forwardDir.
             if (offsetLeft != null && offsetLeft.Piece != null && offsetLeft.Piece.owner != owner && (offsetLeft.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (offsetLeft.Piece as InternationalChessPiece_Bing).CanBepassant)
             {
-                positionList.Add(ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(-1, ParentGrid.forwardDir)));
+                positionList.Add(ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(-1, forwardDir)));
             }
 
             if (offsetRight != null && offsetRight.Piece != null && offsetRight.Piece.owner != owner && (offsetRight.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (offsetRight.Piece as InternationalChessPiece_Bing).CanBepassant)
             {
-                positionList.Add(ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, ParentGrid.forwardDir)));
+                positionList.Add(ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, forwardDir)));
             }
         }
 

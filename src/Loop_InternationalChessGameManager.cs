@@ -27,6 +27,12 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
     protected override void GameStart()
     {
         base.GameStart();
+        // In single mode the player moves the side that starts.
+        if (offlineMode)
+        {
+            myPawnID = currentPawnID;
+            GameUI.txt_myChess.text = allPawns[myPawnID].pawnName;
+        }
     }
     void OnScroll(int dir)
     {

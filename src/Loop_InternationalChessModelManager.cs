@@ -58,6 +58,9 @@ public class Loop_InternationalChessModelManager : InternationalChessModelManage
                    para.data.GetInt("3")
                    );
                 break;
+            default:
+                base.ProcessMessage(message, para);
+                break;
         }
     }
 
@@ -216,6 +219,14 @@ public class Loop_InternationalChessModelManager : InternationalChessModelManage
         foreach (var board in chessBoards)
         {
             board.SwapPiece(new Vector2Int(x1, y1), new Vector2Int(x2, y2));
+        }
+    }
+
+    protected override void ClearChessRPC(int x, int y)
+    {
+        foreach (var board in chessBoards)
+        {
+            (board[new Vector2Int(x, y)] as InternationalChessGrid).ClearChess();
         }
     }
 

@@ -635,7 +635,7 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
         {
             // After a replay jump, a seat counts as dead exactly when no king of its own remains
             // on any board.
-            p1.isDead = Model.AllGrids.Where(d => d.Piece != null).Where(d => d.owner == p1 && (d.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.王).FirstOrDefault() == null;
+            p1.isDead = Model.AllGrids.Where(d => d.Piece != null).Where(d => d.Piece.owner == p1 && (d.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.王).FirstOrDefault() == null;
         }
         CheckWangDanger();
     }

@@ -83,6 +83,9 @@ public class Vertical_4P_InternationalChessModelManager : InternationalChessMode
                 MoveChessRPC(para.data.GetInt("0"), para.data.GetInt("1"), para.data.GetInt("2")
                     , para.data.GetInt("3"), para.data.GetInt("4"), para.data.GetInt("5"));
                 return;
+            case "SwitchPieceRPC":
+                SwitchPieceRPC(para.data.GetInt("0"), para.data.GetInt("1"), para.data.GetInt("2"), para.data.GetInt("3"));
+                return;
             case "ClearChessRPC":
                 ClearChessRPC(para.data.GetInt("0"), para.data.GetInt("1"), para.data.GetInt("2"));
                 return;
