@@ -99,7 +99,7 @@ public static partial class Games
         var ui = GameUI<V4P_InternationalChessGameUI>(new Vector3(0, 15, -26), new Vector3(30, 0, 0));
         var canvas = ui.transform;
         InternationalChessPanels(ui);
-        ui.btn_switch = Button(canvas, "btn_switch", "旋转\n缩放", null);
+        ui.btn_switch = Button(canvas, "btn_switch", "旋转\n缩放", "Rotate\nZoom");
         ui.btn_3d = Button(canvas, "btn_3d", "2D", null);
         ui.btn_switchCam = Button(canvas, "btn_switchCam", "视角", "View");
         ui.slider_alpha = Add<Slider>("slider_alpha", canvas);

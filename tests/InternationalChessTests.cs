@@ -14,6 +14,7 @@ public class InternationalChessTests
 
     void LoadLoop()
     {
+        v4p = null;
         Engine.LoadGame<Loop_InternationalChessGameManager>(ChessGameType.Loop_InternationalChess);
         loop = UnityEngine.Object.FindAnyObjectByType<Loop_InternationalChessModelManager>();
     }
@@ -21,6 +22,7 @@ public class InternationalChessTests
     /// <summary>Vertical chess in single mode, switched to its 2D view (which also allows moving).</summary>
     void LoadV4P()
     {
+        loop = null;
         Engine.LoadGame<Vertical_4P_InternationalChessGameManager>(ChessGameType.Vertical_4P_InternationalChess);
         v4p = UnityEngine.Object.FindAnyObjectByType<Vertical_4P_InternationalChessModelManager>();
         Click("Canvas/btn_3d");
@@ -94,7 +96,7 @@ public class InternationalChessTests
     [Fact]
     public void LoopStartsWithWhiteToMoveAndIdenticalCopies()
     {
-        LoopChessStart();
+        LoadLoop();
         Assert.Equal("白方", Engine.TextAt(Current));
         Assert.Equal("白方", Engine.TextAt("Canvas/txt_myChess"));
         foreach (var b in loop.chessBoards)
@@ -111,18 +113,12 @@ public class InternationalChessTests
         Assert.Equal(new[] { "0,12", "0,8", "2,12", "2,8" }, Moves(At(loop.board, 1, 10)));
     }
 
-    void LoopChessStart()
-    {
-        v4p = null;
-        LoadLoop();
-    }
-
     static string[] Moves(InternationalChessPieceBase p) => p.GetMoveable().Select(g => $"{g.coord.x},{g.coord.y}").OrderBy(s => s).ToArray();
 
     [Fact]
     public void LoopCastlingSwapsKingAndRookAndEnPassantTakesThePawnOnEveryCopy()
     {
-        LoopChessStart();
+        LoadLoop();
         Tap((0, 4, 10), (0, 7, 10));
         Assert.Equal(("白方车", "白方王"), (Loop(4, 10), Loop(7, 10)));
         Assert.Equal("黑方", Engine.TextAt(Current));
@@ -136,7 +132,7 @@ public class InternationalChessTests
     [Fact]
     public void LoopPromotionWaitsForThePanelAndTakingTheKingEndsTheGame()
     {
-        LoopChessStart();
+        LoadLoop();
         Setup((0, 0, 4, "白方", T.兵), (0, 4, 3, "黑方", T.王), (0, 4, 10, "白方", T.王), (0, 7, 5, "黑方", T.车));
         Tap((0, 0, 4), (0, 0, 3));
         Assert.Equal("-", Loop(0, 4));
@@ -153,7 +149,7 @@ public class InternationalChessTests
     [Fact]
     public void LoopAppliesTheMovesRemotePlayersSendOnEveryCopy()
     {
-        LoopChessStart();
+        LoadLoop();
         var type = ChessGameType.Loop_InternationalChess;
         Receive(type, "MoveChessRPC", 3, 9, 3, 7);
         Receive(type, "ClearChessRPC", 4, 9);
@@ -166,7 +162,6 @@ public class InternationalChessTests
     [Fact]
     public void VerticalStartsWithFourSeatsAndItsPiecesCrossBetweenTheBoards()
     {
-        loop = null;
         LoadV4P();
         Assert.Equal("白方", Engine.TextAt(Current));
         Assert.Equal(("白方王", "黑方王", "蓝方王", "红方王"), (V4P(0, 4, 0), V4P(0, 4, 7), V4P(1, 4, 0), V4P(1, 4, 7)));
@@ -187,7 +182,6 @@ public class InternationalChessTests
     [Fact]
     public void VerticalWarnsOfChecksKnocksSeatsOutAndTheLastSeatWins()
     {
-        loop = null;
         LoadV4P();
         Setup((0, 0, 0, "白方", T.王), (0, 0, 2, "白方", T.车), (0, 4, 2, "红方", T.王), (1, 3, 6, "红方", T.兵),
             (0, 4, 0, "黑方", T.王), (1, 0, 7, "黑方", T.马), (0, 7, 0, "蓝方", T.王), (1, 7, 7, "蓝方", T.马));
@@ -211,7 +205,6 @@ public class InternationalChessTests
     [Fact]
     public void VerticalPromotionOnAnotherSeatsBackRankThroughThePanel()
     {
-        loop = null;
         LoadV4P();
         Setup((0, 4, 0, "白方", T.王), (0, 2, 6, "白方", T.兵), (0, 4, 7, "黑方", T.王));
         At(v4p.boards[0], 2, 6).GetComponent<InternationalChessPiece_Bing>().forwardDir = 1;
