@@ -183,6 +183,13 @@ public class GameManager3D : GameManagerBase
         CalCulateNum();
     }
 
+    protected override void ProcessMessage(string m, NetworkParas p)
+    {
+        base.ProcessMessage(m, p);
+        if (m == nameof(CalCulateNum))
+            CalCulateNum();
+    }
+
     protected virtual void CalCulateNum()
     {
         black = 0; white = 0;

@@ -12,7 +12,7 @@ public class GameManager3DWuziqi : GameManager3D
     protected override void TryClick(ChessGrid3D g)
     {
         base.TryClick(g);
-        if (g.Piece.state != PieceBase.State.Empty)
+        if (g.Piece.state != GridBWState.Null)
             return;
         GridBWState my = GetMyState();
         // The stone is set first so the line scan below runs outward from the placed point.

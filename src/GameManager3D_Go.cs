@@ -101,6 +101,10 @@ public class GameManager3D_Go : GameManager3D
         {
             GameOverWithScoreRpc(p.data.GetInt("0"), p.data.GetBool("1"), p.data.GetFloat("2"), p.data.GetFloat("3"));
         }
+        if (m == nameof(UpdateStepInfoRPC))
+        {
+            UpdateStepInfoRPC(p.data.GetInt("0"), p.data.GetInt("1"), p.data.GetInt("2"), p.data.GetJArray("3").AsIntArray(), p.data.GetJArray("4").AsIntArray(), p.data.GetJArray("5").AsIntArray());
+        }
     }
 
     /// <summary>
@@ -148,7 +152,7 @@ public class GameManager3D_Go : GameManager3D
     protected override void TryClick(ChessGrid3D g)
     {
         base.TryClick(g);
-        if (g.Piece.state != PieceBase.State.Empty) return;
+        if (g.Piece.state != GridBWState.Null) return;
 
         GridBWState my = GetMyState();
         GridBWState other = my == GridBWState.Black ? GridBWState.White : GridBWState.Black;

@@ -95,7 +95,7 @@ public static class Utility
     /// <summary>
     /// Fisher-Yates shuffle done in place. Lists with 0 or 1 items are left as they are.
     /// </summary>
-    public static void ShuffleList<T>(List<T> target)
+    public static void ShuffleList<T>(this List<T> target)
     {
         // 洗牌算法
         System.Random rng = new System.Random();
