@@ -33,7 +33,7 @@ namespace UnityEngine
             {
                 try { Run(line.Trim()); }
                 catch (Exception e) { Debug.LogError($"driver: {line}: {e.Message}"); }
-                if (line.StartsWith("tap ")) break;
+                if (line.StartsWith("tap ") || line.StartsWith("drag ")) break;
             }
         }
 
@@ -69,6 +69,10 @@ namespace UnityEngine
                 case "tap":
                     var p = line.Split(' ');
                     Input.Click(Camera.main.WorldToScreenPoint(new Vector3(F(p[1]), F(p[2]), F(p[3]))));
+                    break;
+                case "drag":
+                    var q = line.Split(' ');
+                    Input.Drag(new Vector3(F(q[1]), F(q[2]), 0));
                     break;
                 case "wait":
                     resumeAt = Time.time + F(path);

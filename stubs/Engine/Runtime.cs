@@ -76,15 +76,17 @@ namespace UnityEngine
         public Vector2 position { get; set; }
     }
 
-    /// <summary>Mouse state is set by the driver's tap command; there is no touch screen.</summary>
+    /// <summary>Mouse state is set by the driver's tap and drag commands; there is no touch screen.</summary>
     public static class Input
     {
         static bool down, held, up, pendingUp;
+        static Vector3 delta;
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => 0;
         public static Touch[] touches => Array.Empty<Touch>();
         public static Touch GetTouch(int index) => throw new ArgumentOutOfRangeException(nameof(index));
-        public static float GetAxis(string axisName) => 0f;
+        /// <summary>Mouse X and Y: the pointer's movement this frame in pixels, times the default sensitivity 0.1.</summary>
+        public static float GetAxis(string axisName) => axisName == "Mouse X" ? delta.x * 0.1f : axisName == "Mouse Y" ? delta.y * 0.1f : 0f;
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButton(int button) => button == 0 && held;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
@@ -96,8 +98,17 @@ namespace UnityEngine
             down = held = true;
         }
 
+        /// <summary>The pointer moved by a screen offset with the left button held this frame, released the next.</summary>
+        public static void Drag(Vector3 screenDelta)
+        {
+            mousePosition += screenDelta;
+            delta = screenDelta;
+            held = pendingUp = true;
+        }
+
         internal static void EndFrame()
         {
+            delta = Vector3.zero;
             up = false;
             if (pendingUp) { pendingUp = false; up = true; held = false; }
             if (down) { down = false; pendingUp = true; }

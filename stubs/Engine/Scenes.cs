@@ -219,7 +219,7 @@ namespace UnityEngine
             {
                 if (f.GetValue(target) != null) continue;
                 Type t = f.FieldType;
-                if (t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                if (t.IsArray) { if (t.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0)); }
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(t));
                 else if (!t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t != typeof(string) && !typeof(Delegate).IsAssignableFrom(t)
                     && (typeof(Events.UnityEventBase).IsAssignableFrom(t) || t.IsDefined(typeof(SerializableAttribute), false))
