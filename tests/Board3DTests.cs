@@ -1,0 +1,144 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Go_3D and Wuziqi_3D rules, on the start's scenes in this process, in stone-placing mode.</summary>
+[Collection("engine")]
+public class Board3DTests
+{
+    const GridBWState B = GridBWState.Black, W = GridBWState.White, E = GridBWState.Null;
+    ModelMgr3D model;
+
+    T Load<T>(ChessGameType type, bool mini = false) where T : GameManager3D
+    {
+        Menu.typeCache = type;
+        Menu.roomUnique = new RoomUnique { type = type, isMini = mini };
+        var manager = Engine.LoadGame<T>(type);
+        model = UnityEngine.Object.FindAnyObjectByType<ModelMgr3D>();
+        Run("click Canvas/btn_switch");
+        return manager;
+    }
+
+    ChessGrid3D G(int x, int y, int z) => model.chessGrid3Ds[x, y, z];
+
+    static void Tap(ChessGrid3D g) => Engine.Tap(g.WorldPos);
+
+    static void Run(string command, int times = 1)
+    {
+        for (int i = 0; i < times; i++)
+        {
+            Driver.Run(command);
+            Engine.Frames(1);
+        }
+    }
+
+    static void Set(GridBWState s, IEnumerable<ChessGridBase> grids)
+    {
+        foreach (var g in grids) g.State = s;
+    }
+
+    static string Current => Engine.TextAt("Canvas/txt_current");
+
+    [Fact]
+    public void LayerButtonsHideTheLayersAboveTransparencyAndTheOrbitFollow()
+    {
+        Load<GameManager3D_Go>(ChessGameType.Go_3D);
+        Assert.Equal((7, 343), (model.layers.Length, model.chessGrid3Ds.Length));
+        Tap(G(3, 0, 3));
+        Assert.Equal((E, "1"), (G(3, 0, 3).State, Engine.TextAt("Canvas/txt_blackCounter")));
+        Run("click Canvas/btn_down", 6);
+        Assert.All(model.layers.Skip(1), l => Assert.False(l.boardTrans.GetComponent<Collider>().enabled));
+        Assert.All(model.layers[6].allMat, h => Assert.False(h.GetComponent<MeshRenderer>().enabled));
+        Assert.All(model.layers[0].allMat, h => Assert.True(h.GetComponent<MeshRenderer>().enabled));
+        Tap(G(3, 0, 3));
+        Assert.Equal(W, G(3, 0, 3).State);
+        Run("click Canvas/btn_down");
+        Assert.All(model.layers, l => Assert.True(l.boardTrans.GetComponent<Collider>().enabled));
+        Run("click Canvas/btn_up");
+        Assert.Equal(1, model.layers.Count(l => l.boardTrans.GetComponent<Collider>().enabled));
+
+        Run("slide Canvas/slider_alpha 0.75");
+        Assert.Equal(0.25f, model.layers[0].boardTrans.GetComponent<MeshRenderer>().sharedMaterial.color.a);
+        Assert.Equal(0.25f, model.layers[0].boardTrans.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial.color.a);
+
+        var camera = Camera.main.transform;
+        Run("drag 300 0");
+        Assert.Equal(0f, camera.eulerAngles.y, 1f);
+        Run("click Canvas/btn_switch");
+        Run("drag 300 0");
+        Thread.Sleep(250);
+        Engine.Frames(1);
+        Assert.Equal(30f, camera.eulerAngles.y, 1f);
+        Assert.InRange((camera.position + camera.forward * 18).magnitude, 0f, 0.01f);
+        Run("click Canvas/btn_switch");
+        Tap(G(6, 0, 0));
+        Assert.Equal(B, G(6, 0, 0).State);
+    }
+
+    [Fact]
+    public void CapturesReachAcrossLayersSuicideIsRefusedAndKoWaitsAMove()
+    {
+        Load<GameManager3D_Go>(ChessGameType.Go_3D);
+        ChessGrid3D q = G(3, 6, 3), p = G(4, 6, 3), s = G(0, 6, 0);
+        Set(B, model.GetDirectNeighbors(q).Where(g => g != p));
+        Set(W, model.GetDirectNeighbors(p).Where(g => g != q).Append(q).Concat(model.GetDirectNeighbors(s)));
+        Tap(s);
+        Assert.Equal((E, "黑子"), (s.State, Current));
+        Tap(p);
+        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
+        Tap(q);
+        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
+        Tap(G(6, 6, 6));
+        Tap(G(6, 6, 4));
+        Tap(q);
+        Assert.Equal((E, W, "黑子"), (p.State, q.State, Current));
+    }
+
+    [Fact]
+    public void MiniCountNeedsTwoTrueEyesAndAnEnemyOnAnotherLayersDiagonalFalsifiesOne()
+    {
+        Load<GameManager3D_Go>(ChessGameType.Go_3D, mini: true);
+        var all = model.chessGrid3Ds.Cast<ChessGrid3D>().ToList();
+        Assert.Equal(98, all.Count);
+        Set(W, all);
+        Set(B, all.Where(g => g.coord.x <= 4 && g.coord.z <= 2));
+        Set(E, new[] { G(1, 0, 1), G(3, 1, 1), G(6, 0, 6), G(6, 1, 4) });
+        Run("click Canvas/btn_calculate");
+        Assert.Equal(("26.25", "71.75"), (Engine.TextAt("Canvas/panel_score/txt_blackScore"), Engine.TextAt("Canvas/panel_score/txt_whiteScore")));
+        Assert.Equal(30, all.Count(g => g.Piece.transform.GetChild(2).gameObject.activeSelf && g.Piece.transform.GetChild(2).GetComponent<SpriteRenderer>().color == Color.black));
+        Run("click Canvas/panel_score/btn_closeScore");
+        Assert.DoesNotContain(all, g => g.Piece.transform.GetChild(2).gameObject.activeSelf);
+        G(4, 0, 2).State = W;
+        Run("click Canvas/btn_calculate");
+        Assert.Equal(("-3.75", "101.75"), (Engine.TextAt("Canvas/panel_score/txt_blackScore"), Engine.TextAt("Canvas/panel_score/txt_whiteScore")));
+    }
+
+    [Fact]
+    public void FourInARowPlaysOnAndFiveOnASpaceDiagonalWins()
+    {
+        Load<GameManager3DWuziqi>(ChessGameType.Wuziqi_3D);
+        Set(B, new[] { G(0, 6, 0), G(1, 6, 0), G(2, 6, 0), G(2, 2, 2), G(3, 3, 3), G(5, 5, 5), G(6, 6, 6) });
+        Tap(G(3, 6, 0));
+        Assert.Equal((B, "白子"), (G(3, 6, 0).State, Current));
+        Tap(G(0, 6, 6));
+        Run("click Canvas/btn_down", 2);
+        Tap(G(4, 4, 4));
+        Assert.Equal((B, "您胜利了！"), (G(4, 4, 4).State, Engine.TextAt("Canvas/panel_over/txt_result")));
+    }
+
+    [Fact]
+    public void TheAIBlocksAFourAndCompletesItsOwnFive()
+    {
+        var manager = Load<GameManager3DWuziqi>(ChessGameType.Wuziqi_3D);
+        User.localUser = new User { UserName = "score125" };
+        var ai = typeof(GameManager3DWuziqi).GetMethod("AIRandomMove", BindingFlags.NonPublic | BindingFlags.Instance);
+        Set(B, Enumerable.Range(1, 4).Select(x => G(x, 3, 3)));
+        ai.Invoke(manager, null);
+        Assert.Single(new[] { G(0, 3, 3), G(5, 3, 3) }, g => g.State == W);
+        Assert.Equal(1, model.chessGrid3Ds.Cast<ChessGrid3D>().Count(g => g.State == W));
+        Set(E, model.chessGrid3Ds.Cast<ChessGrid3D>());
+        Set(W, Enumerable.Range(0, 4).Select(y => G(0, y, 6)));
+        ai.Invoke(manager, null);
+        Assert.Equal((W, "您失败了"), (G(0, 4, 6).State, Engine.TextAt("Canvas/panel_over/txt_result")));
+    }
+}
