@@ -142,3 +142,152 @@ public class Board3DTests
         Assert.Equal((W, "您失败了"), (G(0, 4, 6).State, Engine.TextAt("Canvas/panel_over/txt_result")));
     }
 }
+
+/// <summary>Go_3D and Wuziqi_3D from clients: single mode in both Go room sizes, the AI and two players.</summary>
+public class Board3DGameTests : IClassFixture<ServerFixture>
+{
+    const string Current = "Canvas/txt_current", Result = "Canvas/panel_over/txt_result";
+    const string BlackCount = "Canvas/txt_blackCounter", WhiteCount = "Canvas/txt_whiteCounter";
+    readonly ServerFixture fixture;
+
+    public Board3DGameTests(ServerFixture fixture)
+    {
+        this.fixture = fixture;
+    }
+
+    /// <summary>The driver's taps on point (x, y, z) of layer y (its points at x - 3, z - 3), the layers above it hidden for the tap.</summary>
+    static string[] Place(int x, int y, int z, int top = 6)
+    {
+        var hide = Enumerable.Repeat("click Canvas/btn_down", top - y);
+        return hide.Append($"tap {x - 3} {y} {z - 3}").Concat(hide.Select(_ => "click Canvas/btn_up")).ToArray();
+    }
+
+    static void Send(Proc client, IEnumerable<string> commands)
+    {
+        foreach (var c in commands) client.Send(c);
+    }
+
+    /// <summary>Clients that picked the game; once it has started, in stone-placing mode.</summary>
+    Proc[] Play(string game, bool single, params string[] users)
+    {
+        var clients = users.Select(u => fixture.LoggedIn(u, u)).ToArray();
+        foreach (var c in clients) c.Pick(game, 0, single);
+        foreach (var c in clients)
+        {
+            c.WaitFor(Current, "黑子", 20);
+            c.Send("click Canvas/btn_switch");
+        }
+        return clients;
+    }
+
+    [Fact]
+    public void GoSingleModePlacesPassesPreviewsTheCountAndEndsAfter120Steps()
+    {
+        using var client = Play("Go_3D", true, "score125")[0];
+        Send(client, Place(3, 6, 3));
+        client.WaitFor(Current, "白子");
+        Assert.Equal("1", client.Show()[BlackCount]);
+        client.Send("click Canvas/btn_giveUp");
+        client.WaitFor(Current, "黑子");
+        client.Send("click Canvas/btn_calculate");
+        var screen = client.WaitFor("Canvas/panel_score/txt_blackScore", "339.25");
+        Assert.Equal("3.75", screen["Canvas/panel_score/txt_whiteScore"]);
+        client.Send("click Canvas/panel_score/btn_closeScore");
+        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 118));
+        client.Send("click Canvas/btn_gameOver");
+        screen = client.WaitFor(Result, "您胜利了！");
+        Assert.Equal("黑子：339.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
+    }
+
+    [Fact]
+    public void GoMiniRoomHasTwoLayersAndEndsAfter40Steps()
+    {
+        using var client = Play("Go_3D_mini", true, "score250")[0];
+        Send(client, Place(3, 0, 3, 1));
+        client.WaitFor(BlackCount, "1");
+        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 38));
+        client.Send("click Canvas/btn_gameOver");
+        client.WaitFor("Canvas/panel_info/txt_info", "还不到40步");
+        client.Send("click Canvas/btn_giveUp");
+        client.Send("click Canvas/btn_gameOver");
+        var screen = client.WaitFor(Result, "您胜利了！");
+        Assert.Equal("黑子：94.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
+    }
+
+    [Theory]
+    [InlineData("Go_3D", "score475")]
+    [InlineData("Wuziqi_3D", "score1025")]
+    public void AloneInATenMinuteRoomTheAIPlaysStones(string game, string user)
+    {
+        using var client = fixture.LoggedIn(user, user);
+        client.Pick(game, 2);
+        string me = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20)["Canvas/txt_myChess"];
+        client.Send("click Canvas/btn_switch");
+        if (me == "黑子")
+        {
+            Send(client, Place(3, 6, 3));
+        }
+        client.WaitFor(me == "黑子" ? WhiteCount : BlackCount, "1", 20);
+        client.WaitFor(Current, me);
+    }
+
+    [Fact]
+    public void GoPlayersSeeEachOthersStonesCountsAndKoAndResigningEndsBoth()
+    {
+        var clients = Play("Go_3D_mini", false, "score675", "score725");
+        using var a = clients[0];
+        using var b = clients[1];
+        var (black, white) = a.Show()["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        var moves = new[] { (2, 1, 0), (0, 1, 1), (1, 1, 1), (0, 0, 0), (1, 0, 0), (1, 1, 0), (0, 1, 0) };
+        for (int i = 0; i < moves.Length; i++)
+        {
+            var mover = i % 2 == 0 ? black : white;
+            mover.WaitFor(Current, i % 2 == 0 ? "黑子" : "白子");
+            Send(mover, Place(moves[i].Item1, moves[i].Item2, moves[i].Item3, 1));
+        }
+        white.WaitFor(BlackCount, "4");
+        Assert.Equal(("2", "白子"), (white.Show()[WhiteCount], white.Show()[Current]));
+        Send(white, Place(1, 1, 0, 1));
+        var screen = white.Show();
+        Assert.Equal(("2", "白子"), (screen[WhiteCount], screen[Current]));
+        white.Send("click Canvas/btn_lose");
+        white.WaitFor(Result, "您失败了");
+        black.WaitFor(Result, "您胜利了！");
+    }
+
+    [Fact]
+    public void WuziqiSingleModeFiveDownALayerColumnWins()
+    {
+        using var client = Play("Wuziqi_3D", true, "score1725")[0];
+        for (int y = 6; y > 2; y--)
+        {
+            Send(client, Place(3, y, 3, y));
+            Send(client, Place(0, y, 0, y));
+            client.Send("click Canvas/btn_down");
+        }
+        Send(client, Place(3, 2, 3, 2));
+        var screen = client.WaitFor(Result, "您胜利了！");
+        Assert.Equal(("5", "4"), (screen[BlackCount], screen[WhiteCount]));
+    }
+
+    [Fact]
+    public void WuziqiPlayersSeeEachOthersStonesAndFiveEndsBoth()
+    {
+        var clients = Play("Wuziqi_3D", false, "score125", "score250");
+        using var a = clients[0];
+        using var b = clients[1];
+        var (black, white) = a.Show()["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        for (int x = 0; x < 5; x++)
+        {
+            black.WaitFor(Current, "黑子");
+            Send(black, Place(x, 6, 0));
+            if (x < 4)
+            {
+                white.WaitFor(Current, "白子");
+                Send(white, Place(x, 6, 6));
+            }
+        }
+        black.WaitFor(Result, "您胜利了！");
+        white.WaitFor(Result, "您失败了");
+    }
+}
