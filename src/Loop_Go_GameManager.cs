@@ -42,7 +42,7 @@ public class Loop_Go_GameManager : GameManagerBase
         {
             foreach (ChessGridBase grid in boardParts.Grids)
             {
-                grid.Piece.ShowCross(false);
+                grid.Piece.ShowCross(false, false);
             }
         }
     }
@@ -285,7 +285,7 @@ public class Loop_Go_GameManager : GameManagerBase
     {
         if (!IsMyTurn()) return;
         if (!g.ParentBoard.IsValid(g.coord)) return;
-        if (g.Piece.state != BWPiece.PawnState.Empty) return;
+        if (g.Piece.state != GridBWState.Null) return;
         GridBWState gbw = GetMyState();
         GridBWState enemyGbw = gbw == GridBWState.Black ? GridBWState.White : GridBWState.Black;
         List<ChessGridChange> actions = new List<ChessGridChange>();
@@ -320,7 +320,7 @@ public class Loop_Go_GameManager : GameManagerBase
 
         // Ko: if the last move captured exactly one stone, the immediate single recapture of the
         // stone it placed is rejected.
-        if (removed.Count == 1 && lastStepInfo.otherChanges.Count == 1 && removed[0] == lastStepInfo.current.target)
+        if (removed.Count == 1 && lastStepInfo.otherChanges.Count == 1 && removed[0].coord == lastStepInfo.current.target.coord)
         {
             foreach (var v in actions)
             {
@@ -370,7 +370,7 @@ public class Loop_Go_GameManager : GameManagerBase
         List<ChessGridBase> empty = new List<ChessGridBase>();
         foreach (var grid in modelManager.boardParts[0].Grids)
         {
-            if (grid.Piece == null || grid.Piece.state == BWPiece.PawnState.Empty)
+            if (grid.Piece == null || grid.Piece.state == GridBWState.Null)
             {
                 empty.Add(grid);
             }

@@ -221,10 +221,11 @@ public class Loop_Go_ModelManager : ModelManagerBase
         // The board moves opposite to dir, so the view appears to travel along dir.
         transform.position += new Vector3(-dir.x, 0, -dir.y) * Time.deltaTime * speed;
         float buff = 3.0f;
-        // Example: 3 parts, 19 points, scale 1 gives 1 * 19 + 3 = 22. A mini board gives 1 * 2.1 *
-        // 9 + 3 = 21.9.
-        float innerX = ((float)totalPartSize / 2.0f - 0.5f) * boardScale * baseSize.x + buff;
-        float innerY = ((float)totalPartSize / 2.0f - 0.5f) * boardScale * baseSize.y + buff;
+        // Half the span of the tiling, so a part that jumps lands inside the limits. Example: 3
+        // parts, 19 points, scale 1 gives 1.5 * 19 + 3 = 31.5. A mini board gives 1.5 * 2.1 * 9 +
+        // 3 = 31.35.
+        float innerX = (float)totalPartSize / 2.0f * boardScale * baseSize.x + buff;
+        float innerY = (float)totalPartSize / 2.0f * boardScale * baseSize.y + buff;
 
         foreach (var item in boardParts)
         {
