@@ -53,11 +53,12 @@ public static partial class Games
         MenuEntry(new RoomUnique { type = ChessGameType.Go_12, isMini = true }, "十二面围棋(迷你)", "Go on the solid (mini)");
     }
 
-    static void Go12(GameObject stone, GameObject label)
+    /// <summary>The Go games' UI: GameUIBase's panels, the rotate EventTriggers, pass, count, end, the counters and the score panel.</summary>
+    internal static T GoUI<T>(Vector3 cameraPosition, Vector3 cameraEuler, params string[] rotate) where T : Go_12_GameUI
     {
-        var ui = GameUI<Go_12_GameUI>(new Vector3(0, 0, -8), Vector3.zero);
+        var ui = GameUI<T>(cameraPosition, cameraEuler);
         var canvas = ui.transform;
-        ui.btn_rotate = new[] { "btn_down", "btn_left", "btn_up", "btn_right" }.Select(n => Add<EventTrigger>(n, canvas)).ToArray();
+        ui.btn_rotate = rotate.Select(n => Add<EventTrigger>(n, canvas)).ToArray();
         ui.btn_giveUp = Button(canvas, "btn_giveUp", "停一手", "Pass");
         ui.btn_calculate = Button(canvas, "btn_calculate", "数子", "Count");
         ui.btn_gameOver = Button(canvas, "btn_gameOver", "终局", "End game");
@@ -68,6 +69,12 @@ public static partial class Games
         ui.txt_blackScore = Label(ui.panel_score.transform, "txt_blackScore", "");
         ui.txt_whiteScore = Label(ui.panel_score.transform, "txt_whiteScore", "");
         ui.btn_closeScore = Button(ui.panel_score.transform, "btn_closeScore", "关闭", "Close");
+        return ui;
+    }
+
+    static void Go12(GameObject stone, GameObject label)
+    {
+        var ui = GoUI<Go_12_GameUI>(new Vector3(0, 0, -8), Vector3.zero, "btn_down", "btn_left", "btn_up", "btn_right");
 
         var manager = Add<GO_12_GameManager>("GameManager");
         manager.gameType = ChessGameType.Go_12;

@@ -56,7 +56,7 @@ public static partial class Games
 
     static void Board3D<T>() where T : GameManager3D
     {
-        var ui = GameUI<GameUI3D>(Board3DCamera * Vector3.back * 18, Board3DCamera.eulerAngles);
+        var ui = GoUI<GameUI3D>(Board3DCamera * Vector3.back * 18, Board3DCamera.eulerAngles);
         var orbit = Camera.main.gameObject.AddComponent<CamMovement>();
         orbit.pointerSensitivity = 1;
         orbit.wheelSensitivity = 10;
@@ -65,21 +65,11 @@ public static partial class Games
         ui.btn_up = Button(canvas, "btn_up", "上一层", "Layer up");
         ui.btn_switch = Button(canvas, "btn_switch", "旋转\n缩放", "Rotate\nZoom");
         ui.slider_alpha = Add<Slider>("slider_alpha", canvas);
-        ui.txt_blackCounter = Label(canvas, "txt_blackCounter", "");
-        ui.txt_whiteCounter = Label(canvas, "txt_whiteCounter", "");
         bool go = typeof(T) == typeof(GameManager3D_Go);
-        ui.btn_giveUp = Button(canvas, "btn_giveUp", "停一手", "Pass");
-        ui.btn_calculate = Button(canvas, "btn_calculate", "数子", "Count");
-        ui.btn_gameOver = Button(canvas, "btn_gameOver", "终局", "End game");
         foreach (var button in new[] { ui.btn_giveUp, ui.btn_calculate, ui.btn_gameOver })
         {
             button.gameObject.SetActive(go);
         }
-        ui.txt_panel_over_score = Label(ui.panel_over.transform, "txt_score", "");
-        ui.panel_score = Node("panel_score", canvas, false);
-        ui.txt_blackScore = Label(ui.panel_score.transform, "txt_blackScore", "");
-        ui.txt_whiteScore = Label(ui.panel_score.transform, "txt_whiteScore", "");
-        ui.btn_closeScore = Button(ui.panel_score.transform, "btn_closeScore", "关闭", "Close");
 
         var manager = Add<T>("GameManager");
         manager.gameType = go ? ChessGameType.Go_3D : ChessGameType.Wuziqi_3D;

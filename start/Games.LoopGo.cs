@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using static Ui;
 
 /// <summary>Loop_Go and Loop_Go_Hole: 3×3 copies of one looping board seen from above; the middle copy is centred on the origin.</summary>
@@ -79,19 +78,7 @@ public static partial class Games
     /// <summary>The game UI with its scroll buttons (ids 0-3: right, up, left, down) and the manager; returns the node for the model manager.</summary>
     static GameObject LoopGo(ChessGameType type)
     {
-        var ui = GameUI<Loop_Go_GameUI>(new Vector3(0, 16, 0), new Vector3(90, 0, 0));
-        var canvas = ui.transform;
-        ui.btn_rotate = new[] { "btn_right", "btn_up", "btn_left", "btn_down" }.Select(n => Add<EventTrigger>(n, canvas)).ToArray();
-        ui.btn_giveUp = Button(canvas, "btn_giveUp", "停一手", "Pass");
-        ui.btn_calculate = Button(canvas, "btn_calculate", "数子", "Count");
-        ui.btn_gameOver = Button(canvas, "btn_gameOver", "终局", "End game");
-        ui.txt_blackCounter = Label(canvas, "txt_blackCounter", "");
-        ui.txt_whiteCounter = Label(canvas, "txt_whiteCounter", "");
-        ui.txt_panel_over_score = Label(ui.panel_over.transform, "txt_score", "");
-        ui.panel_score = Node("panel_score", canvas, false);
-        ui.txt_blackScore = Label(ui.panel_score.transform, "txt_blackScore", "");
-        ui.txt_whiteScore = Label(ui.panel_score.transform, "txt_whiteScore", "");
-        ui.btn_closeScore = Button(ui.panel_score.transform, "btn_closeScore", "关闭", "Close");
+        var ui = GoUI<Loop_Go_GameUI>(new Vector3(0, 16, 0), new Vector3(90, 0, 0), "btn_right", "btn_up", "btn_left", "btn_down");
 
         var manager = Add<Loop_Go_GameManager>("GameManager");
         manager.gameType = type;
