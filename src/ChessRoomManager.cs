@@ -332,6 +332,7 @@ public partial class ChessRoomManager : NetworkBehaviour
             {
                 List<ulong> result = new List<ulong>(item.players);
                 result.Remove(sender);
+                result.RemoveAll(v => v == 0 || v == aiID);
                 return result;
             }
         }

@@ -127,6 +127,10 @@ public class DBManager : NetworkBehaviour
         if (!DBHasTable("User"))
         {
             _connection.CreateTable<User>();
+            foreach (var aiName in new[] { "AI_1", "AI_2", "AI_3" })
+            {
+                _connection.Insert(new User(aiName, Guid.NewGuid().ToString("N"), aiName) { AI = true });
+            }
         }
         var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
         foreach (var item in scoreTables)

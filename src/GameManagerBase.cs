@@ -240,7 +240,7 @@ public class GameManagerBase : MonoBehaviour
                     DBManager.Instance.ScoreChangeServerRpc(User.localUser.UserName, (int)this.gameType, 1, 1, 0, 0);
                     if (room.isAI)
                     {
-                        DBManager.Instance.ScoreChangeServerRpc(anotherName, (int)this.gameType, -1, 1, 0, 0);
+                        DBManager.Instance.ScoreChangeServerRpc(anotherName, (int)this.gameType, -1, 0, 1, 0);
                     }
                 }
             }

@@ -1,3 +1,4 @@
+using HarmonyLib;
 using UnityEngine;
 using Xunit;
 
@@ -116,6 +117,32 @@ public class LoopChineseChessTests
         Tap(4, 10);
         Tap(3, 10);
         Assert.Equal("您失败了", Engine.TextAt("Canvas/panel_over/txt_result"));
+    }
+
+    static readonly List<object[]> scoreChanges = new();
+
+    static void RecordScoreChange(object[] __args) => scoreChanges.Add(__args);
+
+    [Fact]
+    public void AWinOverTheAICountsALossForTheAIAccount()
+    {
+        Load();
+        ChessRoomManager.Instance.myRoom = new RoomInfo(new RoomUnique { type = ChessGameType.Loop_ChineseChess }, 2, 0, ai: true);
+        User.localUser = new User { UserName = "score125" };
+        Setup((4, 5, "黑方", ChinesePieceType.将), (4, 7, "黑方", ChinesePieceType.卒), (3, 14, "红方", ChinesePieceType.将), (3, 13, "黑方", ChinesePieceType.车));
+        var harmony = new Harmony(nameof(AWinOverTheAICountsALossForTheAIAccount));
+        harmony.Patch(AccessTools.Method(typeof(DBManager), nameof(DBManager.ScoreChangeServerRpc)), new HarmonyMethod(typeof(LoopChineseChessTests), nameof(RecordScoreChange)) { priority = Priority.First });
+        try
+        {
+            Tap(3, 13);
+            Tap(3, 14);
+        }
+        finally
+        {
+            harmony.UnpatchAll(harmony.Id);
+        }
+        Assert.Equal(new object[] { "score125", (int)ChessGameType.Loop_ChineseChess, 1, 1, 0, 0 }, scoreChanges[0]);
+        Assert.Equal(new object[] { "", (int)ChessGameType.Loop_ChineseChess, -1, 0, 1, 0 }, scoreChanges[1]);
     }
 
     [Fact]

@@ -70,12 +70,28 @@ public class NetworkTests : IClassFixture<ServerFixture>
         client.WaitFor(Timer, "0");
         var screen = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20);
         string me = screen["Canvas/txt_myChess"];
+        client.WaitFor(Current, me, 20);
         if (me == "黑方")
         {
             client.Move(4, 8, 4, 9);
-            client.WaitFor(Current, "红方");
         }
+        else
+        {
+            client.Move(4, 11, 4, 10);
+        }
+        string ai = client.WaitFor(Current, t => t != me, "the AI's turn")["Canvas/txt_name"];
+        using (var db = new SQLite.SQLiteConnection(fixture.Db, SQLite.SQLiteOpenFlags.ReadOnly))
+        {
+            Assert.True(db.ExecuteScalar<bool>("SELECT AI FROM User WHERE UserName = ?", ai));
+        }
+        int aiScore = fixture.Score(ai, "Score"), aiWins = fixture.Score(ai, "Win"), myScore = fixture.Score("score475", "Score");
         client.WaitFor(Current, me, 20);
+
+        client.Send("click Canvas/btn_lose");
+        client.WaitFor(Result, "您失败了");
+        WaitUntil(() => fixture.Score("score475", "Score") == myScore - 2, "the player's two points");
+        Assert.Equal(aiScore + 2, fixture.Score(ai, "Score"));
+        Assert.Equal(aiWins + 1, fixture.Score(ai, "Win"));
     }
 
     [Fact]
