@@ -11,6 +11,9 @@ public sealed class Proc : IDisposable
     readonly ConcurrentQueue<string> log = new();
     public readonly string DataDir;
 
+    /// <summary>A loopback port where nothing listens: a notice request through it fails at once, on this machine.</summary>
+    const string NoListenerProxy = "http://127.0.0.1:9";
+
     Proc(string args, string dataDir, string lang, string proxy = null)
     {
         DataDir = dataDir;
@@ -23,7 +26,9 @@ public sealed class Proc : IDisposable
             UseShellExecute = false,
         };
         info.Environment["LANG"] = lang;
-        info.Environment["HTTP_PROXY"] = proxy ?? "";
+        info.Environment["HTTP_PROXY"] = info.Environment["http_proxy"] = proxy ?? NoListenerProxy;
+        info.Environment.Remove("NO_PROXY");
+        info.Environment.Remove("no_proxy");
         process = Process.Start(info)!;
         process.OutputDataReceived += (_, e) => { if (e.Data != null) lines.Add(e.Data); };
         process.ErrorDataReceived += (_, e) => { if (e.Data != null) log.Enqueue(e.Data); };

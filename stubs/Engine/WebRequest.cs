@@ -111,7 +111,7 @@ namespace UnityEngine.Networking
             catch (Exception ex)
             {
                 outcome = Result.ConnectionError;
-                message = ex.InnerException?.Message ?? ex.Message;
+                message = ex.Message;
             }
             finished.Enqueue(() =>
             {
