@@ -120,7 +120,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T[] GetComponents<T>() => transform.GetComponents<T>();
     }
 
     public class Component : Object
@@ -137,7 +136,6 @@ namespace UnityEngine
                 if (c is T t && !c.destroyed) return t;
             return default;
         }
-        public T[] GetComponents<T>() => gameObject.components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
@@ -173,7 +171,6 @@ namespace UnityEngine
                 PlayerLoop.EnabledChanged(this);
             }
         }
-        public bool isActiveAndEnabled => _enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -181,7 +178,6 @@ namespace UnityEngine
         internal bool awoken, started, onEnableCalled;
 
         public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutine(routine);
         public void StopAllCoroutines() => PlayerLoop.StopAllCoroutines(this);
     }
 

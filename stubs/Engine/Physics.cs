@@ -185,7 +185,6 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public bool useWorldSpace { get; set; } = true;
-        public int positionCount { get; set; } = 2;
         public void SetPosition(int index, Vector3 position) => points[index] = position;
     }
 

@@ -21,17 +21,14 @@ namespace UnityEngine
     {
         internal sealed class SceneData
         {
-            public string name;
             public readonly List<GameObject> roots = new List<GameObject>();
         }
 
         static readonly Dictionary<int, (string name, Action build)> registered = new Dictionary<int, (string, Action)>();
-        static readonly SceneData dontDestroy = new SceneData { name = "DontDestroyOnLoad" };
-        static SceneData active = new SceneData { name = "" };
+        static readonly SceneData dontDestroy = new SceneData();
+        static SceneData active = new SceneData();
         static (int index, string name)? pending;
         static List<GameObject> built;
-
-        public static string ActiveSceneName => active.name;
 
         public static void Register(int index, string name, Action build) => registered[index] = (name, build);
 
@@ -42,7 +39,7 @@ namespace UnityEngine
         {
             var entry = name == null ? registered[index] : registered.Values.First(v => v.name == name);
             foreach (var root in active.roots.ToList()) PlayerLoop.DestroyNow(root);
-            active = new SceneData { name = entry.name };
+            active = new SceneData();
             built = new List<GameObject>();
             PlayerLoop.deferMessages = true;
             try { entry.build(); }

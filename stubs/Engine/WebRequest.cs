@@ -13,9 +13,6 @@ namespace UnityEngine.Networking
 
         /// <summary>The bytes received; null until the request has finished.</summary>
         public byte[] data { get; internal set; }
-
-        /// <summary>The received bytes as UTF-8 text.</summary>
-        public string text => data == null ? null : System.Text.Encoding.UTF8.GetString(data);
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -30,8 +27,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         /// <summary>One client for all requests. Its default handler uses the proxy from HTTP_PROXY and the like.</summary>
@@ -66,7 +62,7 @@ namespace UnityEngine.Networking
         /// <summary>Null unless the request failed.</summary>
         public string error { get; private set; }
 
-        public DownloadHandler downloadHandler { get; set; }
+        public DownloadHandler downloadHandler { get; }
 
         /// <summary>Starts the GET. The returned operation is done (on the main thread, at the start of a frame) when it ends.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -85,7 +81,7 @@ namespace UnityEngine.Networking
             byte[] body = null;
             try
             {
-                if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) throw new HttpRequestException("Cannot resolve destination host");
+                if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) throw new HttpRequestException($"{url} is not an absolute URL");
                 using var response = await client.GetAsync(uri, HttpCompletionOption.ResponseContentRead, cancel.Token).ConfigureAwait(false);
                 body = await response.Content.ReadAsByteArrayAsync(cancel.Token).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
@@ -101,12 +97,12 @@ namespace UnityEngine.Networking
             catch (OperationCanceledException) when (cancel.IsCancellationRequested)
             {
                 outcome = Result.ConnectionError;
-                message = "Request aborted";
+                message = "the request was disposed before it finished";
             }
             catch (OperationCanceledException)
             {
                 outcome = Result.ConnectionError;
-                message = "Request timeout";
+                message = "no answer before HttpClient's timeout";
             }
             catch (Exception ex)
             {
@@ -115,7 +111,7 @@ namespace UnityEngine.Networking
             }
             finished.Enqueue(() =>
             {
-                if (downloadHandler != null) downloadHandler.data = body;
+                downloadHandler.data = body;
                 error = message;
                 result = outcome;
                 operation.isDone = true;
