@@ -15,18 +15,6 @@ namespace UnityEngine.UI
             set => m_NormalizedPosition = new Vector2(Clamp01(value.x), Clamp01(value.y));
         }
 
-        public float horizontalNormalizedPosition
-        {
-            get => m_NormalizedPosition.x;
-            set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y);
-        }
-
-        public float verticalNormalizedPosition
-        {
-            get => m_NormalizedPosition.y;
-            set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value);
-        }
-
         static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
     }
 

@@ -55,16 +55,12 @@ namespace UnityEngine.UI
         public bool isOn
         {
             get => m_IsOn;
-            set => Set(value, true);
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        void Set(bool value, bool sendCallback)
-        {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            if (sendCallback) onValueChanged.Invoke(m_IsOn);
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
         }
     }
 
@@ -73,58 +69,28 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] float m_MinValue;
-        [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
-        [SerializeField] float m_Value;
-        [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] float current;
+        [SerializeField] SliderEvent changed = new SliderEvent();
 
         public SliderEvent onValueChanged
         {
-            get => m_OnValueChanged ??= new SliderEvent();
-            set => m_OnValueChanged = value;
+            get => changed ??= new SliderEvent();
+            set => changed = value;
         }
 
-        public float minValue
-        {
-            get => m_MinValue;
-            set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value, true); } }
-        }
-
-        public float maxValue
-        {
-            get => m_MaxValue;
-            set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value, true); } }
-        }
-
-        public bool wholeNumbers
-        {
-            get => m_WholeNumbers;
-            set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value, true); } }
-        }
-
-        /// <summary>Clamped to [minValue, maxValue] (rounded when wholeNumbers); a change raises onValueChanged.</summary>
+        /// <summary>Kept in [0, 1], the range every slider in the game has; a change raises onValueChanged.</summary>
         public virtual float value
         {
-            get => m_WholeNumbers ? MathF.Round(m_Value) : m_Value;
-            set => Set(value, true);
+            get => current;
+            set
+            {
+                float before = current;
+                SetValueWithoutNotify(value);
+                if (current != before) onValueChanged.Invoke(current);
+            }
         }
 
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        float ClampValue(float input)
-        {
-            float v = input < m_MinValue ? m_MinValue : input > m_MaxValue ? m_MaxValue : input;
-            return m_WholeNumbers ? MathF.Round(v) : v;
-        }
-
-        void Set(float input, bool sendCallback)
-        {
-            float newValue = ClampValue(input);
-            if (m_Value == newValue) return;
-            m_Value = newValue;
-            if (sendCallback) onValueChanged.Invoke(newValue);
-        }
+        public virtual void SetValueWithoutNotify(float input) => current = Mathf.Clamp01(input);
     }
 
     public class InputField : Selectable
