@@ -1,26 +1,10 @@
-// Stand-in for Unity.Collections: FixedString128Bytes and the few interfaces the Netcode stand-in needs.
+// Stand-in for Unity.Collections: FixedString128Bytes, and AllocatorManager, which the game only imports.
 using System;
-using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace Unity.Collections
 {
-    /// <summary>A list of unmanaged values with a length and a capacity (the part the stand-in needs).</summary>
-    public interface INativeList<T> where T : unmanaged
-    {
-        int Length { get; set; }
-        int Capacity { get; }
-        bool IsEmpty { get; }
-        T this[int index] { get; set; }
-        void Clear();
-    }
-
-    /// <summary>Marks a fixed-size buffer holding UTF-8 text.</summary>
-    public interface IUTF8Bytes
-    {
-    }
-
     /// <summary>Unity's allocator API; the game only imports it with `using static`.</summary>
     public static class AllocatorManager
     {
@@ -33,12 +17,12 @@ namespace Unity.Collections
     }
 
     /// <summary>
-    /// A string of at most 128 UTF-8 bytes, stored inline (the struct is unmanaged). Longer input is cut
-    /// at the last whole character that fits.
+    /// A string of at most 128 UTF-8 bytes, stored inline. Longer input is cut at the last whole
+    /// character that fits.
     /// </summary>
-    public struct FixedString128Bytes : INativeList<byte>, IUTF8Bytes, IEquatable<FixedString128Bytes>
+    public struct FixedString128Bytes
     {
-        public const int UTF8MaxLengthInBytes = 128;
+        internal const int UTF8MaxLengthInBytes = 128;
 
         private int utf8LengthInBytes;
         private FixedBytes128 bytes;
@@ -62,61 +46,10 @@ namespace Unity.Collections
 
         public static implicit operator FixedString128Bytes(string s) => new FixedString128Bytes(s);
 
-        /// <summary>Length in UTF-8 bytes.</summary>
-        public int Length
-        {
-            readonly get => utf8LengthInBytes;
-            set
-            {
-                if (value < 0 || value > UTF8MaxLengthInBytes)
-                    throw new ArgumentOutOfRangeException(nameof(value), $"Length {value} is outside 0..{UTF8MaxLengthInBytes}");
-                Span<byte> span = bytes;
-                if (value > utf8LengthInBytes) span.Slice(utf8LengthInBytes, value - utf8LengthInBytes).Clear();
-                utf8LengthInBytes = value;
-            }
-        }
-
-        public readonly int Capacity => UTF8MaxLengthInBytes;
-        public readonly bool IsEmpty => utf8LengthInBytes == 0;
-
-        public byte this[int index]
-        {
-            readonly get
-            {
-                if ((uint)index >= (uint)utf8LengthInBytes) throw new IndexOutOfRangeException();
-                ReadOnlySpan<byte> span = bytes;
-                return span[index];
-            }
-            set
-            {
-                if ((uint)index >= (uint)utf8LengthInBytes) throw new IndexOutOfRangeException();
-                Span<byte> span = bytes;
-                span[index] = value;
-            }
-        }
-
-        public void Clear() => Length = 0;
-
-        [UnscopedRef]
-        private readonly ReadOnlySpan<byte> Used()
+        public readonly override string ToString()
         {
             ReadOnlySpan<byte> span = bytes;
-            return span.Slice(0, utf8LengthInBytes);
+            return Encoding.UTF8.GetString(span.Slice(0, utf8LengthInBytes));
         }
-
-        public readonly override string ToString() => Encoding.UTF8.GetString(Used());
-        public readonly string ConvertToString() => ToString();
-
-        public readonly bool Equals(FixedString128Bytes other) => Used().SequenceEqual(other.Used());
-        public readonly override bool Equals(object obj) => obj is FixedString128Bytes f && Equals(f);
-        public readonly override int GetHashCode()
-        {
-            var h = new HashCode();
-            h.AddBytes(Used());
-            return h.ToHashCode();
-        }
-
-        public static bool operator ==(FixedString128Bytes a, FixedString128Bytes b) => a.Equals(b);
-        public static bool operator !=(FixedString128Bytes a, FixedString128Bytes b) => !a.Equals(b);
     }
 }

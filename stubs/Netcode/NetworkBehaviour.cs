@@ -22,8 +22,6 @@ namespace Unity.Netcode
 
         public bool IsServer => NetworkManager?.IsServer ?? false;
         public bool IsClient => NetworkManager?.IsClient ?? false;
-        public bool IsHost => false;
-        public bool IsSpawned => networkSpawned;
 
         /// <summary>Builds RPC targets: RpcTarget.Single(id, RpcTargetUse.Temp).</summary>
         public RpcTarget RpcTarget => RpcTarget.Shared;

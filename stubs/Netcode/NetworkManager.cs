@@ -50,9 +50,7 @@ namespace Unity.Netcode
 
         public bool IsServer { get; private set; }
         public bool IsClient { get; private set; }
-        public bool IsHost => false;
         public bool IsListening => IsServer || IsClient;
-        public bool IsConnectedClient => IsClient;
         public ulong LocalClientId { get; private set; }
 
         /// <summary>On the server, the connected clients (not the server itself); on a client, its own id.</summary>
@@ -60,10 +58,7 @@ namespace Unity.Netcode
         /// <summary>On the server, the connected clients by id; on a client, itself.</summary>
         public IReadOnlyDictionary<ulong, NetworkClient> ConnectedClients => connectedClients;
 
-        public RpcTarget RpcTarget => RpcTarget.Shared;
-
         public event Action OnServerStarted;
-        public event Action<bool> OnServerStopped;
         public event Action OnClientStarted;
         public event Action<bool> OnClientStopped;
         public event Action<NetworkManager, ConnectionEventData> OnConnectionEvent;
@@ -197,13 +192,12 @@ namespace Unity.Netcode
             return true;
         }
 
-        /// <summary>Closes every connection and the listener. Raises OnClientStopped / OnServerStopped.</summary>
+        /// <summary>Closes every connection and the listener. Raises OnClientStopped on a client.</summary>
         public void Shutdown(bool discardMessageQueue = false)
         {
-            bool wasServer = IsServer, wasClient = IsClient;
+            bool wasClient = IsClient;
             CloseAll();
             if (wasClient) Raise(() => OnClientStopped?.Invoke(false), nameof(OnClientStopped));
-            if (wasServer) Raise(() => OnServerStopped?.Invoke(false), nameof(OnServerStopped));
         }
 
         private void CloseAll()

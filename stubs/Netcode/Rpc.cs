@@ -4,19 +4,11 @@ using System.Collections.Generic;
 
 namespace Unity.Netcode
 {
-    /// <summary>Where an [Rpc] method's call goes. Only the server-authoritative cases are supported.</summary>
+    /// <summary>Where an [Rpc] method's call goes: the two targets the game uses.</summary>
     public enum SendTo
     {
         /// <summary>Runs on the server: at once when called there, sent to it when called on a client.</summary>
         Server,
-        /// <summary>Called on the server: sent to every connected client.</summary>
-        NotServer,
-        /// <summary>As NotServer (the stand-in has no host).</summary>
-        ClientsAndHost,
-        /// <summary>Called on the server: runs there and is sent to every connected client.</summary>
-        Everyone,
-        /// <summary>Runs where it is called.</summary>
-        Me,
         /// <summary>Called on the server: sent to the clients named by the RpcParams argument.</summary>
         SpecifiedInParams,
     }
@@ -24,14 +16,12 @@ namespace Unity.Netcode
     public enum RpcTargetUse
     {
         Temp,
-        Persistent,
     }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class RpcAttribute : Attribute
     {
         public readonly SendTo Target;
-        public bool RequireOwnership { get; set; }
 
         public RpcAttribute(SendTo target)
         {
@@ -65,15 +55,12 @@ namespace Unity.Netcode
         internal override IReadOnlyList<ulong> ClientIds => ids;
     }
 
-    /// <summary>Builds targets. Reached through NetworkBehaviour.RpcTarget or NetworkManager.RpcTarget.</summary>
+    /// <summary>Builds targets. Reached through NetworkBehaviour.RpcTarget.</summary>
     public class RpcTarget
     {
         internal static readonly RpcTarget Shared = new RpcTarget();
 
         public BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new ListRpcTarget(new[] { clientId });
-
-        public BaseRpcTarget Group(IEnumerable<ulong> clientIds, RpcTargetUse use)
-            => new ListRpcTarget(clientIds == null ? Array.Empty<ulong>() : new List<ulong>(clientIds).ToArray());
     }
 
     /// <summary>

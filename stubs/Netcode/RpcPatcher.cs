@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using HarmonyLib;
-using Unity.Collections;
 using UnityEngine;
 
 namespace Unity.Netcode
@@ -21,9 +20,7 @@ namespace Unity.Netcode
         {
             Server,        // SendTo.Server, [ServerRpc]
             Targets,       // SendTo.SpecifiedInParams
-            AllClients,    // [ClientRpc], SendTo.NotServer, SendTo.ClientsAndHost
-            Everyone,      // SendTo.Everyone: all clients and the server itself
-            Local,         // SendTo.Me
+            AllClients,    // [ClientRpc]
         }
 
         private sealed class RpcMethod
@@ -68,18 +65,11 @@ namespace Unity.Netcode
                     {
                         Route? route = RouteOf(m);
                         if (route == null) continue;
-                        string name = $"{type.Name}.{m.Name}";
-                        string problem = Check(type, m);
-                        if (problem != null)
-                        {
-                            Debug.LogError($"RpcPatcher: {name} is not patched: {problem}");
-                            continue;
-                        }
                         var rpc = new RpcMethod
                         {
                             Method = m,
                             Key = KeyOf(m),
-                            Name = name,
+                            Name = $"{type.Name}.{m.Name}",
                             ParameterTypes = m.GetParameters().Select(p => p.ParameterType).ToArray(),
                             Route = route.Value,
                         };
@@ -94,37 +84,9 @@ namespace Unity.Netcode
         private static Route? RouteOf(MethodInfo m)
         {
             var rpc = m.GetCustomAttribute<RpcAttribute>(false);
-            if (rpc != null)
-            {
-                switch (rpc.Target)
-                {
-                    case SendTo.Server: return Route.Server;
-                    case SendTo.SpecifiedInParams: return Route.Targets;
-                    case SendTo.NotServer:
-                    case SendTo.ClientsAndHost: return Route.AllClients;
-                    case SendTo.Everyone: return Route.Everyone;
-                    case SendTo.Me: return Route.Local;
-                }
-                return null;
-            }
+            if (rpc != null) return rpc.Target == SendTo.Server ? Route.Server : Route.Targets;
             if (m.GetCustomAttribute<ServerRpcAttribute>(false) != null) return Route.Server;
             if (m.GetCustomAttribute<ClientRpcAttribute>(false) != null) return Route.AllClients;
-            return null;
-        }
-
-        private static string Check(Type type, MethodInfo m)
-        {
-            if (type.ContainsGenericParameters) return "its class is generic";
-            if (m.IsStatic) return "it is static";
-            if (m.IsAbstract) return "it is abstract";
-            if (m.IsGenericMethodDefinition) return "it is generic";
-            if (m.ReturnType != typeof(void)) return "it does not return void";
-            foreach (var p in m.GetParameters())
-            {
-                if (p.ParameterType.IsByRef) return $"parameter {p.Name} is ref/out";
-                if (p.ParameterType == typeof(RpcParams)) continue;
-                if (!RpcArgs.IsSupported(p.ParameterType)) return $"parameter {p.Name} has type {p.ParameterType} that cannot be sent";
-            }
             return null;
         }
 
@@ -143,7 +105,6 @@ namespace Unity.Netcode
                 if (mine) return true;
             }
             if (!byHandle.TryGetValue(__originalMethod.MethodHandle, out var rpc)) return true;
-            if (rpc.Route == Route.Local) return true;
 
             var nm = NetworkManager.Singleton;
             if (nm == null || !nm.IsListening)
@@ -179,7 +140,6 @@ namespace Unity.Netcode
                     return false;
 
                 case Route.AllClients:
-                case Route.Everyone:
                     if (!nm.IsServer)
                     {
                         Debug.LogError($"RPC {rpc.Name} (to clients) can only be called on the server; ignored");
@@ -194,7 +154,7 @@ namespace Unity.Netcode
                                 foreach (var id in ids) nm.SendToClient(id, payload);
                         }
                     }
-                    return rpc.Route == Route.Everyone;
+                    return false;
             }
             return true;
         }
@@ -311,45 +271,19 @@ namespace Unity.Netcode
         }
     }
 
-    /// <summary>Writes and reads RPC arguments by their declared parameter type.</summary>
+    /// <summary>
+    /// Writes and reads RPC arguments by their declared parameter type: the game's RPCs take strings, bools,
+    /// ints, ulongs, enums (int-based) and INetworkSerializable values.
+    /// </summary>
     internal static class RpcArgs
     {
-        public static bool IsSupported(Type t)
-        {
-            if (t == typeof(string) || t == typeof(FixedString128Bytes) || t == typeof(decimal)) return true;
-            if (t.IsEnum || t.IsPrimitive) return t != typeof(IntPtr) && t != typeof(UIntPtr);
-            if (t.IsArray) return t.GetArrayRank() == 1 && IsSupported(t.GetElementType());
-            if (typeof(INetworkSerializable).IsAssignableFrom(t))
-                return !t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters
-                    && (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
-            return false;
-        }
-
         public static void Write(FastBufferWriter w, Type t, object v)
         {
-            if (t == typeof(string)) { w.WriteString((string)v); return; }
-            if (t.IsEnum)
-            {
-                WritePrimitive(w, Enum.GetUnderlyingType(t), Convert.ChangeType(v, Enum.GetUnderlyingType(t)));
-                return;
-            }
-            if (t.IsPrimitive || t == typeof(decimal)) { WritePrimitive(w, t, v); return; }
-            if (t == typeof(FixedString128Bytes))
-            {
-                var fs = (FixedString128Bytes)v;
-                new BufferSerializer<BufferSerializerWriter>(new BufferSerializerWriter(w)).SerializeValue(ref fs);
-                return;
-            }
-            if (t.IsArray)
-            {
-                var a = (Array)v;
-                w.WriteUnmanaged(a == null ? -1 : a.Length);
-                if (a == null) return;
-                var e = t.GetElementType();
-                for (int i = 0; i < a.Length; i++) Write(w, e, a.GetValue(i));
-                return;
-            }
-            if (typeof(INetworkSerializable).IsAssignableFrom(t))
+            if (t == typeof(string)) w.WriteString((string)v);
+            else if (t == typeof(bool)) w.WriteUnmanaged((bool)v);
+            else if (t == typeof(int) || t.IsEnum) w.WriteUnmanaged(Convert.ToInt32(v));
+            else if (t == typeof(ulong)) w.WriteUnmanaged((ulong)v);
+            else if (typeof(INetworkSerializable).IsAssignableFrom(t))
             {
                 if (!t.IsValueType)
                 {
@@ -357,31 +291,17 @@ namespace Unity.Netcode
                     if (v == null) return;
                 }
                 ((INetworkSerializable)v).NetworkSerialize(new BufferSerializer<BufferSerializerWriter>(new BufferSerializerWriter(w)));
-                return;
             }
-            throw new NotSupportedException($"Cannot send a {t}");
+            else throw new NotSupportedException($"Cannot send a {t}");
         }
 
         public static object Read(FastBufferReader r, Type t)
         {
             if (t == typeof(string)) return r.ReadString();
-            if (t.IsEnum) return Enum.ToObject(t, ReadPrimitive(r, Enum.GetUnderlyingType(t)));
-            if (t.IsPrimitive || t == typeof(decimal)) return ReadPrimitive(r, t);
-            if (t == typeof(FixedString128Bytes))
-            {
-                var fs = default(FixedString128Bytes);
-                new BufferSerializer<BufferSerializerReader>(new BufferSerializerReader(r)).SerializeValue(ref fs);
-                return fs;
-            }
-            if (t.IsArray)
-            {
-                int len = r.ReadLength();
-                if (len < 0) return null;
-                var e = t.GetElementType();
-                var a = Array.CreateInstance(e, len);
-                for (int i = 0; i < len; i++) a.SetValue(Read(r, e), i);
-                return a;
-            }
+            if (t == typeof(bool)) return r.ReadUnmanaged<bool>();
+            if (t == typeof(int)) return r.ReadUnmanaged<int>();
+            if (t.IsEnum) return Enum.ToObject(t, r.ReadUnmanaged<int>());
+            if (t == typeof(ulong)) return r.ReadUnmanaged<ulong>();
             if (typeof(INetworkSerializable).IsAssignableFrom(t))
             {
                 if (!t.IsValueType && r.ReadByte() == 0) return null;
@@ -390,48 +310,6 @@ namespace Unity.Netcode
                 return o;
             }
             throw new NotSupportedException($"Cannot receive a {t}");
-        }
-
-        private static void WritePrimitive(FastBufferWriter w, Type t, object v)
-        {
-            switch (Type.GetTypeCode(t))
-            {
-                case TypeCode.Boolean: w.WriteUnmanaged((bool)v); break;
-                case TypeCode.Char: w.WriteUnmanaged((char)v); break;
-                case TypeCode.SByte: w.WriteUnmanaged((sbyte)v); break;
-                case TypeCode.Byte: w.WriteUnmanaged((byte)v); break;
-                case TypeCode.Int16: w.WriteUnmanaged((short)v); break;
-                case TypeCode.UInt16: w.WriteUnmanaged((ushort)v); break;
-                case TypeCode.Int32: w.WriteUnmanaged((int)v); break;
-                case TypeCode.UInt32: w.WriteUnmanaged((uint)v); break;
-                case TypeCode.Int64: w.WriteUnmanaged((long)v); break;
-                case TypeCode.UInt64: w.WriteUnmanaged((ulong)v); break;
-                case TypeCode.Single: w.WriteUnmanaged((float)v); break;
-                case TypeCode.Double: w.WriteUnmanaged((double)v); break;
-                case TypeCode.Decimal: w.WriteUnmanaged((decimal)v); break;
-                default: throw new NotSupportedException($"Cannot send a {t}");
-            }
-        }
-
-        private static object ReadPrimitive(FastBufferReader r, Type t)
-        {
-            switch (Type.GetTypeCode(t))
-            {
-                case TypeCode.Boolean: return r.ReadUnmanaged<bool>();
-                case TypeCode.Char: return r.ReadUnmanaged<char>();
-                case TypeCode.SByte: return r.ReadUnmanaged<sbyte>();
-                case TypeCode.Byte: return r.ReadUnmanaged<byte>();
-                case TypeCode.Int16: return r.ReadUnmanaged<short>();
-                case TypeCode.UInt16: return r.ReadUnmanaged<ushort>();
-                case TypeCode.Int32: return r.ReadUnmanaged<int>();
-                case TypeCode.UInt32: return r.ReadUnmanaged<uint>();
-                case TypeCode.Int64: return r.ReadUnmanaged<long>();
-                case TypeCode.UInt64: return r.ReadUnmanaged<ulong>();
-                case TypeCode.Single: return r.ReadUnmanaged<float>();
-                case TypeCode.Double: return r.ReadUnmanaged<double>();
-                case TypeCode.Decimal: return r.ReadUnmanaged<decimal>();
-                default: throw new NotSupportedException($"Cannot receive a {t}");
-            }
         }
     }
 }

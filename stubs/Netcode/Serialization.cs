@@ -30,11 +30,9 @@ namespace Unity.Netcode
         public struct ForPrimitives { }
         public struct ForEnums { }
         public struct ForNetworkSerializable { }
-        public struct ForFixedStrings { }
 
         private readonly MemoryStream stream = new MemoryStream();
 
-        public int Length => (int)stream.Length;
         public byte[] ToArray() => stream.ToArray();
 
         internal void WriteBytes(ReadOnlySpan<byte> data) => stream.Write(data);
@@ -67,9 +65,6 @@ namespace Unity.Netcode
             position = offset;
         }
 
-        public int Length => data.Length;
-        public int Position => position;
-
         internal ReadOnlySpan<byte> ReadBytes(int count)
         {
             if (count < 0 || count > data.Length - position)
@@ -88,14 +83,6 @@ namespace Unity.Netcode
             int len = ReadUnmanaged<int>();
             if (len < 0) return null;
             return Encoding.UTF8.GetString(ReadBytes(len));
-        }
-
-        internal int ReadLength()
-        {
-            int len = ReadUnmanaged<int>();
-            if (len > 100_000_000)
-                throw new EndOfStreamException($"Implausible length {len} in message");
-            return len;
         }
     }
 
@@ -131,12 +118,7 @@ namespace Unity.Netcode
 
         public BufferSerializer(TReaderWriter implementation) { impl = implementation; }
 
-        public bool IsReader => impl.IsReader;
-        public bool IsWriter => impl.IsWriter;
-        public FastBufferReader GetFastBufferReader() => impl.GetFastBufferReader();
-        public FastBufferWriter GetFastBufferWriter() => impl.GetFastBufferWriter();
-
-        public void SerializeValue(ref string s, bool oneByteChars = false)
+        public void SerializeValue(ref string s)
         {
             if (impl.IsReader) s = impl.GetFastBufferReader().ReadString();
             else impl.GetFastBufferWriter().WriteString(s);
@@ -158,29 +140,14 @@ namespace Unity.Netcode
             where T : INetworkSerializable, new()
         {
             if (impl.IsReader) value = new T();
-            else if (value == null) throw new ArgumentNullException(nameof(value), $"Cannot serialize a null {typeof(T).Name}");
             value.NetworkSerialize(this);
         }
 
-        public void SerializeValue<T>(ref T value, FastBufferWriter.ForFixedStrings unused = default)
-            where T : unmanaged, INativeList<byte>, IUTF8Bytes
+        /// <summary>As a string: its UTF-8 length, then the bytes.</summary>
+        public void SerializeValue(ref FixedString128Bytes value)
         {
-            if (impl.IsReader)
-            {
-                var r = impl.GetFastBufferReader();
-                int len = r.ReadUnmanaged<int>();
-                if (len < 0 || len > value.Capacity) throw new InvalidDataException($"Fixed string of {len} bytes does not fit {typeof(T).Name}");
-                ReadOnlySpan<byte> b = r.ReadBytes(len);
-                value.Length = len;
-                for (int i = 0; i < len; i++) value[i] = b[i];
-            }
-            else
-            {
-                var w = impl.GetFastBufferWriter();
-                int len = value.Length;
-                w.WriteUnmanaged(len);
-                for (int i = 0; i < len; i++) w.WriteByte(value[i]);
-            }
+            if (impl.IsReader) value = impl.GetFastBufferReader().ReadString();
+            else impl.GetFastBufferWriter().WriteString(value.ToString());
         }
 
         private void SerializeUnmanaged<T>(ref T value) where T : unmanaged
@@ -194,7 +161,7 @@ namespace Unity.Netcode
             if (impl.IsReader)
             {
                 var r = impl.GetFastBufferReader();
-                int len = r.ReadLength();
+                int len = r.ReadUnmanaged<int>();
                 if (len < 0) { value = null; return; }
                 value = MemoryMarshal.Cast<byte, T>(r.ReadBytes(checked(len * Unsafe.SizeOf<T>()))).ToArray();
             }
