@@ -5,7 +5,6 @@ global using SQLiteOpenFlags = SQLite.SQLiteOpenFlags;
 global using TableMapping = SQLite.TableMapping;
 global using PrimaryKeyAttribute = SQLite.PrimaryKeyAttribute;
 global using IndexedAttribute = SQLite.IndexedAttribute;
-global using CreateFlags = SQLite.CreateFlags;
 
 namespace SQLite4Unity3d { }
 namespace Unity.VisualScripting.FullSerializer { }
