@@ -49,7 +49,6 @@ public static partial class Games
     {
         Scene(ChessGameType.Vertical_4P_ChineseChess, Vertical4PChineseChess);
         MenuEntry(new RoomUnique { type = ChessGameType.Vertical_4P_ChineseChess }, "四人立体象棋", "Four-seat Chinese chess");
-        Language.Add("蓝方", "Blue");
         Language.Add("绿方", "Green");
         KillEffectPrefab();
         var components = new[] { typeof(V4P_ChinesePiece_Che), typeof(V4P_ChinesePiece_Ma), typeof(V4P_ChinesePiece_Xiang), typeof(V4P_ChinesePiece_Shi),

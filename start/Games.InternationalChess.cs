@@ -24,20 +24,11 @@ public static partial class Games
 
     static partial void AddVertical4PInternationalChess()
     {
-        Language.Add("蓝方", "Blue");
         Scene(ChessGameType.Vertical_4P_InternationalChess, Vertical4PInternationalChess);
         MenuEntry(new RoomUnique { type = ChessGameType.Vertical_4P_InternationalChess }, "立体四人国际象棋", "Vertical 4-player chess");
         InternationalPieces("Vertical_4P_InternationalPiece", typeof(V4P_InternationalChessPiece_Bing), typeof(V4P_InternationalChessPiece_Che),
             typeof(V4P_InternationalChessPiece_Hou), typeof(V4P_InternationalChessPiece_Ma), typeof(V4P_InternationalChessPiece_Wang), typeof(V4P_InternationalChessPiece_Xiang));
-        if (Resources.Load<GameObject>("KillEffect") == null)
-        {
-            Resources.Register("KillEffect", () =>
-            {
-                var go = new GameObject();
-                go.AddComponent<DestroySelf>();
-                return go;
-            });
-        }
+        KillEffectPrefab();
     }
 
     /// <summary>One prefab per type (in the order of the enum); the owner's colour goes on the SpriteRenderer at child 0.</summary>

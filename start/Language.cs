@@ -24,6 +24,7 @@ public static class Language
         P("落子\n模式", "Place\nmode"),
         P("黑方", "Black"),
         P("红方", "Red"),
+        P("蓝方", "Blue"),
         P("黑子", "Black"),
         P("白子", "White"),
     };
