@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
@@ -117,8 +116,6 @@ public abstract class LoopChineseChessAIBase
         MoveRecord record = PushRecord();
         record.from = from.coord;
         record.to = to.coord;
-        record.piece = piece;
-        record.captured = captured;
         record.capturedIndex = -1;
         record.capturedWasAI = false;
 
@@ -170,17 +167,7 @@ public abstract class LoopChineseChessAIBase
     /// </summary>
     protected void UndoMove(ChinesePieceBase piece, ChineseChessGrid from, ChineseChessGrid to, ChinesePieceBase captured)
     {
-        if (moveStackCount == 0)
-        {
-            throw new InvalidOperationException("UndoMove without a matching DoMove");
-        }
-
         MoveRecord record = moveStack[moveStackCount - 1];
-        if (record.piece != piece || record.captured != captured ||
-            record.from != from.coord || record.to != to.coord)
-        {
-            throw new InvalidOperationException("UndoMove must undo the most recent DoMove");
-        }
         moveStackCount--;
 
         LoopChineseChessboard[] boards = Model.chessBoards;
@@ -207,9 +194,6 @@ public abstract class LoopChineseChessAIBase
             List<ChinesePieceBase> list = record.capturedWasAI ? aiPieces : enemyPieces;
             list.Insert(Mathf.Min(record.capturedIndex, list.Count), captured);
         }
-
-        record.piece = null;
-        record.captured = null;
     }
 
     private MoveRecord PushRecord()
@@ -415,8 +399,6 @@ public abstract class LoopChineseChessAIBase
     {
         public Vector2Int from;
         public Vector2Int to;
-        public ChinesePieceBase piece;
-        public ChinesePieceBase captured;
         public int capturedIndex;
         public bool capturedWasAI;
         public CopyMove[] copies;
