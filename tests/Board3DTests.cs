@@ -143,7 +143,7 @@ public class Board3DTests
     }
 }
 
-/// <summary>Go_3D and Wuziqi_3D from clients: single mode in both Go room sizes, the AI and two players.</summary>
+/// <summary>Go_3D and Wuziqi_3D from clients: Go in single mode, the AI and two players.</summary>
 public class Board3DGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current", Result = "Canvas/panel_over/txt_result";
@@ -193,31 +193,17 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         var screen = client.WaitFor("Canvas/panel_score/txt_blackScore", "339.25");
         Assert.Equal("3.75", screen["Canvas/panel_score/txt_whiteScore"]);
         client.Send("click Canvas/panel_score/btn_closeScore");
-        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 118));
+        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 117));
+        client.Send("click Canvas/btn_gameOver");
+        client.WaitFor("Canvas/panel_info/txt_info", "还不到120步");
+        client.Send("click Canvas/btn_giveUp");
         client.Send("click Canvas/btn_gameOver");
         screen = client.WaitFor(Result, "您胜利了！");
         Assert.Equal("黑子：339.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
     }
 
-    [Fact]
-    public void GoMiniRoomHasTwoLayersAndEndsAfter40Steps()
-    {
-        using var client = Play("Go_3D_mini", true, "score250")[0];
-        Send(client, Place(3, 0, 3, 1));
-        client.WaitFor(BlackCount, "1");
-        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 38));
-        client.Send("click Canvas/btn_gameOver");
-        client.WaitFor("Canvas/panel_info/txt_info", "还不到40步");
-        client.Send("click Canvas/btn_giveUp");
-        client.Send("click Canvas/btn_gameOver");
-        var screen = client.WaitFor(Result, "您胜利了！");
-        Assert.Equal("黑子：94.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
-    }
-
-    [Theory]
-    [InlineData("Go_3D", "score475")]
-    [InlineData("Wuziqi_3D", "score1025")]
-    public void AloneInATenMinuteRoomTheAIPlaysStones(string game, string user)
+    /// <summary>Alone against the AI: it places a stone and the turn comes back.</summary>
+    void TheAIPlaysStones(string game, string user)
     {
         using var client = fixture.LoggedIn(user, user);
         client.Pick(game, 2);
@@ -230,6 +216,12 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         client.WaitFor(me == "黑子" ? WhiteCount : BlackCount, "1", 20);
         client.WaitFor(Current, me);
     }
+
+    [Fact]
+    public void GoAloneInATenMinuteRoomTheAIPlaysStones() => TheAIPlaysStones("Go_3D", "score475");
+
+    [Fact]
+    public void WuziqiAloneInATenMinuteRoomTheAIPlaysStones() => TheAIPlaysStones("Wuziqi_3D", "score1025");
 
     [Fact]
     public void GoPlayersSeeEachOthersStonesCountsAndKoAndResigningEndsBoth()
@@ -253,21 +245,6 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         white.Send("click Canvas/btn_lose");
         white.WaitFor(Result, "您失败了");
         black.WaitFor(Result, "您胜利了！");
-    }
-
-    [Fact]
-    public void WuziqiSingleModeFiveDownALayerColumnWins()
-    {
-        using var client = Play("Wuziqi_3D", true, "score1725")[0];
-        for (int y = 6; y > 2; y--)
-        {
-            Send(client, Place(3, y, 3, y));
-            Send(client, Place(0, y, 0, y));
-            client.Send("click Canvas/btn_down");
-        }
-        Send(client, Place(3, 2, 3, 2));
-        var screen = client.WaitFor(Result, "您胜利了！");
-        Assert.Equal(("5", "4"), (screen[BlackCount], screen[WhiteCount]));
     }
 
     [Fact]

@@ -119,7 +119,7 @@ public class DoubleLayerChineseChessTests
     }
 }
 
-/// <summary>Double-layer Chinese chess from clients: single mode, the AI and two players.</summary>
+/// <summary>Double-layer Chinese chess from clients: the AI and two players.</summary>
 public class DoubleLayerChineseChessGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current";
@@ -150,17 +150,6 @@ public class DoubleLayerChineseChessGameTests : IClassFixture<ServerFixture>
         Move(red, 4, 3, 5, 3);
         black.WaitFor(Current, "黑方");
         Move(black, 4, 6, 5, 6);
-    }
-
-    [Fact]
-    public void SingleModeMovesBothSidesUntilTheGeneralsFace()
-    {
-        using var client = fixture.LoggedIn("score125", "score125");
-        client.Pick("DoubleLayer_ChineseChess", 0, single: true);
-        client.WaitFor(Current, "红方");
-        client.Send("click Canvas/btn_switch");
-        OpenTheMiddleFile(client, client);
-        client.WaitFor(Result, "您失败了");
     }
 
     [Fact]

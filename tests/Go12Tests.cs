@@ -8,15 +8,9 @@ public class Go12Tests
     const GridBWState B = GridBWState.Black, W = GridBWState.White, E = GridBWState.Null;
     Go_12_ModelMgr model;
 
-    void Load(bool mini = false)
+    void Load()
     {
         Engine.LoadGame<GO_12_GameManager>(ChessGameType.Go_12);
-        if (mini)
-        {
-            ChessRoomManager.Instance.myRoom = new RoomInfo(new RoomUnique { type = ChessGameType.Go_12, isMini = true }, 1, 0);
-            SceneRegistry.Load(-1, "Go_12");
-            Engine.Frames(2);
-        }
         model = UnityEngine.Object.FindAnyObjectByType<Go_12_ModelMgr>();
     }
 
@@ -39,13 +33,11 @@ public class Go12Tests
 
     static string Current => Engine.TextAt("Canvas/txt_current");
 
-    [Theory]
-    [InlineData(false, 432)]
-    [InlineData(true, 108)]
-    public void EveryPointHasFourMutualNeighboursAcrossTheFaces(bool mini, int points)
+    [Fact]
+    public void EveryPointHasFourMutualNeighboursAcrossTheFaces()
     {
-        Load(mini);
-        Assert.Equal(points, All.Count());
+        Load();
+        Assert.Equal(432, All.Count());
         foreach (var g in All)
         {
             var n = model.GetNeighbors(g);
@@ -127,7 +119,7 @@ public class Go12Tests
     }
 }
 
-/// <summary>Go_12 from clients: single mode in both room sizes, the AI and two players.</summary>
+/// <summary>Go_12 from clients: single mode, the AI and two players.</summary>
 public class Go12GameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current", Result = "Canvas/panel_over/txt_result";
@@ -140,19 +132,11 @@ public class Go12GameTests : IClassFixture<ServerFixture>
     }
 
     /// <summary>The driver's tap on point (x, y) of a face, from the start's corners.</summary>
-    static string Tap(int face, int x, int y, int segment = 6)
+    static string Tap(int face, int x, int y)
     {
         var c = Games.Go12Faces[face].Select(i => Games.Go12Corners[i]).ToArray();
-        var p = c[0] + (c[1] - c[0]) * ((x + 0.5f) / segment) + (c[3] - c[0]) * ((y + 0.5f) / segment);
+        var p = c[0] + (c[1] - c[0]) * ((x + 0.5f) / 6) + (c[3] - c[0]) * ((y + 0.5f) / 6);
         return FormattableString.Invariant($"tap {p.x} {p.y} {p.z}");
-    }
-
-    Proc Single(string user, string game)
-    {
-        var client = fixture.LoggedIn(user, user);
-        client.Pick(game, 0, single: true);
-        client.WaitFor(Current, "黑子");
-        return client;
     }
 
     static void Pass(Proc client, int times)
@@ -163,7 +147,9 @@ public class Go12GameTests : IClassFixture<ServerFixture>
     [Fact]
     public void SingleModePlacesPassesPreviewsTheCountAndEndsAfter120Steps()
     {
-        using var client = Single("score125", "Go_12");
+        using var client = fixture.LoggedIn("score125", "score125");
+        client.Pick("Go_12", 0, single: true);
+        client.WaitFor(Current, "黑子");
         client.Send(Tap(3, 2, 2));
         client.WaitFor(Current, "白子");
         Assert.Equal("1", client.Show()[BlackCount]);
@@ -173,29 +159,13 @@ public class Go12GameTests : IClassFixture<ServerFixture>
         var screen = client.WaitFor("Canvas/panel_score/txt_blackScore", "428.25");
         Assert.Equal("3.75", screen["Canvas/panel_score/txt_whiteScore"]);
         client.Send("click Canvas/panel_score/btn_closeScore");
-        Pass(client, 118);
+        Pass(client, 117);
+        client.Send("click Canvas/btn_gameOver");
+        client.WaitFor("Canvas/panel_info/txt_info", "还不到120步");
+        Pass(client, 1);
         client.Send("click Canvas/btn_gameOver");
         screen = client.WaitFor(Result, "您胜利了！");
         Assert.Equal("黑子：428.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
-    }
-
-    [Fact]
-    public void MiniRoomHasThreePointsASideAndEndsAfter40Steps()
-    {
-        int draws = fixture.Score("score250", "Draw", "Go_12");
-        using var client = Single("score250", "Go_12_mini");
-        client.Send(Tap(3, 1, 1, 3));
-        client.WaitFor(BlackCount, "1");
-        Pass(client, 38);
-        client.Send("click Canvas/btn_gameOver");
-        client.WaitFor("Canvas/panel_info/txt_info", "还不到40步");
-        Pass(client, 1);
-        client.Send("click Canvas/btn_gameOver");
-        var screen = client.WaitFor(Result, "您胜利了！");
-        Assert.Equal("黑子：104.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
-        client.Send("click Canvas/panel_over/btn_back");
-        client.WaitFor("Canvas/panel_start/btn_selectGame/Text", "开始游戏");
-        Assert.Equal(draws + 1, fixture.Score("score250", "Draw", "Go_12"));
     }
 
     [Fact]

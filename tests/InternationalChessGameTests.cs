@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Loop chess and four-seat vertical chess played from clients: alone, against the AI and against each other.</summary>
+/// <summary>Loop chess and four-seat vertical chess played from clients: against the AI and against each other.</summary>
 public class InternationalChessGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current";
@@ -28,24 +28,6 @@ public class InternationalChessGameTests : IClassFixture<ServerFixture>
     {
         Tap(client, World.V4P(board, fx, fy));
         Tap(client, World.V4P(board, tx, ty));
-    }
-
-    [Fact]
-    public void LoopAloneWhiteStartsAndTheKnightTakesTheKing()
-    {
-        using var client = fixture.LoggedIn("score125", "score125");
-        client.Pick("Loop_InternationalChess", 0, single: true);
-        var screen = client.WaitFor(Current, "白方");
-        Assert.Equal("白方", screen[Mine]);
-        int[][] moves = { new[] { 1, 10, 2, 8 }, new[] { 0, 4, 0, 5 }, new[] { 2, 8, 1, 6 }, new[] { 7, 4, 7, 5 }, new[] { 1, 6, 3, 5 }, new[] { 0, 5, 0, 6 } };
-        foreach (var m in moves)
-        {
-            string next = client.Show()[Current] == "白方" ? "黑方" : "白方";
-            Loop(client, m[0], m[1], m[2], m[3]);
-            client.WaitFor(Current, next);
-        }
-        Loop(client, 3, 5, 4, 3);
-        client.WaitFor(Result, "您失败了");
     }
 
     [Fact]

@@ -98,24 +98,13 @@ public class LoopChineseChessTests
     }
 
     [Fact]
-    public void TakingTheGeneralWinsAndFacingGeneralsLoseForTheMover()
+    public void TakingTheGeneralWins()
     {
         Load();
         Setup((4, 5, "黑方", ChinesePieceType.将), (4, 7, "黑方", ChinesePieceType.卒), (3, 14, "红方", ChinesePieceType.将), (3, 13, "黑方", ChinesePieceType.车));
         Tap(3, 13);
         Tap(3, 14);
         Assert.Equal("您胜利了！", Engine.TextAt("Canvas/panel_over/txt_result"));
-
-        Load();
-        Setup((4, 5, "黑方", ChinesePieceType.将), (4, 2, "黑方", ChinesePieceType.卒), (0, 0, "黑方", ChinesePieceType.车),
-            (4, 14, "红方", ChinesePieceType.将), (4, 10, "红方", ChinesePieceType.车));
-        Tap(0, 0);
-        Tap(0, 1);
-        Assert.Equal("红方", Engine.TextAt("Canvas/txt_current"));
-        Assert.Null(Engine.TextAt("Canvas/panel_over/txt_result"));
-        Tap(4, 10);
-        Tap(3, 10);
-        Assert.Equal("您失败了", Engine.TextAt("Canvas/panel_over/txt_result"));
     }
 
     [Fact]

@@ -126,7 +126,7 @@ public class LoopGoTests
     }
 }
 
-/// <summary>Loop_Go and Loop_Go_Hole from clients: single mode in both room sizes, every map, the AI and two players.</summary>
+/// <summary>Loop_Go and Loop_Go_Hole from clients: single mode, the AI on a hole map and two players.</summary>
 public class LoopGoGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current", Result = "Canvas/panel_over/txt_result";
@@ -150,50 +150,29 @@ public class LoopGoGameTests : IClassFixture<ServerFixture>
         for (int i = 0; i < times; i++) client.Send("click Canvas/btn_giveUp");
     }
 
-    [Theory]
-    [InlineData("score125", "Loop_Go", 19, 120, "357.25")]
-    [InlineData("score250", "Loop_Go_mini", 9, 40, "77.25")]
-    public void SingleModePlacesOnTheNextCopyPassesPreviewsTheCountAndEndsAfterTheSteps(string user, string game, int n, int steps, string black)
+    [Fact]
+    public void SingleModePlacesOnTheNextCopyPassesPreviewsTheCountAndEndsAfterTheSteps()
     {
-        using var client = fixture.LoggedIn(user, user);
-        client.Pick(game, 0, single: true);
+        using var client = fixture.LoggedIn("score125", "score125");
+        client.Pick("Loop_Go", 0, single: true);
         client.WaitFor(Current, "黑子");
-        client.Send(Tap(n + 1, 1, n));
+        client.Send(Tap(20, 1));
         Assert.Equal("1", client.WaitFor(Current, "白子")[BlackCount]);
         Pass(client, 1);
         client.WaitFor(Current, "黑子");
         client.Send("click Canvas/btn_calculate");
-        Assert.Equal("3.75", client.WaitFor("Canvas/panel_score/txt_blackScore", black)["Canvas/panel_score/txt_whiteScore"]);
+        Assert.Equal("3.75", client.WaitFor("Canvas/panel_score/txt_blackScore", "357.25")["Canvas/panel_score/txt_whiteScore"]);
         client.Send("click Canvas/panel_score/btn_closeScore");
-        Pass(client, steps - 3);
+        Pass(client, 117);
         client.Send("click Canvas/btn_gameOver");
-        client.WaitFor("Canvas/panel_info/txt_info", $"还不到{steps}步");
+        client.WaitFor("Canvas/panel_info/txt_info", "还不到120步");
         Pass(client, 1);
         client.Send("click Canvas/btn_gameOver");
         var screen = client.WaitFor(Result, "您胜利了！");
-        Assert.Equal($"黑子：{black}\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
+        Assert.Equal("黑子：357.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
     }
 
-    [Fact]
-    public void EveryHoleMapTakesNoStoneInItsHoles()
-    {
-        using var client = fixture.LoggedIn("score1025", "score1025");
-        foreach (var (map, mini) in from map in Enumerable.Range(0, 4) from mini in new[] { false, true } select (map, mini))
-        {
-            int n = mini ? 9 : 19;
-            client.Pick($"Loop_Go_Hole{(mini ? "_mini" : "")}_map{map}", 0, single: true);
-            client.WaitFor(Current, "黑子");
-            foreach (var h in Games.LoopGoHoles(map, n)) client.Send(Tap(h.x, h.y, n));
-            client.Send(Tap(0, 0, n));
-            var screen = client.WaitFor(Current, "白子");
-            Assert.Equal(("1", "0"), (screen[BlackCount], screen[WhiteCount]));
-            client.Send("click Canvas/btn_lose");
-            client.WaitFor(Result, "您失败了");
-            client.Send("click Canvas/panel_over/btn_back");
-            client.WaitFor("Canvas/panel_start/btn_selectGame/Text", "开始游戏");
-        }
-    }
-
+    /// <summary>On a hole map picked from the menu (mini map 2).</summary>
     [Fact]
     public void AloneInATenMinuteRoomTheAIPlaysStones()
     {

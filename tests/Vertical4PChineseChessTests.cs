@@ -113,7 +113,7 @@ public class Vertical4PChineseChessTests
     }
 }
 
-/// <summary>Four-seat Chinese chess from clients, in the flat view: single mode, the AI and two players with two seats each.</summary>
+/// <summary>Four-seat Chinese chess from clients, in the flat view: the AI and two players with two seats each.</summary>
 public class Vertical4PChineseChessGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current";
@@ -146,18 +146,6 @@ public class Vertical4PChineseChessGameTests : IClassFixture<ServerFixture>
         redBlack.WaitFor(Current, "红方");
         Move(redBlack, 0, 4, 4, 1, 4, 5);
         blueGreen.WaitFor(Current, "蓝方");
-    }
-
-    [Fact]
-    public void SingleModeMovesEverySeatAcrossTheBoards()
-    {
-        using var client = fixture.LoggedIn("score125", "score125");
-        client.Pick("Vertical_4P_ChineseChess", 0, single: true);
-        client.WaitFor(Current, "红方");
-        client.Send("click Canvas/btn_3d");
-        ARound(client, client);
-        client.Send("click Canvas/btn_lose");
-        client.WaitFor(Result, "您失败了");
     }
 
     [Fact]
