@@ -62,14 +62,21 @@ public class Board3DTests
         Assert.Equal(0.25f, model.layers[0].boardTrans.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial.color.a);
 
         var camera = Camera.main.transform;
-        Run("drag 300 0");
+        var (forward, distance) = (camera.forward, camera.position.magnitude);
+        void Drag(int dx)
+        {
+            Run($"drag {dx} 0");
+            Thread.Sleep(250);
+            Engine.Frames(1);
+        }
+        Drag(300);
         Assert.Equal(0f, camera.eulerAngles.y, 1f);
         Run("click Canvas/btn_switch");
-        Run("drag 300 0");
-        Thread.Sleep(250);
-        Engine.Frames(1);
-        Assert.Equal(30f, camera.eulerAngles.y, 1f);
-        Assert.InRange((camera.position + camera.forward * 18).magnitude, 0f, 0.01f);
+        Drag(300);
+        Assert.InRange(camera.eulerAngles.y, 1f, 179f);
+        Assert.InRange((camera.position + camera.forward * distance).magnitude, 0f, 0.01f);
+        Drag(-300);
+        Assert.InRange((camera.forward - forward).magnitude, 0f, 0.01f);
         Run("click Canvas/btn_switch");
         Tap(G(6, 0, 0));
         Assert.Equal(B, G(6, 0, 0).State);

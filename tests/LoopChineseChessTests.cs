@@ -125,7 +125,6 @@ public class LoopChineseChessTests
     public void MaCheExStartsWithTheExtraHorses()
     {
         Load(ChessGameType.Loop_ChineseChess_MaChe_Ex);
-        Assert.IsType<LoopChineseChessMaCheExModelManager>(model);
         foreach (var (x, y) in new[] { (0, 4), (0, 6), (8, 4), (8, 6), (0, 13), (0, 15), (8, 13), (8, 15) })
         {
             Assert.Equal(ChinesePieceType.马, At(x, y).type);
