@@ -86,19 +86,7 @@ public class Board3DTests
     public void CapturesReachAcrossLayersSuicideIsRefusedAndKoWaitsAMove()
     {
         Load<GameManager3D_Go>(ChessGameType.Go_3D);
-        ChessGrid3D q = G(3, 6, 3), p = G(4, 6, 3), s = G(0, 6, 0);
-        Set(B, model.GetDirectNeighbors(q).Where(g => g != p));
-        Set(W, model.GetDirectNeighbors(p).Where(g => g != q).Append(q).Concat(model.GetDirectNeighbors(s)));
-        Tap(s);
-        Assert.Equal((E, "黑子"), (s.State, Current));
-        Tap(p);
-        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
-        Tap(q);
-        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
-        Tap(G(6, 6, 6));
-        Tap(G(6, 6, 4));
-        Tap(q);
-        Assert.Equal((E, W, "黑子"), (p.State, q.State, Current));
+        Engine.SuicideIsRefusedAndKoWaitsAMove(G(3, 6, 3), G(4, 6, 3), G(0, 6, 0), model.GetDirectNeighbors, G(6, 6, 6), G(6, 6, 4));
     }
 
     [Fact]
@@ -174,23 +162,22 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         foreach (var c in commands) client.Send(c);
     }
 
-    /// <summary>Clients that picked the game; once it has started, in stone-placing mode.</summary>
-    Proc[] Play(string game, bool single, params string[] users)
+    /// <summary>Two clients matched into the game, in stone-placing mode: (black, white).</summary>
+    static (Proc black, Proc white) Match(Proc a, Proc b, string game)
     {
-        var clients = users.Select(u => fixture.LoggedIn(u, u)).ToArray();
-        foreach (var c in clients) c.Pick(game, 0, single);
-        foreach (var c in clients)
-        {
-            c.WaitFor(Current, "黑子", 20);
-            c.Send("click Canvas/btn_switch");
-        }
-        return clients;
+        var (black, white) = Proc.Match(a, b, game, "黑子");
+        black.Send("click Canvas/btn_switch");
+        white.Send("click Canvas/btn_switch");
+        return (black, white);
     }
 
     [Fact]
     public void GoSingleModePlacesPassesPreviewsTheCountAndEndsAfter120Steps()
     {
-        using var client = Play("Go_3D", true, "score125")[0];
+        using var client = fixture.LoggedIn("score125", "score125");
+        client.Pick("Go_3D", 0, single: true);
+        client.WaitFor(Current, "黑子");
+        client.Send("click Canvas/btn_switch");
         Send(client, Place(3, 6, 3));
         client.WaitFor(Current, "白子");
         Assert.Equal("1", client.Show()[BlackCount]);
@@ -213,15 +200,8 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
     void TheAIPlaysStones(string game, string user)
     {
         using var client = fixture.LoggedIn(user, user);
-        client.Pick(game, 2);
-        string me = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20)["Canvas/txt_myChess"];
-        client.Send("click Canvas/btn_switch");
-        if (me == "黑子")
-        {
-            Send(client, Place(3, 6, 3));
-        }
-        client.WaitFor(me == "黑子" ? WhiteCount : BlackCount, "1", 20);
-        client.WaitFor(Current, me);
+        var screen = client.AgainstTheAI(game, "黑子", c => Send(c, Place(3, 6, 3).Prepend("click Canvas/btn_switch")));
+        Assert.Equal("1", screen[screen[Proc.Mine] == "黑子" ? WhiteCount : BlackCount]);
     }
 
     [Fact]
@@ -233,10 +213,9 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
     [Fact]
     public void GoPlayersSeeEachOthersStonesCountsAndKoAndResigningEndsBoth()
     {
-        var clients = Play("Go_3D_mini", false, "score675", "score725");
-        using var a = clients[0];
-        using var b = clients[1];
-        var (black, white) = a.Show()["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        using var a = fixture.LoggedIn("score675", "score675");
+        using var b = fixture.LoggedIn("score725", "score725");
+        var (black, white) = Match(a, b, "Go_3D_mini");
         var moves = new[] { (2, 1, 0), (0, 1, 1), (1, 1, 1), (0, 0, 0), (1, 0, 0), (1, 1, 0), (0, 1, 0) };
         for (int i = 0; i < moves.Length; i++)
         {
@@ -249,18 +228,15 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         Send(white, Place(1, 1, 0, 1));
         var screen = white.Show();
         Assert.Equal(("2", "白子"), (screen[WhiteCount], screen[Current]));
-        white.Send("click Canvas/btn_lose");
-        white.WaitFor(Result, "您失败了");
-        black.WaitFor(Result, "您胜利了！");
+        white.ResignsTo(black);
     }
 
     [Fact]
     public void WuziqiPlayersSeeEachOthersStonesAndFiveEndsBoth()
     {
-        var clients = Play("Wuziqi_3D", false, "score125", "score250");
-        using var a = clients[0];
-        using var b = clients[1];
-        var (black, white) = a.Show()["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        using var a = fixture.LoggedIn("score125", "score125");
+        using var b = fixture.LoggedIn("score250", "score250");
+        var (black, white) = Match(a, b, "Wuziqi_3D");
         for (int x = 0; x < 5; x++)
         {
             black.WaitFor(Current, "黑子");
@@ -271,7 +247,6 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
                 Send(white, Place(x, 6, 6));
             }
         }
-        black.WaitFor(Result, "您胜利了！");
-        white.WaitFor(Result, "您失败了");
+        black.Beats(white);
     }
 }

@@ -123,7 +123,6 @@ public class DoubleLayerChineseChessTests
 public class DoubleLayerChineseChessGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current";
-    const string Result = "Canvas/panel_over/txt_result";
     readonly ServerFixture fixture;
 
     public DoubleLayerChineseChessGameTests(ServerFixture fixture)
@@ -140,9 +139,27 @@ public class DoubleLayerChineseChessGameTests : IClassFixture<ServerFixture>
         }
     }
 
-    /// <summary>Both 卒 stacks on the middle file step aside, the second by black, whose generals then face.</summary>
-    static void OpenTheMiddleFile(Proc red, Proc black)
+    [Fact]
+    public void AloneInATenMinuteRoomTheAIPlaysTheOtherSide()
     {
+        using var client = fixture.LoggedIn("score250", "score250");
+        client.AgainstTheAI("DoubleLayer_ChineseChess", "红方", c =>
+        {
+            c.Send("click Canvas/btn_switch");
+            Move(c, 4, 3, 3, 3);
+        });
+    }
+
+    /// <summary>Both 卒 stacks on the middle file step aside, the second by black, whose generals then face.</summary>
+    [Fact]
+    public void TwoClientsPlayToTheEndAndOnlyTheMoverFacingLoses()
+    {
+        using var a = fixture.LoggedIn("score475", "score475");
+        using var b = fixture.LoggedIn("score675", "score675");
+        var (red, black) = Proc.Match(a, b, "DoubleLayer_ChineseChess", "红方");
+        Assert.Equal("黑方", black.Show()[Proc.Mine]);
+        red.Send("click Canvas/btn_switch");
+        black.Send("click Canvas/btn_switch");
         Move(red, 4, 3, 3, 3);
         black.WaitFor(Current, "黑方");
         Move(black, 4, 6, 3, 6);
@@ -150,38 +167,6 @@ public class DoubleLayerChineseChessGameTests : IClassFixture<ServerFixture>
         Move(red, 4, 3, 5, 3);
         black.WaitFor(Current, "黑方");
         Move(black, 4, 6, 5, 6);
-    }
-
-    [Fact]
-    public void AloneInATenMinuteRoomTheAIPlaysTheOtherSide()
-    {
-        using var client = fixture.LoggedIn("score250", "score250");
-        client.Pick("DoubleLayer_ChineseChess", 2);
-        string me = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20)["Canvas/txt_myChess"];
-        client.Send("click Canvas/btn_switch");
-        if (me == "红方")
-        {
-            Move(client, 4, 3, 3, 3);
-            client.WaitFor(Current, "黑方");
-        }
-        client.WaitFor(Current, me, 20);
-    }
-
-    [Fact]
-    public void TwoClientsPlayToTheEndAndOnlyTheMoverFacingLoses()
-    {
-        using var a = fixture.LoggedIn("score475", "score475");
-        using var b = fixture.LoggedIn("score675", "score675");
-        a.Pick("DoubleLayer_ChineseChess", 0);
-        b.Pick("DoubleLayer_ChineseChess", 0);
-        var screen = a.WaitFor(Current, "红方");
-        b.WaitFor(Current, "红方");
-        var (red, black) = screen["Canvas/txt_myChess"] == "红方" ? (a, b) : (b, a);
-        Assert.Equal("黑方", black.Show()["Canvas/txt_myChess"]);
-        red.Send("click Canvas/btn_switch");
-        black.Send("click Canvas/btn_switch");
-        OpenTheMiddleFile(red, black);
-        black.WaitFor(Result, "您失败了");
-        red.WaitFor(Result, "您胜利了！");
+        red.Beats(black);
     }
 }

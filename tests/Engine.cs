@@ -46,6 +46,27 @@ public static class Engine
         Frames(2);
     }
 
+    /// <summary>Black may not play s, whose neighbours are all white; black at p takes white q, whose last liberty
+    /// p was; white may not take back at q at once, only after black at a and white at b.</summary>
+    public static void SuicideIsRefusedAndKoWaitsAMove(ChessGridBase q, ChessGridBase p, ChessGridBase s,
+        Func<ChessGridBase, IEnumerable<ChessGridBase>> neighbours, ChessGridBase a, ChessGridBase b)
+    {
+        const GridBWState B = GridBWState.Black, W = GridBWState.White, E = GridBWState.Null;
+        foreach (var g in neighbours(q).Where(g => g != p)) g.State = B;
+        foreach (var g in neighbours(p).Where(g => g != q).Append(q).Concat(neighbours(s))) g.State = W;
+        string Current() => TextAt("Canvas/txt_current");
+        Tap(s.WorldPos);
+        Assert.Equal((E, "黑子"), (s.State, Current()));
+        Tap(p.WorldPos);
+        Assert.Equal((B, E, "白子"), (p.State, q.State, Current()));
+        Tap(q.WorldPos);
+        Assert.Equal((B, E, "白子"), (p.State, q.State, Current()));
+        Tap(a.WorldPos);
+        Tap(b.WorldPos);
+        Tap(q.WorldPos);
+        Assert.Equal((E, W, "黑子"), (p.State, q.State, Current()));
+    }
+
     public static string TextAt(string path)
     {
         var parts = path.Split('/', 2);

@@ -67,19 +67,7 @@ public class Go12Tests
     public void SuicideIsRefusedAndKoWaitsAMove()
     {
         Load();
-        FaceChessGrid q = G(3, 5, 5), p = G(9, 5, 5), s = G(7, 3, 3);
-        Set(B, model.GetNeighbors(q).Where(g => g != p));
-        Set(W, model.GetNeighbors(p).Where(g => g != q).Append(q).Concat(model.GetNeighbors(s)));
-        Tap(s);
-        Assert.Equal((E, "黑子"), (s.State, Current));
-        Tap(p);
-        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
-        Tap(q);
-        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
-        Tap(G(11, 2, 2));
-        Tap(G(11, 1, 1));
-        Tap(q);
-        Assert.Equal((E, W, "黑子"), (p.State, q.State, Current));
+        Engine.SuicideIsRefusedAndKoWaitsAMove(G(3, 5, 5), G(9, 5, 5), G(7, 3, 3), model.GetNeighbors, G(11, 2, 2), G(11, 1, 1));
     }
 
     [Fact]
@@ -172,14 +160,8 @@ public class Go12GameTests : IClassFixture<ServerFixture>
     public void AloneInATenMinuteRoomTheAIPlaysStones()
     {
         using var client = fixture.LoggedIn("score475", "score475");
-        client.Pick("Go_12", 2);
-        string me = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20)["Canvas/txt_myChess"];
-        if (me == "黑子")
-        {
-            client.Send(Tap(3, 2, 2));
-        }
-        client.WaitFor(me == "黑子" ? WhiteCount : BlackCount, "1", 20);
-        client.WaitFor(Current, me);
+        var screen = client.AgainstTheAI("Go_12", "黑子", c => c.Send(Tap(3, 2, 2)));
+        Assert.Equal("1", screen[screen[Proc.Mine] == "黑子" ? WhiteCount : BlackCount]);
     }
 
     [Fact]
@@ -187,18 +169,12 @@ public class Go12GameTests : IClassFixture<ServerFixture>
     {
         using var a = fixture.LoggedIn("score675", "score675");
         using var b = fixture.LoggedIn("score725", "score725");
-        a.Pick("Go_12", 0);
-        b.Pick("Go_12", 0);
-        var screen = a.WaitFor(Current, "黑子");
-        b.WaitFor(Current, "黑子");
-        var (black, white) = screen["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        var (black, white) = Proc.Match(a, b, "Go_12", "黑子");
         black.Send(Tap(3, 2, 2));
         white.WaitFor(BlackCount, "1");
         white.WaitFor(Current, "白子");
         white.Send(Tap(3, 3, 3));
         black.WaitFor(WhiteCount, "1");
-        black.Send("click Canvas/btn_lose");
-        black.WaitFor(Result, "您失败了");
-        white.WaitFor(Result, "您胜利了！");
+        black.ResignsTo(white);
     }
 }

@@ -112,6 +112,47 @@ public sealed class Proc : IDisposable
         Send($"click Canvas/panel_selectTimeLimit/btn_time{timeLimit}");
     }
 
+    public const string Current = "Canvas/txt_current", Mine = "Canvas/txt_myChess", Result = "Canvas/panel_over/txt_result";
+
+    /// <summary>Two logged-in clients pick the game with no time limit; once it has started on both (the side
+    /// named first to move), returns them as the one that plays that side, then the other.</summary>
+    public static (Proc first, Proc second) Match(Proc a, Proc b, string game, string first)
+    {
+        a.Pick(game, 0);
+        b.Pick(game, 0);
+        var screen = a.WaitFor(Current, first, 20);
+        b.WaitFor(Current, first, 20);
+        return screen[Mine] == first ? (a, b) : (b, a);
+    }
+
+    /// <summary>Alone in a ten-minute room until the AI takes the other seat: makes my first move if my side
+    /// is the one named first, then waits until the AI has moved and it is my turn. Returns that screen.</summary>
+    public Dictionary<string, string> AgainstTheAI(string game, string first, Action<Proc> myFirstMove)
+    {
+        Pick(game, 2);
+        string me = WaitFor(Mine, t => t != "", "a side", 20)[Mine];
+        if (me == first)
+        {
+            myFirstMove(this);
+            WaitFor(Current, t => t != me, "the AI's turn");
+        }
+        return WaitFor(Current, me, 20);
+    }
+
+    /// <summary>The game has ended on both clients: this one shows the win, the other the loss.</summary>
+    public void Beats(Proc loser)
+    {
+        loser.WaitFor(Result, "您失败了");
+        WaitFor(Result, "您胜利了！");
+    }
+
+    /// <summary>Resigns (btn_lose): the other player wins.</summary>
+    public void ResignsTo(Proc winner)
+    {
+        Send("click Canvas/btn_lose");
+        winner.Beats(this);
+    }
+
     /// <summary>The seconds a time Text shows ("29s" gives 29).</summary>
     public static int Seconds(string text) => int.Parse(text.TrimEnd('s'));
 

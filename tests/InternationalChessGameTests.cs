@@ -6,7 +6,6 @@ public class InternationalChessGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current";
     const string Mine = "Canvas/txt_myChess";
-    const string Result = "Canvas/panel_over/txt_result";
     readonly ServerFixture fixture;
 
     public InternationalChessGameTests(ServerFixture fixture)
@@ -35,11 +34,7 @@ public class InternationalChessGameTests : IClassFixture<ServerFixture>
     {
         using var a = fixture.LoggedIn("score250", "score250");
         using var b = fixture.LoggedIn("score475", "score475");
-        a.Pick("Loop_InternationalChess", 0);
-        b.Pick("Loop_InternationalChess", 0);
-        var screen = a.WaitFor(Current, "白方");
-        b.WaitFor(Current, "白方");
-        var (white, black) = screen[Mine] == "白方" ? (a, b) : (b, a);
+        var (white, black) = Proc.Match(a, b, "Loop_InternationalChess", "白方");
         Assert.Equal("黑方", black.Show()[Mine]);
 
         Loop(white, 4, 9, 4, 7);
@@ -52,24 +47,14 @@ public class InternationalChessGameTests : IClassFixture<ServerFixture>
         white.WaitFor(Current, "白方");
         Loop(white, 4, 6, 3, 5);
         black.WaitFor(Current, "黑方");
-
-        black.Send("click Canvas/btn_lose");
-        black.WaitFor(Result, "您失败了");
-        white.WaitFor(Result, "您胜利了！");
+        black.ResignsTo(white);
     }
 
     [Fact]
     public void LoopAgainstTheAI()
     {
         using var client = fixture.LoggedIn("score675", "score675");
-        client.Pick("Loop_InternationalChess", 2);
-        string me = client.WaitFor(Mine, t => t != "", "a side", 20)[Mine];
-        if (me == "白方")
-        {
-            Loop(client, 1, 10, 2, 8);
-            client.WaitFor(Current, "黑方");
-        }
-        client.WaitFor(Current, me, 20);
+        client.AgainstTheAI("Loop_InternationalChess", "白方", c => Loop(c, 1, 10, 2, 8));
     }
 
     [Fact]
@@ -77,11 +62,7 @@ public class InternationalChessGameTests : IClassFixture<ServerFixture>
     {
         using var a = fixture.LoggedIn("score725", "score725");
         using var b = fixture.LoggedIn("score1025", "score1025");
-        a.Pick("Vertical_4P_InternationalChess", 0);
-        b.Pick("Vertical_4P_InternationalChess", 0);
-        var screen = a.WaitFor(Current, "白方");
-        b.WaitFor(Current, "白方");
-        var (first, second) = screen[Mine] == "白方" ? (a, b) : (b, a);
+        var (first, second) = Proc.Match(a, b, "Vertical_4P_InternationalChess", "白方");
         Assert.Equal("红方", second.Show()[Mine]);
         first.Send("click Canvas/btn_3d");
         second.Send("click Canvas/btn_3d");
@@ -94,10 +75,7 @@ public class InternationalChessGameTests : IClassFixture<ServerFixture>
         second.WaitFor(Mine, "蓝方");
         V4P(second, 1, 3, 1, 3, 3);
         first.WaitFor(Current, "白方");
-
-        first.Send("click Canvas/btn_lose");
-        first.WaitFor(Result, "您失败了");
-        second.WaitFor(Result, "您胜利了！");
+        first.ResignsTo(second);
     }
 
     [Fact]

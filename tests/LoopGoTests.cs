@@ -177,14 +177,8 @@ public class LoopGoGameTests : IClassFixture<ServerFixture>
     public void AloneInATenMinuteRoomTheAIPlaysStones()
     {
         using var client = fixture.LoggedIn("score475", "score475");
-        client.Pick("Loop_Go_Hole_mini_map2", 2);
-        string me = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20)["Canvas/txt_myChess"];
-        if (me == "黑子")
-        {
-            client.Send(Tap(0, 0, 9));
-        }
-        client.WaitFor(me == "黑子" ? WhiteCount : BlackCount, "1", 20);
-        client.WaitFor(Current, me);
+        var screen = client.AgainstTheAI("Loop_Go_Hole_mini_map2", "黑子", c => c.Send(Tap(0, 0, 9)));
+        Assert.Equal("1", screen[screen[Proc.Mine] == "黑子" ? WhiteCount : BlackCount]);
     }
 
     [Fact]
@@ -192,18 +186,12 @@ public class LoopGoGameTests : IClassFixture<ServerFixture>
     {
         using var a = fixture.LoggedIn("score675", "score675");
         using var b = fixture.LoggedIn("score725", "score725");
-        a.Pick("Loop_Go", 0);
-        b.Pick("Loop_Go", 0);
-        var screen = a.WaitFor(Current, "黑子");
-        b.WaitFor(Current, "黑子");
-        var (black, white) = screen["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        var (black, white) = Proc.Match(a, b, "Loop_Go", "黑子");
         black.Send(Tap(-1, 9));
         white.WaitFor(BlackCount, "1");
         white.WaitFor(Current, "白子");
         white.Send(Tap(0, 9));
         black.WaitFor(WhiteCount, "1");
-        black.Send("click Canvas/btn_lose");
-        black.WaitFor(Result, "您失败了");
-        white.WaitFor(Result, "您胜利了！");
+        black.ResignsTo(white);
     }
 }

@@ -20,14 +20,7 @@ public class NetworkTests : IClassFixture<ServerFixture>
     Proc Menu(string user) => fixture.LoggedIn(user, user);
 
     /// <summary>Two clients matched into one game of Loop Chinese chess: (black, red).</summary>
-    (Proc black, Proc red) Match(Proc a, Proc b)
-    {
-        a.Pick("Loop_ChineseChess", 0);
-        b.Pick("Loop_ChineseChess", 0);
-        var screenA = a.WaitFor(Current, "黑方");
-        b.WaitFor(Current, "黑方");
-        return screenA["Canvas/txt_myChess"] == "黑方" ? (a, b) : (b, a);
-    }
+    static (Proc black, Proc red) Match(Proc a, Proc b) => Proc.Match(a, b, "Loop_ChineseChess", "黑方");
 
     static void WaitUntil(Func<bool> condition, string what)
     {
@@ -56,9 +49,7 @@ public class NetworkTests : IClassFixture<ServerFixture>
         black.WaitFor(Current, "黑方");
         Assert.Equal("黑方", red.Show()[Current]);
 
-        black.Send("click Canvas/btn_lose");
-        black.WaitFor(Result, "您失败了");
-        red.WaitFor(Result, "您胜利了！");
+        black.ResignsTo(red);
         WaitUntil(() => fixture.Score(blackUser, "Lose") == blackLosses + 1 && fixture.Score(redUser, "Win") == redWins + 1, "scores");
     }
 

@@ -117,7 +117,6 @@ public class Vertical4PChineseChessTests
 public class Vertical4PChineseChessGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current";
-    const string Result = "Canvas/panel_over/txt_result";
     readonly ServerFixture fixture;
 
     public Vertical4PChineseChessGameTests(ServerFixture fixture)
@@ -166,16 +165,11 @@ public class Vertical4PChineseChessGameTests : IClassFixture<ServerFixture>
     {
         using var a = fixture.LoggedIn("score475", "score475");
         using var b = fixture.LoggedIn("score675", "score675");
-        a.Pick("Vertical_4P_ChineseChess", 0);
-        a.WaitFor("Canvas/panel_matching/txt_matchingTimer", "0");
-        b.Pick("Vertical_4P_ChineseChess", 0);
-        Assert.Equal("红方", a.WaitFor(Current, "红方")["Canvas/txt_myChess"]);
-        Assert.Equal("蓝方", b.WaitFor(Current, "红方")["Canvas/txt_myChess"]);
-        a.Send("click Canvas/btn_3d");
-        b.Send("click Canvas/btn_3d");
-        ARound(a, b);
-        b.Send("click Canvas/btn_lose");
-        b.WaitFor(Result, "您失败了");
-        a.WaitFor(Result, "您胜利了！");
+        var (redBlack, blueGreen) = Proc.Match(a, b, "Vertical_4P_ChineseChess", "红方");
+        Assert.Equal("蓝方", blueGreen.Show()[Proc.Mine]);
+        redBlack.Send("click Canvas/btn_3d");
+        blueGreen.Send("click Canvas/btn_3d");
+        ARound(redBlack, blueGreen);
+        blueGreen.ResignsTo(redBlack);
     }
 }
