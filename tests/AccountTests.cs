@@ -40,7 +40,8 @@ public class AccountTests : IClassFixture<ServerFixture>
     {
         using var client = Connected();
         Login(client, "score250", "");
-        Assert.False(client.Show().ContainsKey(Info));
+        client.Send("wait 1");
+        Assert.False(client.Show().ContainsKey(Info), "an empty password went to the server");
         Login(client, "score250", "wrong");
         client.WaitFor(Info, "密码错误");
         Login(client, "nobody", "x");

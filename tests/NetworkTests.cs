@@ -98,10 +98,14 @@ public class NetworkTests : IClassFixture<ServerFixture>
         using var b = Menu("score1725");
         b.Send("click Canvas/panel_start/btn_selectGame");
         b.Send("click Canvas/panel_selectGame/btn_Loop_ChineseChess");
-        var screen = b.WaitFor("Canvas/panel_selectTimeLimit/btn_time0/txt_count", "1 人在线");
-        Assert.InRange(int.Parse(screen["Canvas/panel_selectTimeLimit/btn_time2/txt_count"].Split(' ')[0]), 23, 37);
-        Assert.True(int.Parse(screen["Canvas/txt_userCount"].Split('：')[1]) > 23);
+        b.WaitFor("Canvas/panel_selectTimeLimit/btn_time0/txt_count", "1 人在线");
+        b.WaitFor("Canvas/panel_selectTimeLimit/btn_time2/txt_count", t => t == $"{AIRoom(8)} 人在线", "the AI rooms' count");
+        b.WaitFor("Canvas/txt_userCount", t => t == $"用户人数：{1 + Enumerable.Range(0, 64).Sum(AIRoom)}", "the total");
     }
+
+    /// <summary>What the server counts for the ii-th of its 64 ten-minute AI rooms (four a game, sixteen for the
+    /// hole maps) this minute; Loop Chinese chess's standard one is the ninth.</summary>
+    static int AIRoom(int ii) => 30 + new Random(DateTime.Now.Minute + ii).Next(-7, 8);
 
     [Fact]
     public void AClientThatDropsOutLosesAPointAndTheOtherGoesBackToTheMenu()
