@@ -107,6 +107,25 @@ public class LoopChineseChessTests
         Assert.Equal("您胜利了！", Engine.TextAt("Canvas/panel_over/txt_result"));
     }
 
+    /// <summary>Each red cannon can take a black rook over a black advisor. The rook at (1, 16) is guarded by the
+    /// rook at (1, 1), whose file runs down through row 0 onto the next copy, so the guard is seen only if the
+    /// AI's trial capture is made on every copy; the rook at (7, 7) is not guarded. The AI plays red, as the game
+    /// makes it for a player on black.</summary>
+    [Fact]
+    public void TheAITakesTheUnguardedRookAndItsSearchLeavesEveryCopyAsItWas()
+    {
+        var manager = Load();
+        Setup((3, 4, "黑方", ChinesePieceType.将), (5, 13, "红方", ChinesePieceType.将),
+            (1, 1, "黑方", ChinesePieceType.车), (1, 10, "黑方", ChinesePieceType.士), (1, 16, "黑方", ChinesePieceType.车),
+            (2, 16, "黑方", ChinesePieceType.士), (3, 16, "红方", ChinesePieceType.炮),
+            (5, 7, "红方", ChinesePieceType.炮), (6, 7, "黑方", ChinesePieceType.士), (7, 7, "黑方", ChinesePieceType.车));
+        List<(PieceBase, bool)> Pieces() => model.chessBoards.SelectMany(b => b.Grids).Select(g => (g.Piece, g.Piece != null && g.Piece.ParentGrid == g)).ToList();
+        var before = Pieces();
+        new LoopChineseChessAI_v3(model, manager.allPawns.Single(p => p.pawnName == "红方")).AIBestMove(out var from, out var to);
+        Assert.Equal((new Vector2Int(5, 7), new Vector2Int(7, 7)), (from.coord, to.coord));
+        Assert.Equal(before, Pieces());
+    }
+
     [Fact]
     public void RunningOutOfTimeLoses()
     {
