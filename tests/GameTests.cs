@@ -1,7 +1,7 @@
 using SQLite;
 using Xunit;
 
-/// <summary>The jobs every game shares, played through Loop Chinese chess from a client.</summary>
+/// <summary>The jobs every game shares, played through Loop Chinese chess from a client, and its MaChe_Ex layout.</summary>
 public class GameTests : IClassFixture<ServerFixture>
 {
     const string Result = "Canvas/panel_over/txt_result";
@@ -40,6 +40,17 @@ public class GameTests : IClassFixture<ServerFixture>
         client.WaitFor(Current, "黑方");
         Move(client, 4, 10, 5, 10);
         client.WaitFor(Result, "您失败了");
+    }
+
+    /// <summary>Black's extra 马 at (0, 4), where the standard game has no piece, moves.</summary>
+    [Fact]
+    public void MaCheExIsPlayedWithItsExtraHorses()
+    {
+        using var client = fixture.LoggedIn("score1025", "score1025");
+        client.Pick("Loop_ChineseChess_MaChe_Ex", 0, single: true);
+        client.WaitFor(Current, "黑方");
+        Move(client, 0, 4, 1, 2);
+        client.WaitFor(Current, "红方");
     }
 
     [Fact]
