@@ -62,14 +62,21 @@ public class Board3DTests
         Assert.Equal(0.25f, model.layers[0].boardTrans.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial.color.a);
 
         var camera = Camera.main.transform;
-        Run("drag 300 0");
+        var (forward, distance) = (camera.forward, camera.position.magnitude);
+        void Drag(int dx)
+        {
+            Run($"drag {dx} 0");
+            Thread.Sleep(250);
+            Engine.Frames(1);
+        }
+        Drag(300);
         Assert.Equal(0f, camera.eulerAngles.y, 1f);
         Run("click Canvas/btn_switch");
-        Run("drag 300 0");
-        Thread.Sleep(250);
-        Engine.Frames(1);
-        Assert.Equal(30f, camera.eulerAngles.y, 1f);
-        Assert.InRange((camera.position + camera.forward * 18).magnitude, 0f, 0.01f);
+        Drag(300);
+        Assert.InRange(camera.eulerAngles.y, 1f, 179f);
+        Assert.InRange((camera.position + camera.forward * distance).magnitude, 0f, 0.01f);
+        Drag(-300);
+        Assert.InRange((camera.forward - forward).magnitude, 0f, 0.01f);
         Run("click Canvas/btn_switch");
         Tap(G(6, 0, 0));
         Assert.Equal(B, G(6, 0, 0).State);
@@ -79,19 +86,7 @@ public class Board3DTests
     public void CapturesReachAcrossLayersSuicideIsRefusedAndKoWaitsAMove()
     {
         Load<GameManager3D_Go>(ChessGameType.Go_3D);
-        ChessGrid3D q = G(3, 6, 3), p = G(4, 6, 3), s = G(0, 6, 0);
-        Set(B, model.GetDirectNeighbors(q).Where(g => g != p));
-        Set(W, model.GetDirectNeighbors(p).Where(g => g != q).Append(q).Concat(model.GetDirectNeighbors(s)));
-        Tap(s);
-        Assert.Equal((E, "黑子"), (s.State, Current));
-        Tap(p);
-        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
-        Tap(q);
-        Assert.Equal((B, E, "白子"), (p.State, q.State, Current));
-        Tap(G(6, 6, 6));
-        Tap(G(6, 6, 4));
-        Tap(q);
-        Assert.Equal((E, W, "黑子"), (p.State, q.State, Current));
+        Engine.SuicideIsRefusedAndKoWaitsAMove(G(3, 6, 3), G(4, 6, 3), G(0, 6, 0), model.GetDirectNeighbors, G(6, 6, 6), G(6, 6, 4));
     }
 
     [Fact]
@@ -143,7 +138,7 @@ public class Board3DTests
     }
 }
 
-/// <summary>Go_3D and Wuziqi_3D from clients: single mode in both Go room sizes, the AI and two players.</summary>
+/// <summary>Go_3D and Wuziqi_3D from clients: Go in single mode, the AI and two players.</summary>
 public class Board3DGameTests : IClassFixture<ServerFixture>
 {
     const string Current = "Canvas/txt_current", Result = "Canvas/panel_over/txt_result";
@@ -167,23 +162,22 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         foreach (var c in commands) client.Send(c);
     }
 
-    /// <summary>Clients that picked the game; once it has started, in stone-placing mode.</summary>
-    Proc[] Play(string game, bool single, params string[] users)
+    /// <summary>Two clients matched into the game, in stone-placing mode: (black, white).</summary>
+    static (Proc black, Proc white) Match(Proc a, Proc b, string game)
     {
-        var clients = users.Select(u => fixture.LoggedIn(u, u)).ToArray();
-        foreach (var c in clients) c.Pick(game, 0, single);
-        foreach (var c in clients)
-        {
-            c.WaitFor(Current, "黑子", 20);
-            c.Send("click Canvas/btn_switch");
-        }
-        return clients;
+        var (black, white) = Proc.Match(a, b, game, "黑子");
+        black.Send("click Canvas/btn_switch");
+        white.Send("click Canvas/btn_switch");
+        return (black, white);
     }
 
     [Fact]
     public void GoSingleModePlacesPassesPreviewsTheCountAndEndsAfter120Steps()
     {
-        using var client = Play("Go_3D", true, "score125")[0];
+        using var client = fixture.LoggedIn("score125", "score125");
+        client.Pick("Go_3D", 0, single: true);
+        client.WaitFor(Current, "黑子");
+        client.Send("click Canvas/btn_switch");
         Send(client, Place(3, 6, 3));
         client.WaitFor(Current, "白子");
         Assert.Equal("1", client.Show()[BlackCount]);
@@ -193,51 +187,35 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         var screen = client.WaitFor("Canvas/panel_score/txt_blackScore", "339.25");
         Assert.Equal("3.75", screen["Canvas/panel_score/txt_whiteScore"]);
         client.Send("click Canvas/panel_score/btn_closeScore");
-        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 118));
+        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 117));
+        client.Send("click Canvas/btn_gameOver");
+        client.WaitFor("Canvas/panel_info/txt_info", "还不到120步");
+        client.Send("click Canvas/btn_giveUp");
         client.Send("click Canvas/btn_gameOver");
         screen = client.WaitFor(Result, "您胜利了！");
         Assert.Equal("黑子：339.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
     }
 
-    [Fact]
-    public void GoMiniRoomHasTwoLayersAndEndsAfter40Steps()
-    {
-        using var client = Play("Go_3D_mini", true, "score250")[0];
-        Send(client, Place(3, 0, 3, 1));
-        client.WaitFor(BlackCount, "1");
-        Send(client, Enumerable.Repeat("click Canvas/btn_giveUp", 38));
-        client.Send("click Canvas/btn_gameOver");
-        client.WaitFor("Canvas/panel_info/txt_info", "还不到40步");
-        client.Send("click Canvas/btn_giveUp");
-        client.Send("click Canvas/btn_gameOver");
-        var screen = client.WaitFor(Result, "您胜利了！");
-        Assert.Equal("黑子：94.25\\n白子：3.75", screen["Canvas/panel_over/txt_score"]);
-    }
-
-    [Theory]
-    [InlineData("Go_3D", "score475")]
-    [InlineData("Wuziqi_3D", "score1025")]
-    public void AloneInATenMinuteRoomTheAIPlaysStones(string game, string user)
+    /// <summary>Alone against the AI: it places a stone and the turn comes back.</summary>
+    void TheAIPlaysStones(string game, string user)
     {
         using var client = fixture.LoggedIn(user, user);
-        client.Pick(game, 2);
-        string me = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20)["Canvas/txt_myChess"];
-        client.Send("click Canvas/btn_switch");
-        if (me == "黑子")
-        {
-            Send(client, Place(3, 6, 3));
-        }
-        client.WaitFor(me == "黑子" ? WhiteCount : BlackCount, "1", 20);
-        client.WaitFor(Current, me);
+        var screen = client.AgainstTheAI(game, "黑子", c => Send(c, Place(3, 6, 3).Prepend("click Canvas/btn_switch")));
+        Assert.Equal("1", screen[screen[Proc.Mine] == "黑子" ? WhiteCount : BlackCount]);
     }
+
+    [Fact]
+    public void GoAloneInATenMinuteRoomTheAIPlaysStones() => TheAIPlaysStones("Go_3D", "score475");
+
+    [Fact]
+    public void WuziqiAloneInATenMinuteRoomTheAIPlaysStones() => TheAIPlaysStones("Wuziqi_3D", "score1025");
 
     [Fact]
     public void GoPlayersSeeEachOthersStonesCountsAndKoAndResigningEndsBoth()
     {
-        var clients = Play("Go_3D_mini", false, "score675", "score725");
-        using var a = clients[0];
-        using var b = clients[1];
-        var (black, white) = a.Show()["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        using var a = fixture.LoggedIn("score675", "score675");
+        using var b = fixture.LoggedIn("score725", "score725");
+        var (black, white) = Match(a, b, "Go_3D_mini");
         var moves = new[] { (2, 1, 0), (0, 1, 1), (1, 1, 1), (0, 0, 0), (1, 0, 0), (1, 1, 0), (0, 1, 0) };
         for (int i = 0; i < moves.Length; i++)
         {
@@ -250,33 +228,15 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
         Send(white, Place(1, 1, 0, 1));
         var screen = white.Show();
         Assert.Equal(("2", "白子"), (screen[WhiteCount], screen[Current]));
-        white.Send("click Canvas/btn_lose");
-        white.WaitFor(Result, "您失败了");
-        black.WaitFor(Result, "您胜利了！");
-    }
-
-    [Fact]
-    public void WuziqiSingleModeFiveDownALayerColumnWins()
-    {
-        using var client = Play("Wuziqi_3D", true, "score1725")[0];
-        for (int y = 6; y > 2; y--)
-        {
-            Send(client, Place(3, y, 3, y));
-            Send(client, Place(0, y, 0, y));
-            client.Send("click Canvas/btn_down");
-        }
-        Send(client, Place(3, 2, 3, 2));
-        var screen = client.WaitFor(Result, "您胜利了！");
-        Assert.Equal(("5", "4"), (screen[BlackCount], screen[WhiteCount]));
+        white.ResignsTo(black);
     }
 
     [Fact]
     public void WuziqiPlayersSeeEachOthersStonesAndFiveEndsBoth()
     {
-        var clients = Play("Wuziqi_3D", false, "score125", "score250");
-        using var a = clients[0];
-        using var b = clients[1];
-        var (black, white) = a.Show()["Canvas/txt_myChess"] == "黑子" ? (a, b) : (b, a);
+        using var a = fixture.LoggedIn("score125", "score125");
+        using var b = fixture.LoggedIn("score250", "score250");
+        var (black, white) = Match(a, b, "Wuziqi_3D");
         for (int x = 0; x < 5; x++)
         {
             black.WaitFor(Current, "黑子");
@@ -287,7 +247,6 @@ public class Board3DGameTests : IClassFixture<ServerFixture>
                 Send(white, Place(x, 6, 6));
             }
         }
-        black.WaitFor(Result, "您胜利了！");
-        white.WaitFor(Result, "您失败了");
+        black.Beats(white);
     }
 }

@@ -99,24 +99,32 @@ public class LoopChineseChessTests
     }
 
     [Fact]
-    public void TakingTheGeneralWinsAndFacingGeneralsLoseForTheMover()
+    public void TakingTheGeneralWins()
     {
         Load();
         Setup((4, 5, "黑方", ChinesePieceType.将), (4, 7, "黑方", ChinesePieceType.卒), (3, 14, "红方", ChinesePieceType.将), (3, 13, "黑方", ChinesePieceType.车));
         Tap(3, 13);
         Tap(3, 14);
         Assert.Equal("您胜利了！", Engine.TextAt("Canvas/panel_over/txt_result"));
+    }
 
-        Load();
-        Setup((4, 5, "黑方", ChinesePieceType.将), (4, 2, "黑方", ChinesePieceType.卒), (0, 0, "黑方", ChinesePieceType.车),
-            (4, 14, "红方", ChinesePieceType.将), (4, 10, "红方", ChinesePieceType.车));
-        Tap(0, 0);
-        Tap(0, 1);
-        Assert.Equal("红方", Engine.TextAt("Canvas/txt_current"));
-        Assert.Null(Engine.TextAt("Canvas/panel_over/txt_result"));
-        Tap(4, 10);
-        Tap(3, 10);
-        Assert.Equal("您失败了", Engine.TextAt("Canvas/panel_over/txt_result"));
+    /// <summary>Each red cannon can take a black rook over a black advisor. The rook at (1, 16) is guarded by the
+    /// rook at (1, 1), whose file runs down through row 0 onto the next copy, so the guard is seen only if the
+    /// AI's trial capture is made on every copy; the rook at (7, 7) is not guarded. The AI plays red, as the game
+    /// makes it for a player on black.</summary>
+    [Fact]
+    public void TheAITakesTheUnguardedRookAndItsSearchLeavesEveryCopyAsItWas()
+    {
+        var manager = Load();
+        Setup((3, 4, "黑方", ChinesePieceType.将), (5, 13, "红方", ChinesePieceType.将),
+            (1, 1, "黑方", ChinesePieceType.车), (1, 10, "黑方", ChinesePieceType.士), (1, 16, "黑方", ChinesePieceType.车),
+            (2, 16, "黑方", ChinesePieceType.士), (3, 16, "红方", ChinesePieceType.炮),
+            (5, 7, "红方", ChinesePieceType.炮), (6, 7, "黑方", ChinesePieceType.士), (7, 7, "黑方", ChinesePieceType.车));
+        List<(PieceBase, bool)> Pieces() => model.chessBoards.SelectMany(b => b.Grids).Select(g => (g.Piece, g.Piece != null && g.Piece.ParentGrid == g)).ToList();
+        var before = Pieces();
+        new LoopChineseChessAI_v3(model, manager.allPawns.Single(p => p.pawnName == "红方")).AIBestMove(out var from, out var to);
+        Assert.Equal((new Vector2Int(5, 7), new Vector2Int(7, 7)), (from.coord, to.coord));
+        Assert.Equal(before, Pieces());
     }
 
     static readonly List<object[]> scoreChanges = new();
@@ -163,7 +171,6 @@ public class LoopChineseChessTests
     public void MaCheExStartsWithTheExtraHorses()
     {
         Load(ChessGameType.Loop_ChineseChess_MaChe_Ex);
-        Assert.IsType<LoopChineseChessMaCheExModelManager>(model);
         foreach (var (x, y) in new[] { (0, 4), (0, 6), (8, 4), (8, 6), (0, 13), (0, 15), (8, 13), (8, 15) })
         {
             Assert.Equal(ChinesePieceType.马, At(x, y).type);

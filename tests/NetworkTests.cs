@@ -20,14 +20,7 @@ public class NetworkTests : IClassFixture<ServerFixture>
     Proc Menu(string user) => fixture.LoggedIn(user, user);
 
     /// <summary>Two clients matched into one game of Loop Chinese chess: (black, red).</summary>
-    (Proc black, Proc red) Match(Proc a, Proc b)
-    {
-        a.Pick("Loop_ChineseChess", 0);
-        b.Pick("Loop_ChineseChess", 0);
-        var screenA = a.WaitFor(Current, "黑方");
-        b.WaitFor(Current, "黑方");
-        return screenA["Canvas/txt_myChess"] == "黑方" ? (a, b) : (b, a);
-    }
+    static (Proc black, Proc red) Match(Proc a, Proc b) => Proc.Match(a, b, "Loop_ChineseChess", "黑方");
 
     static void WaitUntil(Func<bool> condition, string what)
     {
@@ -56,9 +49,7 @@ public class NetworkTests : IClassFixture<ServerFixture>
         black.WaitFor(Current, "黑方");
         Assert.Equal("黑方", red.Show()[Current]);
 
-        black.Send("click Canvas/btn_lose");
-        black.WaitFor(Result, "您失败了");
-        red.WaitFor(Result, "您胜利了！");
+        black.ResignsTo(red);
         WaitUntil(() => fixture.Score(blackUser, "Lose") == blackLosses + 1 && fixture.Score(redUser, "Win") == redWins + 1, "scores");
     }
 
@@ -123,10 +114,14 @@ public class NetworkTests : IClassFixture<ServerFixture>
         using var b = Menu("score1725");
         b.Send("click Canvas/panel_start/btn_selectGame");
         b.Send("click Canvas/panel_selectGame/btn_Loop_ChineseChess");
-        var screen = b.WaitFor("Canvas/panel_selectTimeLimit/btn_time0/txt_count", "1 人在线");
-        Assert.InRange(int.Parse(screen["Canvas/panel_selectTimeLimit/btn_time2/txt_count"].Split(' ')[0]), 23, 37);
-        Assert.True(int.Parse(screen["Canvas/txt_userCount"].Split('：')[1]) > 23);
+        b.WaitFor("Canvas/panel_selectTimeLimit/btn_time0/txt_count", "1 人在线");
+        b.WaitFor("Canvas/panel_selectTimeLimit/btn_time2/txt_count", t => t == $"{AIRoom(8)} 人在线", "the AI rooms' count");
+        b.WaitFor("Canvas/txt_userCount", t => t == $"用户人数：{1 + Enumerable.Range(0, 64).Sum(AIRoom)}", "the total");
     }
+
+    /// <summary>What the server counts for the ii-th of its 64 ten-minute AI rooms (four a game, sixteen for the
+    /// hole maps) this minute; Loop Chinese chess's standard one is the ninth.</summary>
+    static int AIRoom(int ii) => 30 + new Random(DateTime.Now.Minute + ii).Next(-7, 8);
 
     [Fact]
     public void AClientThatDropsOutLosesAPointAndTheOtherGoesBackToTheMenu()
