@@ -40,7 +40,7 @@ public class NetworkTests : IClassFixture<ServerFixture>
         var (black, red) = Match(a, b);
         string blackUser = black == a ? "score125" : "score250", redUser = black == a ? "score250" : "score125";
         int blackLosses = fixture.Score(blackUser, "Lose"), redWins = fixture.Score(redUser, "Win");
-        Assert.Equal("红方", red.Show()["Canvas/txt_myChess"]);
+        Assert.Equal("红方", red.Show()[Proc.Mine]);
 
         black.Move(4, 8, 4, 9);
         red.WaitFor(Current, "红方");
@@ -59,8 +59,8 @@ public class NetworkTests : IClassFixture<ServerFixture>
         using var client = Menu("score475");
         client.Pick("Loop_ChineseChess", 2);
         client.WaitFor(Timer, "0");
-        var screen = client.WaitFor("Canvas/txt_myChess", t => t != "", "a side", 20);
-        string me = screen["Canvas/txt_myChess"];
+        var screen = client.WaitFor(Proc.Mine, t => t != "", "a side", 20);
+        string me = screen[Proc.Mine];
         client.WaitFor(Current, me, 20);
         if (me == "黑方")
         {
