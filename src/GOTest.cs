@@ -22,6 +22,7 @@ public class GOTest
         // deadSet：动态“死子集合”，一开始为空
         var deadSet = new HashSet<ChessGridBase>();
         data.dead = deadSet;
+        data.block = null;
 
         // ================================
         // B. 反复做“块 + 气”的判断 -> 寻找死子
@@ -46,6 +47,9 @@ public class GOTest
                 // -- 读秒：如果这个块是白子，且它的所有气点都在 "blackOwnableEmpty" 里，那么就判定这个白子块死亡
                 if (blockColor == GridBWState.White)
                 {
+                    // 气总挨着本块，所以分析时不把本块算作包围者
+                    data.block = blockCells;
+                    AnalyzeGas(deadSet, out blackOwnableEmpty, out whiteOwnableEmpty, ref data);
                     bool allInBlackOwn = true;
                     foreach (var stone in blockLiberties)
                     {
@@ -72,6 +76,8 @@ public class GOTest
                 // -- 读秒：如果这个块是黑子，且它的所有气点都在 "whiteOwnableEmpty" 里，那么就判定这个黑子块死亡
                 if (blockColor == GridBWState.Black)
                 {
+                    data.block = blockCells;
+                    AnalyzeGas(deadSet, out blackOwnableEmpty, out whiteOwnableEmpty, ref data);
                     bool allInWhiteOwn = true;
                     foreach (var stone in blockLiberties)
                     {
@@ -99,6 +105,7 @@ public class GOTest
         //    基于最终的 deadSet，重做一次“子块分析”，
         //    得到 blackOwnableEmpty, whiteOwnableEmpty
         // ===================
+        data.block = null;
         AnalyzeGas(deadSet, out var finalBlackOwnableEmpty, out var finalWhiteOwnableEmpty, ref data);
 
         // ===================
@@ -194,7 +201,7 @@ public class GOTest
                         }
                         else
                             // 否则如果是活子，就把它的颜色记下来
-                            if (IsLivingStone(nb, ref data))
+                            if (IsLivingStone(nb, ref data) && (data.block == null || !data.block.Contains(nb)))
                         {
                             if (nb.State == GridBWState.Black)
                                 neighborLiving |= 2; // bit1
@@ -288,5 +295,6 @@ public class GOTest
         public HashSet<ChessGridBase> dead;
         public List<ChessGridBase> allGrids;
         public GetNeighbors getNeighbors;
+        public List<ChessGridBase> block;
     }
 }
