@@ -110,7 +110,7 @@ public class GameManager3D : GameManagerBase
     {
         base.DoMouseClick();
         // Clicks that land on UI elements are ignored.
-        if (Input.GetMouseButtonDown(0) && !isRotationMode && !EventSystem.current.IsPointerOverGameObject(0))//鼠标点击
+        if (Input.GetMouseButtonDown(0) && !isRotationMode && !EventSystem.current.IsPointerOverGameObject(-1))//鼠标点击
         {
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);//屏幕射线
             if (Physics.Raycast(ray, out RaycastHit hit) && hit.transform.name.Contains("3DChessPlane"))
