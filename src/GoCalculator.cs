@@ -291,7 +291,7 @@ public class GoCalculator
                     }
                 }
             }
-            if (isEnclosed) regions.Add(region);
+            if (isEnclosed && region.BorderingChains.Count > 0) regions.Add(region);
         }
         return regions;
     }
