@@ -107,7 +107,7 @@ public class ModelMgr3D : ModelManagerBase
                 break;
             case "SetManyGridStateRPC":
                 SetManyGridStateRPC(paras.data.GetJArray("0").AsIntArray(), paras.data.GetJArray("1").AsIntArray(), paras.data.GetJArray("2").AsIntArray(),
-                    paras.data.GetJArray("3").AsIntArray(), true);
+                    paras.data.GetJArray("3").AsIntArray(), paras.data.GetBool("4"));
                 break;
         }
     }
@@ -255,9 +255,9 @@ public class ModelMgr3D : ModelManagerBase
         int[] s = states.Select(v => (int)v).ToArray();
         if (toAll)
         {
-            SetManyGridStateRPC(x, y, z, s);
+            SetManyGridStateRPC(x, y, z, s, showLaststepMark);
         }
-        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetManyGridStateRPC", new object[]{x, y, z, s});
+        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetManyGridStateRPC", new object[]{x, y, z, s, showLaststepMark});
     }
 
     public void SetManyGridStateLocal(List<ChessGrid3D> grids, List<GridBWState> states)
