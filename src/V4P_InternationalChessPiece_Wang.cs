@@ -27,7 +27,7 @@ public class V4P_InternationalChessPiece_Wang : InternationalChessPieceBase
 			}
 		}
 		// If this piece has not moved, an own unmoved piece in column 0 or 7 of the same row is
-		// also listed as a target.
+		// also listed as a target when every grid between them is empty.
 		if (stepCount == 0)
 		{
 			int y = ParentGrid.coord.y;
@@ -37,7 +37,10 @@ public class V4P_InternationalChessPiece_Wang : InternationalChessPieceBase
 			foreach (var item in ys)
 			{
 				var piece = ParentBoard[item].Piece;
-				if (piece != null && piece.owner == owner && (piece as InternationalChessPieceBase).stepCount == 0)
+				bool blocked = false;
+				for (int x = Mathf.Min(item.x, ParentGrid.coord.x) + 1; x < Mathf.Max(item.x, ParentGrid.coord.x); x++)
+					blocked |= ParentBoard[new Vector2Int(x, y)].Piece != null;
+				if (!blocked && piece != null && piece.owner == owner && (piece as InternationalChessPieceBase).stepCount == 0)
 				{
 					result.Add(ParentBoard[item] as InternationalChessGrid);
 				}

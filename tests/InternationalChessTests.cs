@@ -120,6 +120,13 @@ public class InternationalChessTests
     {
         LoadLoop();
         Tap((0, 4, 10), (0, 7, 10));
+        Assert.Equal(("白方王", "白方车", "白方"), (Loop(4, 10), Loop(7, 10), Engine.TextAt(Current)));
+        foreach (var b in loop.chessBoards)
+        {
+            (b[new Vector2Int(5, 10)] as InternationalChessGrid).ClearChess();
+            (b[new Vector2Int(6, 10)] as InternationalChessGrid).ClearChess();
+        }
+        Tap((0, 4, 10), (0, 7, 10));
         Assert.Equal(("白方车", "白方王"), (Loop(4, 10), Loop(7, 10)));
         Assert.Equal("黑方", Engine.TextAt(Current));
 
@@ -171,6 +178,10 @@ public class InternationalChessTests
         Assert.Equal("红方", Engine.TextAt(Current));
         Assert.Equal(new[] { "0:3,4", "1:3,3", "1:3,4" }, At(v4p.boards[0], 3, 3).GetMoveable()
             .Select(g => $"{v4p.BoardIndex(g.ParentBoard as InternationalChessboard)}:{g.coord.x},{g.coord.y}").OrderBy(s => s));
+        Tap((1, 4, 7), (1, 7, 7));
+        Assert.Equal(("红方王", "红方车", "红方"), (V4P(1, 4, 7), V4P(1, 7, 7), Engine.TextAt(Current)));
+        (v4p.boards[1][new Vector2Int(5, 7)] as InternationalChessGrid).ClearChess();
+        (v4p.boards[1][new Vector2Int(6, 7)] as InternationalChessGrid).ClearChess();
         Tap((1, 4, 7), (1, 7, 7));
         Assert.Equal(("红方车", "红方王"), (V4P(1, 4, 7), V4P(1, 7, 7)));
         Assert.Equal("黑方", Engine.TextAt(Current));
