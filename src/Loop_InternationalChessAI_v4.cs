@@ -143,13 +143,14 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 			return 0;
 		}
 
-		// A king missing from its list has been captured. Adding ply makes a nearer loss worse:
-		// ply 2 gives -999998, ply 4 gives -999996.
+		// A king missing from its list has been captured by the move just made, so its side is to
+		// move and has lost. Adding ply makes a nearer loss worse: ply 2 gives -999998, ply 4 gives
+		// -999996.
 		if(!aiPieces.Contains(aiKing)) {
 			return -1000000+ply;
 		}
 		if(!enemyPieces.Contains(enemyKing)) {
-			return MateScore-ply;
+			return -MateScore+ply;
 		}
 
 		if(depth<=0) {

@@ -154,6 +154,15 @@ public class InternationalChessTests
     }
 
     [Fact]
+    public void LoopAIv4TakesTheKingItCanReach()
+    {
+        LoadLoop();
+        Setup((0, 4, 10, "白方", T.王), (0, 4, 3, "黑方", T.王), (0, 4, 6, "黑方", T.车), (0, 0, 6, "白方", T.后));
+        new Loop_InternationalChessAI_v4(loop.board, At(loop.board, 4, 3).owner).AIBestMove(out AIRestlt r);
+        Assert.Equal((new Vector2Int(4, 6), new Vector2Int(4, 10)), (r.from, r.to));
+    }
+
+    [Fact]
     public void LoopAppliesTheMovesRemotePlayersSendOnEveryCopy()
     {
         LoadLoop();
