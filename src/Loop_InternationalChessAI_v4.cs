@@ -341,12 +341,14 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 	}
 
 	private void OrderMoves(List<MoveEntry> moves,MoveEntry bestMove) {
+		MoveEntry boosted=null;
 		if(bestMove!=null) {
 			for(int i=0;i<moves.Count;i++) {
 				if(moves[i].Piece==bestMove.Piece&&moves[i].From==bestMove.From&&moves[i].To==bestMove.To) {
 					// 200000 puts this move above every ordinary capture, but not above captures
-					// of kind 0.
+					// of kind 0. It holds for this sort only.
 					moves[i].Score+=200000;
+					boosted=moves[i];
 					break;
 				}
 			}
@@ -354,6 +356,9 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 		moves.Sort(delegate(MoveEntry a,MoveEntry b) {
 			return b.Score.CompareTo(a.Score);
 		});
+		if(boosted!=null) {
+			boosted.Score-=200000;
+		}
 	}
 
 	#endregion 
