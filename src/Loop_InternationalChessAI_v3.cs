@@ -177,6 +177,8 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
             if (victim == null) continue;
 
             int captureValue = PieceWeights[PieceKind(victim)] - PieceWeights[PieceKind(m.Piece)];
+            // Read before the capture, while the victim still attacks from its square.
+            bool defendsOurPiece = threatened.Count > 0 && IsAttackerOfThreatened(victim, threatened);
             MoveUndo undo = DoMove(m.Piece, m.From, m.To);
             // Safety is tested with the capture already made, so the capturing piece stands on the
             // square and the victim is gone.
@@ -184,7 +186,6 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
             // This needs the victim to be worth more than twice the capturer. For example, a
             // weight 100 piece taking weight 300 gives captureValue 200, which is more than 100.
             bool gainsMaterial = captureValue > PieceWeights[PieceKind(m.Piece)];
-            bool defendsOurPiece = threatened.Count > 0 && IsAttackerOfThreatened(victim, threatened);
             UndoMove(m.Piece, m.From, m.To, undo);
 
             // A capture is kept if it lands safely, wins material by the rule above, or removes a
