@@ -150,7 +150,11 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 							}
 							Model.Network_SwitchPiece(g.coord, t);
 							NextPawn();
-
+							// A promotion's step is recorded once the new piece stands there.
+							if (state == GameState.InGame || state == GameState.Over)
+							{
+								RecordStep();
+							}
 						});
 
 						
@@ -158,14 +162,11 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 					else
                     {
 						NextPawn();
-					}
-                    
-                   
-					
-					// Steps are recorded only while in game or over, never during replay.
-					if (state == GameState.InGame || state == GameState.Over)
-					{
-						RecordStep();
+						// Steps are recorded only while in game or over, never during replay.
+						if (state == GameState.InGame || state == GameState.Over)
+						{
+							RecordStep();
+						}
 					}
 				}
 

@@ -333,18 +333,22 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
                     }
 
                     Model.Network_SwitchPiece(grid.ParentBoard as InternationalChessboard, grid.coord, type);
-                    // The turn passes only once a promotion choice is made.
+                    // The turn passes, and the step is recorded, only once a promotion choice is made.
                     NextPawn();
+                    if (state == GameState.InGame)
+                    {
+                        RecordStep();
+                    }
                 });
             }
             else
             {
                 NextPawn();
-            }
 
-            if (state == GameState.InGame)
-            {
-                RecordStep();
+                if (state == GameState.InGame)
+                {
+                    RecordStep();
+                }
             }
 
             CheckWangDanger();
