@@ -143,13 +143,14 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 			return 0;
 		}
 
-		// A king missing from its list has been captured. Adding ply makes a nearer loss worse:
-		// ply 2 gives -999998, ply 4 gives -999996.
+		// A king missing from its list has been captured by the move just made, so its side is to
+		// move and has lost. Adding ply makes a nearer loss worse: ply 2 gives -999998, ply 4 gives
+		// -999996.
 		if(!aiPieces.Contains(aiKing)) {
 			return -1000000+ply;
 		}
 		if(!enemyPieces.Contains(enemyKing)) {
-			return MateScore-ply;
+			return -MateScore+ply;
 		}
 
 		if(depth<=0) {
@@ -340,12 +341,14 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 	}
 
 	private void OrderMoves(List<MoveEntry> moves,MoveEntry bestMove) {
+		MoveEntry boosted=null;
 		if(bestMove!=null) {
 			for(int i=0;i<moves.Count;i++) {
 				if(moves[i].Piece==bestMove.Piece&&moves[i].From==bestMove.From&&moves[i].To==bestMove.To) {
 					// 200000 puts this move above every ordinary capture, but not above captures
-					// of kind 0.
+					// of kind 0. It holds for this sort only.
 					moves[i].Score+=200000;
+					boosted=moves[i];
 					break;
 				}
 			}
@@ -353,6 +356,9 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 		moves.Sort(delegate(MoveEntry a,MoveEntry b) {
 			return b.Score.CompareTo(a.Score);
 		});
+		if(boosted!=null) {
+			boosted.Score-=200000;
+		}
 	}
 
 	#endregion 

@@ -120,6 +120,13 @@ public class InternationalChessTests
     {
         LoadLoop();
         Tap((0, 4, 10), (0, 7, 10));
+        Assert.Equal(("白方王", "白方车", "白方"), (Loop(4, 10), Loop(7, 10), Engine.TextAt(Current)));
+        foreach (var b in loop.chessBoards)
+        {
+            (b[new Vector2Int(5, 10)] as InternationalChessGrid).ClearChess();
+            (b[new Vector2Int(6, 10)] as InternationalChessGrid).ClearChess();
+        }
+        Tap((0, 4, 10), (0, 7, 10));
         Assert.Equal(("白方车", "白方王"), (Loop(4, 10), Loop(7, 10)));
         Assert.Equal("黑方", Engine.TextAt(Current));
 
@@ -147,6 +154,15 @@ public class InternationalChessTests
     }
 
     [Fact]
+    public void LoopAIv4TakesTheKingItCanReach()
+    {
+        LoadLoop();
+        Setup((0, 4, 10, "白方", T.王), (0, 4, 3, "黑方", T.王), (0, 4, 6, "黑方", T.车), (0, 0, 6, "白方", T.后));
+        new Loop_InternationalChessAI_v4(loop.board, At(loop.board, 4, 3).owner).AIBestMove(out AIRestlt r);
+        Assert.Equal((new Vector2Int(4, 6), new Vector2Int(4, 10)), (r.from, r.to));
+    }
+
+    [Fact]
     public void LoopAppliesTheMovesRemotePlayersSendOnEveryCopy()
     {
         LoadLoop();
@@ -171,6 +187,10 @@ public class InternationalChessTests
         Assert.Equal("红方", Engine.TextAt(Current));
         Assert.Equal(new[] { "0:3,4", "1:3,3", "1:3,4" }, At(v4p.boards[0], 3, 3).GetMoveable()
             .Select(g => $"{v4p.BoardIndex(g.ParentBoard as InternationalChessboard)}:{g.coord.x},{g.coord.y}").OrderBy(s => s));
+        Tap((1, 4, 7), (1, 7, 7));
+        Assert.Equal(("红方王", "红方车", "红方"), (V4P(1, 4, 7), V4P(1, 7, 7), Engine.TextAt(Current)));
+        (v4p.boards[1][new Vector2Int(5, 7)] as InternationalChessGrid).ClearChess();
+        (v4p.boards[1][new Vector2Int(6, 7)] as InternationalChessGrid).ClearChess();
         Tap((1, 4, 7), (1, 7, 7));
         Assert.Equal(("红方车", "红方王"), (V4P(1, 4, 7), V4P(1, 7, 7)));
         Assert.Equal("黑方", Engine.TextAt(Current));
