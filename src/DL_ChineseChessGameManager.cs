@@ -193,17 +193,17 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
         {
             var fromRandom = allPieces[UnityEngine.Random.Range(0, allPieces.Count)];
             var toGrids = fromRandom.GetMoveable().Select(v => v as DL_ChineseChessGrid).ToList();
-            if (toGrids.Count > 0)
+            while (toGrids.Count > 0)
             {
                 toTarget = toGrids[UnityEngine.Random.Range(0, toGrids.Count)];
                 bool canMove = toTarget.TotalLayers < DL_ChineseChessGrid.maxLayer && ((toTarget.Piece == null) || !fromRandom.GetEatable().Contains(toTarget));
                 // Only the player's top pieces count as captures here.
                 bool canEat = toTarget.Piece != null && toTarget.Piece.owner == allPawns[myPawnID] && fromRandom.GetEatable().Contains(toTarget);
-                // The first piece with any target decides the turn. If that target fails both
-                // checks, no move is made.
+                // A target that fails both checks is dropped and another is drawn.
                 if (!canEat && !canMove)//无路可走
                 {
-                    break;
+                    toGrids.Remove(toTarget);
+                    continue;
                 }
                 else
                 {
@@ -215,7 +215,7 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
                     return;
                 }
             }
-            // Pieces with no targets are dropped, so the loop ends once the list is empty.
+            // Pieces with no target left are dropped, so the loop ends once the list is empty.
             allPieces.Remove(fromRandom);
         }
     }

@@ -121,7 +121,7 @@ public class DL_ChineseChessGrid : ChineseChessGrid
                         item.OnCreated(this, currentName);
                         item.RestorePieceData(next.chessData);
                         item.transform.position = WorldPos + WorldUp * layerHeight * LayerPieces.Count;
-                        item.transform.localEulerAngles = new Vector3(0, piece.owner.index == 0 ? 0 : 180, 0);
+                        item.transform.localEulerAngles = new Vector3(0, currentName.index == 0 ? 0 : 180, 0);
                         LayerPieces.Push(item);
                     }
 

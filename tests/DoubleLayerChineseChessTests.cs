@@ -1,3 +1,4 @@
+using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -103,19 +104,61 @@ public class DoubleLayerChineseChessTests
         Assert.Equal("您失败了", Engine.TextAt(Result));
     }
 
-    [Fact]
-    public void TheAITakingTheLastGeneralOfThePlayerOnTheSecondSideEndsTheGame()
+    /// <summary>The player takes black, and the AI, on red, has its turn.</summary>
+    static void AITakesItsTurn(DL_ChineseChessGameManager manager)
     {
-        var manager = Load();
-        Setup((0, 9, "红方", ChinesePieceType.车, 1), (0, 8, "红方", ChinesePieceType.将, 2), (1, 9, "黑方", ChinesePieceType.将, 1));
         typeof(GameManagerBase).GetField("myPawnID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(manager, 1);
         GameManagerBase.offlineMode = false;
         ChessRoomManager.Instance.myRoom.isAI = true;
         manager.allPawns[0].playerID = 99;
         manager.aiThinkTime = 0;
         Engine.Frames(2);
+    }
+
+    [Fact]
+    public void TheAITakingTheLastGeneralOfThePlayerOnTheSecondSideEndsTheGame()
+    {
+        var manager = Load();
+        Setup((0, 9, "红方", ChinesePieceType.车, 1), (0, 8, "红方", ChinesePieceType.将, 2), (1, 9, "黑方", ChinesePieceType.将, 1));
+        AITakesItsTurn(manager);
         Assert.Equal("红车", Stack(1, 9));
         Assert.Equal("您失败了", Engine.TextAt(Result));
+    }
+
+    static bool FirstOfRange(int minInclusive, ref int __result)
+    {
+        __result = minInclusive;
+        return false;
+    }
+
+    /// <summary>With the first piece and target always drawn, the AI's 卒 tries its own full 车 stack first.</summary>
+    [Fact]
+    public void TheAIMovesWhenItsFirstDrawnTargetIsItsOwnFullStack()
+    {
+        var manager = Load();
+        Setup((0, 0, "红方", ChinesePieceType.卒, 1), (0, 1, "红方", ChinesePieceType.车, 2), (3, 0, "红方", ChinesePieceType.将, 1), (4, 9, "黑方", ChinesePieceType.将, 1));
+        var harmony = new Harmony(nameof(TheAIMovesWhenItsFirstDrawnTargetIsItsOwnFullStack));
+        harmony.Patch(AccessTools.Method(typeof(UnityEngine.Random), nameof(UnityEngine.Random.Range), new[] { typeof(int), typeof(int) }), new HarmonyMethod(typeof(DoubleLayerChineseChessTests), nameof(FirstOfRange)));
+        try
+        {
+            AITakesItsTurn(manager);
+        }
+        finally
+        {
+            harmony.UnpatchAll(harmony.Id);
+        }
+        Assert.Equal(("", "红卒"), (Stack(0, 0), Stack(1, 0)));
+    }
+
+    /// <summary>After a game, the replay's start position turns each side's pieces as the game did.</summary>
+    [Fact]
+    public void ReplayTurnsEachSidesPiecesAsInTheGame()
+    {
+        Load();
+        Setup((4, 0, "红方", ChinesePieceType.将, 1), (4, 9, "黑方", ChinesePieceType.将, 1), (4, 5, "红方", ChinesePieceType.车, 1));
+        Move(4, 5, 0, 5);
+        Object.FindAnyObjectByType<DL_ChineseChessGameUI>().btn_replay.onClick.Invoke();
+        Assert.Equal((0, 180), (Mathf.RoundToInt(G(4, 0).Piece.transform.localEulerAngles.y), Mathf.RoundToInt(G(4, 9).Piece.transform.localEulerAngles.y)));
     }
 }
 
