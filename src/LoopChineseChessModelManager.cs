@@ -253,10 +253,11 @@ public class LoopChineseChessModelManager : ModelManagerBase
             if (t.transform.position.z < -22)
             {
                 // The jump is 3 × 18 = 54 world units, three board lengths of 18 one-unit rows. It
-                // does not follow chessboardTrans.Length.
+                // does not follow chessboardTrans.Length. The band -22..32 is one jump wide, so a
+                // board that wraps stays inside it.
                 t.transform.position += 3 * new Vector3(0, 0, 18);
             }
-            if (t.transform.position.z > 16)
+            if (t.transform.position.z > 32)
             {
                 t.transform.position -= 3 * new Vector3(0, 0, 18);
             }

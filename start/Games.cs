@@ -158,7 +158,7 @@ public static partial class Games
         return board.transform;
     }
 
-    // Loop Chinese chess: three 9×18 copies along z; the scroll keeps each within z -22..16.
+    // Loop Chinese chess: three 9×18 copies along z; the scroll keeps each within z -22..32.
     public const float LoopChineseBoardZ = -3;
 
     static void LoopChineseChess<TModel>(ChessGameType type) where TModel : LoopChineseChessModelManager
