@@ -145,6 +145,8 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
             if (target == null) continue;
 
             int netMaterial = GetPieceWeight(target) - GetPieceWeight(move.Piece);
+            // The target's attacks are read before the capture, while it still stands on its square.
+            bool breaksThreat = threatened.Count > 0 && IsAttackerOfThreatened(target, threatened);
             // Captures are made on the board before testing, so the target's removal and the
             // mover's new square are seen by the enemy move generation. The returned tag lets
             // UndoMove restore the captured piece.
@@ -154,7 +156,6 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
             // Winning means the target is worth more than twice the capturer: mover 100, target
             // 250 gives net 150 > 100.
             bool winning = netMaterial > GetPieceWeight(move.Piece);
-            bool breaksThreat = threatened.Count > 0 && IsAttackerOfThreatened(target, threatened);
 
             UndoMove(move.Piece, move.From, move.To, tag);
 

@@ -1,5 +1,6 @@
 using HarmonyLib;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>Loop Chinese chess rules, on the start's scene in this process.</summary>
@@ -125,6 +126,39 @@ public class LoopChineseChessTests
         new LoopChineseChessAI_v3(model, manager.allPawns.Single(p => p.pawnName == "红方")).AIBestMove(out var from, out var to);
         Assert.Equal((new Vector2Int(5, 7), new Vector2Int(7, 7)), (from.coord, to.coord));
         Assert.Equal(before, Pieces());
+    }
+
+    /// <summary>Red's rook is attacked by a black rook that another black rook guards. Taking the attacker is an even
+    /// trade onto an attacked square, which the AI makes because the target attacks its hanging rook; the horse's safe
+    /// capture of a cannon gains less.</summary>
+    [Fact]
+    public void TheAITakesThePieceThatAttacksItsHangingRook()
+    {
+        var manager = Load();
+        Setup((3, 4, "黑方", ChinesePieceType.将), (5, 13, "红方", ChinesePieceType.将), (0, 9, "红方", ChinesePieceType.车),
+            (2, 9, "黑方", ChinesePieceType.车), (8, 9, "黑方", ChinesePieceType.车), (6, 14, "红方", ChinesePieceType.马), (7, 16, "黑方", ChinesePieceType.炮));
+        new LoopChineseChessAI_v3(model, manager.allPawns.Single(p => p.pawnName == "红方")).AIBestMove(out var from, out var to);
+        Assert.Equal((new Vector2Int(0, 9), new Vector2Int(2, 9)), (from.coord, to.coord));
+    }
+
+    /// <summary>Held down, the up button moves the copies toward -z, and one that passes z -22 goes round at once to the
+    /// far end.</summary>
+    [Fact]
+    public void HoldingTheScrollButtonWrapsTheCopiesRoundAtZMinus22()
+    {
+        Load();
+        model.scrollSpeed = 100;
+        UnityEngine.Object.FindAnyObjectByType<LoopChineseChessGameUI>().e_up.triggers.First(e => e.eventID == EventTriggerType.PointerDown).callback.Invoke(null);
+        var boards = model.chessboardTrans;
+        float lowest = 0;
+        for (int i = 0; i < 100 && boards[1].position.z < 0; i++)
+        {
+            System.Threading.Thread.Sleep(5);
+            Engine.Frames(1);
+            lowest = Math.Min(lowest, boards.Min(b => b.position.z));
+        }
+        Assert.InRange(lowest, -22f, 0f);
+        Assert.InRange(boards[1].position.z, 14f, 32f);
     }
 
     static readonly List<object[]> scoreChanges = new();
