@@ -25,11 +25,11 @@ public class Pawn
 
     /// <summary>
     /// Only pawnName counts, so pawns with the same name are equal whatever their index, owner or
-    /// colour.
+    /// colour. A null or an object that is not a pawn is never equal.
     /// </summary>
     public override bool Equals(object obj)
     {
-        return pawnName == (obj as Pawn).pawnName;
+        return obj is Pawn other && pawnName == other.pawnName;
     }
 
     public override int GetHashCode()
