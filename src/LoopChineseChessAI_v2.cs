@@ -126,6 +126,7 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
         OrderMoves(moves, null);
 
         int best = -1000000;
+        int alphaAtEntry = alpha;
         bool pruned = false;
         foreach (var move in moves)
         {
@@ -145,8 +146,9 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
             }
         }
 
-        // Only exact values may be reused; a pruned lower bound is not stored.
-        if (!pruned)
+        // Only exact values may be reused; a pruned lower bound and a fail-low upper bound (no
+        // move above the alpha at entry) are not stored.
+        if (!pruned && best > alphaAtEntry)
             transposition[key] = new TTEntry { Depth = depth, Score = best };
         return best;
     }
