@@ -141,10 +141,10 @@ public class LoopChineseChessAI_v4 : LoopChineseChessAIBase
             return 0;
         }
 
-        // A missing general ends the line. Adding ply scores a later loss above an earlier one, so
-        // ply 5 beats ply 3.
-        if (!aiPieces.Contains(aiGeneral))   return -MateScore + ply;
-        if (!enemyPieces.Contains(enemyGeneral)) return  MateScore - ply;
+        // A missing general ends the line, scored for the side to move. Adding ply scores a later
+        // loss above an earlier one, so ply 5 beats ply 3.
+        if (!aiPieces.Contains(aiGeneral))   return aiToMove ? -MateScore + ply : MateScore - ply;
+        if (!enemyPieces.Contains(enemyGeneral)) return aiToMove ? MateScore - ply : -MateScore + ply;
 
         // The leaf score is Evaluate from the AI's side, negated when the opponent is to move.
         if (depth <= 0)
