@@ -111,9 +111,10 @@ public class CamMovement : MonoBehaviour
         {
             if (Input.touchCount > 1)
             {
-                // On the first two-finger frame after a single touch, the baseline is reset so the
-                // pinch does not measure against stale positions.
-                if (m_IsSingleFinger)
+                // On the first two-finger frame after a single touch, or when the second finger has
+                // just touched down, the baseline is reset so the pinch does not measure against
+                // stale positions.
+                if (m_IsSingleFinger || Input.GetTouch(1).phase == TouchPhase.Began)
                 {
                     oldPosition1 = Input.GetTouch(0).position;
                     oldPosition2 = Input.GetTouch(1).position;

@@ -92,9 +92,9 @@ public class ModelMovement : MonoBehaviour {
 		}
 		if (canScale && Input.touchCount > 1)
 		{
-			// After a one-finger frame, the old positions are reset so the first pinch step starts
-			// from the current touches.
-			if (isSingleFinger)
+			// After a one-finger frame, or when the second finger has just touched down, the old
+			// positions are reset so the first pinch step starts from the current touches.
+			if (isSingleFinger || Input.GetTouch(1).phase == TouchPhase.Began)
 			{
 				oldPosition1 = Input.GetTouch(0).position;
 				oldPosition2 = Input.GetTouch(1).position;
