@@ -265,7 +265,7 @@ public class Loop_InternationalChessModelManager : InternationalChessModelManage
 
     /// <summary>
     /// Moves every board along z by scrollSpeed * dir per second. The recycle distance is 3 × 14,
-    /// the length of three 14-row boards.
+    /// the length of three 14-row boards, and the band -12..30 is one recycle distance wide.
     /// </summary>
     public void Scroll(int dir)
     {
@@ -277,7 +277,7 @@ public class Loop_InternationalChessModelManager : InternationalChessModelManage
             {
                 trans.transform.position = trans.transform.position + 3F * new Vector3(0, 0, 14);
             }
-            if (trans.transform.position.z > 24)
+            if (trans.transform.position.z > 30)
             {
                 trans.transform.position = trans.transform.position - 3F * new Vector3(0, 0, 14);
             }

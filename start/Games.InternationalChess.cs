@@ -8,7 +8,7 @@ using static Ui;
 /// <summary>Loop chess and four-seat vertical chess: their scenes, menu entries and pieces.</summary>
 public static partial class Games
 {
-    // Loop chess: three 8×14 copies along z; the scroll keeps each within z -12..24.
+    // Loop chess: three 8×14 copies along z; the scroll keeps each within z -12..30.
     public const float LoopInternationalBoardZ = 3;
     // Vertical chess in 2D mode: the boards' centres lie at x ∓10, tilted 40° towards the camera.
     public const float V4PBoardX = 10, V4PTilt = 40;

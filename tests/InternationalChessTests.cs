@@ -162,6 +162,26 @@ public class InternationalChessTests
         Assert.Equal((new Vector2Int(4, 6), new Vector2Int(4, 10)), (r.from, r.to));
     }
 
+    /// <summary>Held down, the up button moves the copies toward -z, and one that passes z -12 goes round at once to the
+    /// far end.</summary>
+    [Fact]
+    public void LoopHoldingTheScrollButtonWrapsTheCopiesRoundAtZMinus12()
+    {
+        LoadLoop();
+        loop.scrollSpeed = 100;
+        UnityEngine.Object.FindAnyObjectByType<Loop_InternationalChessGameUI>().e_up.triggers.First(e => e.eventID == UnityEngine.EventSystems.EventTriggerType.PointerDown).callback.Invoke(null);
+        var boards = loop.chessboardTrans;
+        float lowest = 0;
+        for (int i = 0; i < 100 && boards[1].position.z < 0; i++)
+        {
+            System.Threading.Thread.Sleep(5);
+            Engine.Frames(1);
+            lowest = Math.Min(lowest, boards.Min(b => b.position.z));
+        }
+        Assert.InRange(lowest, -12f, 0f);
+        Assert.InRange(boards[1].position.z, 14f, 30f);
+    }
+
     [Fact]
     public void LoopAppliesTheMovesRemotePlayersSendOnEveryCopy()
     {
