@@ -63,13 +63,22 @@ namespace Unity.Netcode
         public BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new ListRpcTarget(new[] { clientId });
     }
 
+    /// <summary>What the receiving side of an RPC learns of the call: the client id that sent it.</summary>
+    public struct RpcReceiveParams
+    {
+        public ulong SenderClientId;
+    }
+
     /// <summary>
     /// Extra parameter of an RPC. Its Target names the clients of a SendTo.SpecifiedInParams call. It is not
-    /// sent: the receiving side gets default.
+    /// sent: the receiving side gets one whose Receive.SenderClientId is the sender (the server's id 0 for a
+    /// call the server makes itself).
     /// </summary>
     public struct RpcParams
     {
         public BaseRpcTarget Target;
+
+        public RpcReceiveParams Receive;
 
         public IReadOnlyList<ulong> TargetClientIds => Target?.ClientIds ?? Array.Empty<ulong>();
 

@@ -216,7 +216,7 @@ namespace Unity.Netcode
                 for (int i = 0; i < args.Length; i++)
                 {
                     var t = rpc.ParameterTypes[i];
-                    args[i] = t == typeof(RpcParams) ? default(RpcParams) : RpcArgs.Read(r, t);
+                    args[i] = t == typeof(RpcParams) ? new RpcParams { Receive = { SenderClientId = senderClientId } } : RpcArgs.Read(r, t);
                 }
             }
             catch (Exception e)
