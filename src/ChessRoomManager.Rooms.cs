@@ -8,8 +8,12 @@ public partial class ChessRoomManager
 {
     //把用户安排进同类等待中的房间，没有则新建。房间满员（单人房间立即）就开始游戏。
     [Rpc(SendTo.Server)]
-    public void JoinOrCreateRoomServerRpc(RoomUnique roomUnique, ulong user, string userName, int maxPlayer)
+    public void JoinOrCreateRoomServerRpc(RoomUnique roomUnique, ulong user, string userName, int maxPlayer, RpcParams rpcParams = default)
     {
+        if (user != rpcParams.Receive.SenderClientId || !userIdToUserName.TryGetValue(user, out string loggedIn) || loggedIn != userName)
+        {
+            return;
+        }
         RoomInfo room = roomInfos.Find(v => v.roomState == RoomState.Wait && v.roomUnique == roomUnique
             && v.maxPlayer == maxPlayer && v.players.Contains(0UL) && !v.players.Contains(user));
         if (room == null)
@@ -37,8 +41,12 @@ public partial class ChessRoomManager
         }
     }
     [Rpc(SendTo.Server)]
-    public void UserLeaveRoomServerRpc(ulong user, UserLeaveRoomReason reason)
+    public void UserLeaveRoomServerRpc(ulong user, UserLeaveRoomReason reason, RpcParams rpcParams = default)
     {
+        if (user != rpcParams.Receive.SenderClientId)
+        {
+            return;
+        }
         RoomInfo room = roomInfos.Find(v => v.players.Contains(user));
         if (room == null)
         {

@@ -64,8 +64,12 @@ public class DBManager : NetworkBehaviour
     }
     /* ---------------- 增加测试用户 ---------------- */
     [Rpc(SendTo.Server)]
-    public void AddTestUserServerRpc(string userName, int score, int win)
+    public void AddTestUserServerRpc(string userName, int score, int win, RpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId)
+        {
+            return;
+        }
 
         var query = _connection.Table<User>().Where(v => v.UserName == userName).FirstOrDefault();
 
@@ -82,7 +86,7 @@ public class DBManager : NetworkBehaviour
                 _connection.Delete(old_score);
             }
         }
-        _connection.Insert(new User { UserName = userName, Password = userName, Name = userName });
+        _connection.Insert(new User { UserName = userName, Password = HashPassword(userName), Name = userName });
         foreach (var item in scoreTables)
         {
             object score_db = Activator.CreateInstance(item);
@@ -99,7 +103,7 @@ public class DBManager : NetworkBehaviour
         for (int i = 0; i < 100; i++)
         {
             string userName = $"test{UnityEngine.Random.Range(-9999, 9999)}";
-            _connection.Insert(new User { UserName = userName, Password = "111", Name = userName });
+            _connection.Insert(new User { UserName = userName, Password = HashPassword("111"), Name = userName });
             var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
 
             foreach (var item in scoreTables)
@@ -129,7 +133,15 @@ public class DBManager : NetworkBehaviour
             _connection.CreateTable<User>();
             foreach (var aiName in new[] { "AI_1", "AI_2", "AI_3" })
             {
-                _connection.Insert(new User(aiName, Guid.NewGuid().ToString("N"), aiName) { AI = true });
+                _connection.Insert(new User(aiName, HashPassword(Guid.NewGuid().ToString("N")), aiName) { AI = true });
+            }
+        }
+        foreach (var user in _connection.Table<User>().ToList())
+        {
+            if (!user.Password.StartsWith(PasswordHashPrefix))
+            {
+                user.Password = HashPassword(user.Password);
+                _connection.Update(user);
             }
         }
         var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
@@ -216,8 +228,16 @@ public class DBManager : NetworkBehaviour
         return false;
     }
     [Rpc(SendTo.Server)]
-    public void ScoreChangeServerRpc(string userName, int chessGameType, int scoreChange, int win, int lose, int draw)
+    public void ScoreChangeServerRpc(string userName, int chessGameType, int scoreChange, int win, int lose, int draw, RpcParams rpcParams = default)
     {
+        //只能改自己的分数，或自己房间里AI的分数
+        ulong sender = rpcParams.Receive.SenderClientId;
+        RoomInfo room = ChessRoomManager.Instance.roomInfos.Find(v => v.players.Contains(sender));
+        bool roomAI = room != null && room.isAI && GetUserInfo(userName)?.AI == true && Enumerable.Range(0, room.maxPlayer).Any(i => room.GetName(i) == userName);
+        if (!ChessRoomManager.Instance.userIdToUserName.TryGetValue(sender, out string senderName) || (senderName != userName && !roomAI))
+        {
+            return;
+        }
         ScoreChange(userName, chessGameType, scoreChange, win, lose, draw);
     }
     public void ScoreChange(string userName, int chessGameType, int scoreChange, int win, int lose, int draw)
@@ -250,8 +270,12 @@ public class DBManager : NetworkBehaviour
     }
     /* ---------------- 登录 ---------------- */
     [Rpc(SendTo.Server)]
-    public void TryLoginServerRpc(ulong user, string userName, string password)
+    public void TryLoginServerRpc(ulong user, string userName, string password, RpcParams rpcParams = default)
     {
+        if (user != rpcParams.Receive.SenderClientId)
+        {
+            return;
+        }
         if (ChessRoomManager.Instance.userIdToUserName.ContainsValue(userName))
         {
             LoginResultClientRpc(false, "用户在线中", "", "", "", RpcTarget.Single(user, RpcTargetUse.Temp));
@@ -262,13 +286,13 @@ public class DBManager : NetworkBehaviour
         if (query != null)
         {
             //密码检测
-            if (query.Password == password)
+            if (VerifyPassword(query.Password, password))
             {
                 if (!ChessRoomManager.Instance.userIdToUserName.ContainsKey(user))
                 {
                     ChessRoomManager.Instance.userIdToUserName.Add(user, userName);
                 }
-                LoginResultClientRpc(true, "", query.UserName, query.Password, query.Name, RpcTarget.Single(user, RpcTargetUse.Temp));
+                LoginResultClientRpc(true, "", query.UserName, password, query.Name, RpcTarget.Single(user, RpcTargetUse.Temp));
                 return;
             }
             else
@@ -290,18 +314,18 @@ public class DBManager : NetworkBehaviour
     }
 
     [Rpc(SendTo.Server)]
-    public void ExitLoginServerRpc(ulong user)
+    public void ExitLoginServerRpc(ulong user, RpcParams rpcParams = default)
     {
-        if (ChessRoomManager.Instance.userIdToUserName.ContainsKey(user))
+        if (user == rpcParams.Receive.SenderClientId && ChessRoomManager.Instance.userIdToUserName.ContainsKey(user))
         {
             ChessRoomManager.Instance.userIdToUserName.Remove(user);
         }
     }
 
     [Rpc(SendTo.Server)]
-    public void SingleModeTimerServerRpc(ulong user, int chessGameType, int timeAdd)
+    public void SingleModeTimerServerRpc(ulong user, int chessGameType, int timeAdd, RpcParams rpcParams = default)
     {
-        if (!ChessRoomManager.Instance.userIdToUserName.ContainsKey(user))
+        if (user != rpcParams.Receive.SenderClientId || !ChessRoomManager.Instance.userIdToUserName.ContainsKey(user))
         {
             return;
         }
@@ -378,7 +402,7 @@ public class DBManager : NetworkBehaviour
             if (query == null && query2 == null)
             {
                 string newRandomPW = GenerateRandomPassword(8);
-                _connection.Insert(new User { UserName = name, Password = newRandomPW, Name = name });
+                _connection.Insert(new User { UserName = name, Password = HashPassword(newRandomPW), Name = name });
                 var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
                 foreach (var item in scoreTables)
                 {
@@ -409,6 +433,24 @@ public class DBManager : NetworkBehaviour
         }
         return password.ToString();
     }
+    private const string PasswordHashPrefix = "PBKDF2$";
+    private const int PasswordHashIterations = 100000;
+    private static string HashPassword(string password)
+    {
+        byte[] salt = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+        byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password, salt, PasswordHashIterations, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
+        return PasswordHashPrefix + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(hash);
+    }
+    private static bool VerifyPassword(string stored, string password)
+    {
+        string[] parts = stored.Split('$');
+        if (parts.Length != 3 || !stored.StartsWith(PasswordHashPrefix))
+        {
+            return false;
+        }
+        byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[1]), PasswordHashIterations, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
+        return System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[2]));
+    }
 
     /* ---------------- 注册 ---------------- */
     [Rpc(SendTo.Server)]
@@ -427,7 +469,7 @@ public class DBManager : NetworkBehaviour
             RegisterResultClientRpc(false, "昵称已存在", RpcTarget.Single(user, RpcTargetUse.Temp));
             return;
         }
-        _connection.Insert(new User { UserName = userName, Password = password, Name = name });
+        _connection.Insert(new User { UserName = userName, Password = HashPassword(password), Name = name });
 
         var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
         foreach (var item in scoreTables)
@@ -504,7 +546,7 @@ public class DBManager : NetworkBehaviour
             }
             else
             {
-                if (query.Password == password)
+                if (VerifyPassword(query.Password, password))
                 {
                     del(query.UserName);
                     //Deleted user:
@@ -539,9 +581,9 @@ public class DBManager : NetworkBehaviour
         Rank100Callback?.Invoke(scores, JSON.ParseString(myScore).Deserialize<UserGameScore>());
     }
     [Rpc(SendTo.Server)]
-    public void Rank100RequestServerRpc(ulong user, ChessGameType type)
+    public void Rank100RequestServerRpc(ulong user, ChessGameType type, RpcParams rpcParams = default)
     {
-        if (!ChessRoomManager.Instance.userIdToUserName.TryGetValue(user, out string userName))
+        if (user != rpcParams.Receive.SenderClientId || !ChessRoomManager.Instance.userIdToUserName.TryGetValue(user, out string userName))
         {
             return;
         }
@@ -551,9 +593,9 @@ public class DBManager : NetworkBehaviour
             RpcTarget.Single(user, RpcTargetUse.Temp));
     }
     [Rpc(SendTo.Server)]
-    public void ClearNegScoreServerRpc(ulong user, ChessGameType type)
+    public void ClearNegScoreServerRpc(ulong user, ChessGameType type, RpcParams rpcParams = default)
     {
-        if (!ChessRoomManager.Instance.userIdToUserName.TryGetValue(user, out string userName))
+        if (user != rpcParams.Receive.SenderClientId || !ChessRoomManager.Instance.userIdToUserName.TryGetValue(user, out string userName))
         {
             return;
         }
