@@ -144,6 +144,13 @@ public partial class ChessRoomManager : NetworkBehaviour
                     && item.roomUnique.timeLimitType == TimeLimitType.t_10min_60s
                     && Time.time - item.createTime >= 5f)
                 {
+                    //留下的玩家不在第一个座位时，先让他坐到第一个座位
+                    int seat = Array.FindIndex(item.players, v => v != 0);
+                    if (seat > 0)
+                    {
+                        item.players[0] = item.players[seat];
+                        item.SetNameAndScoreInfo(0, userIdToUserName[item.players[0]]);
+                    }
                     for (int i = 1; i < item.maxPlayer; i++)
                     {
                         string name = DBManager.Instance.GetRandomAI();
@@ -368,6 +375,13 @@ public partial class ChessRoomManager : NetworkBehaviour
                         }
                     }
                     roomInfos.Remove(willRemove);
+                    for (int i = 1; i < willRemove.maxPlayer; i++)
+                    {
+                        if (willRemove.players[i] == aiID)
+                        {
+                            DBManager.Instance.ReturnAI(willRemove.GetName(i));
+                        }
+                    }
                     foreach (var item in willRemove.players)
                     {
                         if (item != user && item != ChessRoomManager.aiID)
@@ -423,8 +437,12 @@ public partial class ChessRoomManager : NetworkBehaviour
         myRoom = null;
     }
     [Rpc(SendTo.Server)]
-    public void StepAddServerRpc(ulong user)
+    public void StepAddServerRpc(ulong user, RpcParams rpcParams = default)
     {
+        if (user != rpcParams.Receive.SenderClientId)
+        {
+            return;
+        }
         RoomInfo found = null;
         foreach (var item in roomInfos)
         {
