@@ -29,7 +29,6 @@ public class MenuLogin : MonoBehaviour
         if(User.localUser!=null)
         {
             OnLogin?.Invoke();
-            return;
         }
         input_userName.text = PlayerPrefs.GetString("LastUserName", "");
         input_password.text = PlayerPrefs.GetString("LastPassword", "");
@@ -70,6 +69,7 @@ public class MenuLogin : MonoBehaviour
                 return;
             }
 
+            isWaitingServer = true;
             DBManager.Instance.RegisterCallback += RegisterCallback;
             DBManager.Instance.TryRegisterServerRpc(NetworkManager.Singleton.LocalClientId, un, pswd, nickname);
 

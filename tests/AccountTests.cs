@@ -75,6 +75,7 @@ public class AccountTests : IClassFixture<ServerFixture>
 
         using var db = new SQLiteConnection(fixture.Db, SQLiteOpenFlags.ReadOnly);
         Assert.Equal(1, db.ExecuteScalar<int>("SELECT COUNT(*) FROM User WHERE UserName = ? AND Name = ?", "newuser", "新手"));
+        Assert.NotEqual("pw", db.ExecuteScalar<string>("SELECT Password FROM User WHERE UserName = ?", "newuser"));
         Assert.Equal(1, db.ExecuteScalar<int>("SELECT COUNT(*) FROM UserGameScore_Go_12 WHERE UserName = ?", "newuser"));
         Assert.Equal(0, db.ExecuteScalar<int>("SELECT COUNT(*) FROM User WHERE UserName = ?", "newuser3"));
     }
@@ -127,6 +128,15 @@ public class AccountTests : IClassFixture<ServerFixture>
         using var other = Connected();
         Login(other, "score475", "score475");
         other.WaitFor(Start, "开始游戏");
+
+        other.Pick("Loop_ChineseChess", 0, single: true);
+        other.WaitFor(Proc.Current, "黑方");
+        other.Send("click Canvas/btn_lose");
+        other.WaitFor(Proc.Result, "您失败了");
+        other.Send("click Canvas/panel_over/btn_back");
+        other.WaitFor(Start, "开始游戏");
+        other.Send("click Canvas/panel_start/btn_exitLogin");
+        other.WaitFor("Canvas/panel_login/btn_login/Text", "登录");
     }
 
     [Fact]
