@@ -71,7 +71,7 @@ public class GameManagerBase : MonoBehaviour
     }
     protected virtual void ReplayProgressButton(int dir)
     {
-        if (progressRecorder.totalSteps == 0)
+        if (progressRecorder.totalSteps <= 1)
             return;
         float newValue = (float)Mathf.Clamp(lastProgressStep + dir, 0, progressRecorder.totalSteps - 1)
             / (progressRecorder.totalSteps - 1);
@@ -328,8 +328,9 @@ public class GameManagerBase : MonoBehaviour
     {
         state = GameState.InGame;
         currentPawnID = DefaultFirstPawn;
-        var room = ChessRoomManager.Instance.myRoom;
-        GameUI.txt_name.text = room.GetName(ChessRoomManager.Instance.PlayerIndexInRoom(allPawns[currentPawnID].playerID));
+        var room = ChessRoomManager.Instance != null ? ChessRoomManager.Instance.myRoom : null;
+        if (room != null)
+            GameUI.txt_name.text = room.GetName(ChessRoomManager.Instance.PlayerIndexInRoom(allPawns[currentPawnID].playerID));
         GameUI.txt_current.text = allPawns[currentPawnID].pawnName;
 
 
@@ -338,7 +339,7 @@ public class GameManagerBase : MonoBehaviour
 
         foreach (var p in allPawns)
         {
-            switch (ChessRoomManager.Instance.myRoom.roomUnique.timeLimitType)
+            switch (room?.roomUnique.timeLimitType)
             {
                 default:
                     break;
@@ -360,6 +361,8 @@ public class GameManagerBase : MonoBehaviour
         while (true)
         {
             yield return new WaitForSeconds(5 * 60);
+            if (state != GameState.InGame)
+                yield break;
             DBManager.Instance.SingleModeTimerServerRpc(NetworkManager.Singleton.LocalClientId, (int)this.gameType, 5);
         }
     }
@@ -424,7 +427,7 @@ public class GameManagerBase : MonoBehaviour
     protected float nextPawnTimestamp;
     protected virtual void UpdateTimeLimit()
     {
-        if (ChessRoomManager.Instance.myRoom == null)
+        if (ChessRoomManager.Instance == null || ChessRoomManager.Instance.myRoom == null)
             return;
         if (ChessRoomManager.Instance.myRoom.roomUnique.timeLimitType == TimeLimitType.NoLimit)
             return;

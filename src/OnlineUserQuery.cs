@@ -95,13 +95,13 @@ public class OnlineUserQuery : MonoBehaviour, ILocalized
         // For other game types the entry is matched on type, isMini and mapId only.
         if(myRoom.type != ChessGameType.InternationalChess)
         {
-            txt_count.text = $"{LanguageDic.Instance.GetCurrentLanguage("用户人数")}：{counters.FirstOrDefault((v) => IsSameGame(v.roomUnique, myRoom)).count}";
+            txt_count.text = $"{LanguageDic.Instance.GetCurrentLanguage("用户人数")}：{counters.FirstOrDefault((v) => IsSameGame(v.roomUnique, myRoom))?.count ?? 0}";
         }
         else
         {
             // For international chess the text only changes when isSetTextToFirstCounter is set,
             // and then shows the first entry.
-            if(isSetTextToFirstCounter)
+            if(isSetTextToFirstCounter && counters.Count > 0)
             {
                 txt_count.text = $"{LanguageDic.Instance.GetCurrentLanguage("用户人数")}：{counters[0].count}";
             }
@@ -116,14 +116,15 @@ public class OnlineUserQuery : MonoBehaviour, ILocalized
     }
 
     /// <summary>
-    /// Uses the first entry whatever the room type. Nothing changes before the first Query message
-    /// arrives.
+    /// Uses the matched entry, as a Query message does (the first entry for international chess).
+    /// Nothing changes before the first Query message arrives.
     /// </summary>
     public void ChangeLanguage()
     {
         if(counters != null && counters.Count > 0)
         {
-            txt_count.text = $"{LanguageDic.Instance.GetCurrentLanguage("用户人数")}：{counters[0].count}";
+            var counter = myRoom.type != ChessGameType.InternationalChess ? counters.FirstOrDefault((v) => IsSameGame(v.roomUnique, myRoom)) : counters[0];
+            txt_count.text = $"{LanguageDic.Instance.GetCurrentLanguage("用户人数")}：{counter?.count ?? 0}";
         }
     }
 }

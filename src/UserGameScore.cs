@@ -71,7 +71,7 @@ public class UserGameScore : INetworkSerializable
         {
             level = 20 + (score - 275 - 450) / 100;
         }
-        else if(score <= 2125)
+        else if(score < 2125)
         {
             level = 24 + (score - 275 - 450 - 400) / 200;
         }
