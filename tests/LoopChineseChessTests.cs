@@ -149,8 +149,8 @@ public class LoopChineseChessTests
         {
             harmony.UnpatchAll(harmony.Id);
         }
-        Assert.Equal(new object[] { "score125", (int)ChessGameType.Loop_ChineseChess, 1, 1, 0, 0 }, scoreChanges[0]);
-        Assert.Equal(new object[] { "", (int)ChessGameType.Loop_ChineseChess, -1, 0, 1, 0 }, scoreChanges[1]);
+        Assert.Equal(new object[] { "score125", (int)ChessGameType.Loop_ChineseChess, 1, 1, 0, 0, default(Unity.Netcode.RpcParams) }, scoreChanges[0]);
+        Assert.Equal(new object[] { "", (int)ChessGameType.Loop_ChineseChess, -1, 0, 1, 0, default(Unity.Netcode.RpcParams) }, scoreChanges[1]);
     }
 
     [Fact]
