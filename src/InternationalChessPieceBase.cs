@@ -29,6 +29,20 @@ public abstract class InternationalChessPieceBase : PieceBase
         }
     }
 
+    /// <summary>
+    /// Whether every grid of this piece's row strictly between its column and column x is empty.
+    /// </summary>
+    protected bool RowEmptyTo(int x)
+    {
+        int y = ParentGrid.coord.y;
+        for (int i = Mathf.Min(x, ParentGrid.coord.x) + 1; i < Mathf.Max(x, ParentGrid.coord.x); i++)
+        {
+            if (ParentBoard[new Vector2Int(i, y)].Piece != null)
+                return false;
+        }
+        return true;
+    }
+
     public override void OnCreated(ChessGridBase g, Pawn owner)
     {
         base.OnCreated(g, owner);

@@ -41,11 +41,7 @@ public class InternationalChessPiece_Wang : InternationalChessPieceBase
                 var piece = ParentBoard[other].Piece;
 
                 // Every grid between the king and that piece must be empty.
-                bool blocked = false;
-                for (int x = Mathf.Min(other.x, ParentGrid.coord.x) + 1; x < Mathf.Max(other.x, ParentGrid.coord.x); x++)
-                    blocked |= ParentBoard[new Vector2Int(x, y)].Piece != null;
-
-                if(!blocked && piece != null && piece.owner == owner && (piece as InternationalChessPieceBase).stepCount == 0)
+                if(RowEmptyTo(other.x) && piece != null && piece.owner == owner && (piece as InternationalChessPieceBase).stepCount == 0)
                 {
                     result.Add(ParentBoard[other] as InternationalChessGrid);
                 }

@@ -37,10 +37,7 @@ public class V4P_InternationalChessPiece_Wang : InternationalChessPieceBase
 			foreach (var item in ys)
 			{
 				var piece = ParentBoard[item].Piece;
-				bool blocked = false;
-				for (int x = Mathf.Min(item.x, ParentGrid.coord.x) + 1; x < Mathf.Max(item.x, ParentGrid.coord.x); x++)
-					blocked |= ParentBoard[new Vector2Int(x, y)].Piece != null;
-				if (!blocked && piece != null && piece.owner == owner && (piece as InternationalChessPieceBase).stepCount == 0)
+				if (RowEmptyTo(item.x) && piece != null && piece.owner == owner && (piece as InternationalChessPieceBase).stepCount == 0)
 				{
 					result.Add(ParentBoard[item] as InternationalChessGrid);
 				}
