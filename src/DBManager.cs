@@ -435,11 +435,14 @@ public class DBManager : NetworkBehaviour
     }
     private const string PasswordHashPrefix = "PBKDF2$";
     private const int PasswordHashIterations = 100000;
+    private static byte[] Pbkdf2(string password, byte[] salt)
+    {
+        return System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password, salt, PasswordHashIterations, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
+    }
     private static string HashPassword(string password)
     {
         byte[] salt = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
-        byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password, salt, PasswordHashIterations, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
-        return PasswordHashPrefix + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(hash);
+        return PasswordHashPrefix + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(Pbkdf2(password, salt));
     }
     private static bool VerifyPassword(string stored, string password)
     {
@@ -448,8 +451,7 @@ public class DBManager : NetworkBehaviour
         {
             return false;
         }
-        byte[] hash = System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(password, Convert.FromBase64String(parts[1]), PasswordHashIterations, System.Security.Cryptography.HashAlgorithmName.SHA256, 32);
-        return System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(hash, Convert.FromBase64String(parts[2]));
+        return System.Security.Cryptography.CryptographicOperations.FixedTimeEquals(Pbkdf2(password, Convert.FromBase64String(parts[1])), Convert.FromBase64String(parts[2]));
     }
 
     /* ---------------- 注册 ---------------- */
