@@ -67,6 +67,21 @@ public static class Engine
         Assert.Equal((E, W, "黑子"), (p.State, q.State, Current()));
     }
 
+    /// <summary>Holds the up scroll button down until the middle copy has gone round past z 0 (at most 100 frames); gives
+    /// the lowest z any copy reached and where the middle copy ended.</summary>
+    public static (float lowest, float middle) HoldScrollUp(UnityEngine.EventSystems.EventTrigger up, Transform[] boards)
+    {
+        up.triggers.First(e => e.eventID == UnityEngine.EventSystems.EventTriggerType.PointerDown).callback.Invoke(null);
+        float lowest = 0;
+        for (int i = 0; i < 100 && boards[1].position.z < 0; i++)
+        {
+            System.Threading.Thread.Sleep(5);
+            Frames(1);
+            lowest = Math.Min(lowest, boards.Min(b => b.position.z));
+        }
+        return (lowest, boards[1].position.z);
+    }
+
     public static string TextAt(string path)
     {
         var parts = path.Split('/', 2);

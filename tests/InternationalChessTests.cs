@@ -169,17 +169,9 @@ public class InternationalChessTests
     {
         LoadLoop();
         loop.scrollSpeed = 100;
-        UnityEngine.Object.FindAnyObjectByType<Loop_InternationalChessGameUI>().e_up.triggers.First(e => e.eventID == UnityEngine.EventSystems.EventTriggerType.PointerDown).callback.Invoke(null);
-        var boards = loop.chessboardTrans;
-        float lowest = 0;
-        for (int i = 0; i < 100 && boards[1].position.z < 0; i++)
-        {
-            System.Threading.Thread.Sleep(5);
-            Engine.Frames(1);
-            lowest = Math.Min(lowest, boards.Min(b => b.position.z));
-        }
+        var (lowest, middle) = Engine.HoldScrollUp(UnityEngine.Object.FindAnyObjectByType<Loop_InternationalChessGameUI>().e_up, loop.chessboardTrans);
         Assert.InRange(lowest, -12f, 0f);
-        Assert.InRange(boards[1].position.z, 14f, 30f);
+        Assert.InRange(middle, 14f, 30f);
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>Loop Chinese chess rules, on the start's scene in this process.</summary>
@@ -148,17 +147,9 @@ public class LoopChineseChessTests
     {
         Load();
         model.scrollSpeed = 100;
-        UnityEngine.Object.FindAnyObjectByType<LoopChineseChessGameUI>().e_up.triggers.First(e => e.eventID == EventTriggerType.PointerDown).callback.Invoke(null);
-        var boards = model.chessboardTrans;
-        float lowest = 0;
-        for (int i = 0; i < 100 && boards[1].position.z < 0; i++)
-        {
-            System.Threading.Thread.Sleep(5);
-            Engine.Frames(1);
-            lowest = Math.Min(lowest, boards.Min(b => b.position.z));
-        }
+        var (lowest, middle) = Engine.HoldScrollUp(UnityEngine.Object.FindAnyObjectByType<LoopChineseChessGameUI>().e_up, model.chessboardTrans);
         Assert.InRange(lowest, -22f, 0f);
-        Assert.InRange(boards[1].position.z, 14f, 32f);
+        Assert.InRange(middle, 14f, 32f);
     }
 
     static readonly List<object[]> scoreChanges = new();
