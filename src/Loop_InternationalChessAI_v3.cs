@@ -438,10 +438,10 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
 
             // Cleared on each pass so only a stop during this depth discards it.
             aborted = false;
-            int alpha = -1000000;
+            int alpha = -MateScore;
             int beta = MateScore;
             SearchMove iterationBest = null;
-            int iterationBestScore = -1000000;
+            int iterationBestScore = -MateScore;
 
             // Moves are rebuilt on every pass because OrderMoves adds to Order in place. Reusing
             // one list would pile the 200000 bonus onto earlier choices.
@@ -509,11 +509,11 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
         {
             // A king missing from its side's list counts as captured. Adding or subtracting ply
             // makes nearer wins score higher and nearer losses score lower.
-            return aiToMove ? -1000000 + ply : MateScore - ply;
+            return aiToMove ? -MateScore + ply : MateScore - ply;
         }
         if (!enemyPieces.Contains(enemyKing))
         {
-            return aiToMove ? MateScore - ply : -1000000 + ply;
+            return aiToMove ? MateScore - ply : -MateScore + ply;
         }
         if (depth == 0)
         {
@@ -527,11 +527,11 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
         {
             // A side with no legal move scores as lost, whether or not it is in check. A loss
             // nearer the root scores lower.
-            return -1000000 + ply;
+            return -MateScore + ply;
         }
 
         OrderMoves(moves, null);
-        int bestScore = -1000000;
+        int bestScore = -MateScore;
 
         for (int i = 0; i < moves.Count; i++)
         {

@@ -147,7 +147,7 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 		// move and has lost. Adding ply makes a nearer loss worse: ply 2 gives -999998, ply 4 gives
 		// -999996.
 		if(!aiPieces.Contains(aiKing)) {
-			return -1000000+ply;
+			return -MateScore+ply;
 		}
 		if(!enemyPieces.Contains(enemyKing)) {
 			return -MateScore+ply;
@@ -161,7 +161,7 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 		List<MoveEntry> moves=GenerateLegalMoves(aiToMove);
 		// Having no legal moves scores as a loss, whether or not the king is in check.
 		if(moves.Count==0) {
-			return -1000000+ply;
+			return -MateScore+ply;
 		}
 
 		OrderMoves(moves,null);
