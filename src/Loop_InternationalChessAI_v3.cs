@@ -91,7 +91,7 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
                 aiRestlt.from = from.coord;
                 aiRestlt.to = to.coord;
                 aiRestlt.wangcheSwitch = false;
-                aiRestlt.promotion = PieceKind(piece) == 4 && CanPromoteAt(to, piece);
+                aiRestlt.promotion = PieceKind(piece) == (int)InternationalChessPieceType.兵 && CanPromoteAt(to, piece);
                 // Promotion is always to a queen, and wangcheSwitch is never set.
                 aiRestlt.promotionType = InternationalChessPieceType.后;
                 return;
@@ -201,7 +201,7 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
                 score += 200;
             }
             // Taking a king outweighs any other capture.
-            if (PieceKind(victim) == 0)
+            if (PieceKind(victim) == (int)InternationalChessPieceType.王)
             {
                 score += MateScore;
             }
@@ -593,7 +593,7 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
                     continue;
                 }
 
-                bool promotion = PieceKind(piece) == 4 && CanPromoteAt(to, piece);
+                bool promotion = PieceKind(piece) == (int)InternationalChessPieceType.兵 && CanPromoteAt(to, piece);
                 TacticalMove m = new TacticalMove
                 {
                     Piece = piece,
@@ -654,7 +654,7 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
                     continue;
                 }
 
-                bool promotion = PieceKind(piece) == 4 && CanPromoteAt(to, piece);
+                bool promotion = PieceKind(piece) == (int)InternationalChessPieceType.兵 && CanPromoteAt(to, piece);
                 SearchMove m = new SearchMove
                 {
                     Piece = piece,
@@ -713,7 +713,7 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
             // MVV-LVA style ordering: the victim's weight times 16, minus the mover's weight. With
             // weights of 900 and 100 this gives 10000 + 14400 - 100 = 24300.
             score += 10000 + PieceWeights[PieceKind(captured)] * 16 - PieceWeights[PieceKind(moving)];
-            if (PieceKind(captured) == 0)
+            if (PieceKind(captured) == (int)InternationalChessPieceType.王)
             {
                 score += 500000;
             }
@@ -830,16 +830,16 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
         int score = PieceWeights[kind];
         int center = CentreBonus(square.coord.x);
 
-        if (kind == 1 || kind == 3 || kind == 5)
+        if (kind == (int)InternationalChessPieceType.后 || kind == (int)InternationalChessPieceType.车 || kind == (int)InternationalChessPieceType.马)
         {
             score += center * 5;
         }
-        else if (kind == 2)
+        else if (kind == (int)InternationalChessPieceType.象)
         {
             score += center * 3;
         }
 
-        if (kind == 4)
+        if (kind == (int)InternationalChessPieceType.兵)
         {
             // A kind 4 piece on a square owned by the other side gains 80. On row 3 or 10 it gains
             // 60 more.
@@ -852,11 +852,11 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
                 score += 60; // 接近升变区加分
             }
         }
-        else if (kind == 0)
+        else if (kind == (int)InternationalChessPieceType.王)
         {
             if (square.coord.y == 3 || square.coord.y == 10) score += 25; // 王靠近敌方战线更积极
         }
-        if (kind == 3)
+        if (kind == (int)InternationalChessPieceType.车)
         {
             InternationalChessPieceBase enemyKing = isAI ? this.enemyKing : aiKing;
             // Kind 3 gains 30 when it shares a column with the opposing king.
@@ -885,7 +885,7 @@ public class Loop_InternationalChessAI_v3 : Loop_InternationalChessAIBase
 
             int kind = PieceKind(piece);
             // Kinds 0 and 4 get no bonus for approaching the opposing king.
-            if (kind == 0 || kind == 4) continue;
+            if (kind == (int)InternationalChessPieceType.王 || kind == (int)InternationalChessPieceType.兵) continue;
 
             Vector2Int p = piece.ParentGrid.coord;
             int dx = Mathf.Abs(p.x - target.x);

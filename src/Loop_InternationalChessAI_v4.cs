@@ -123,7 +123,7 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 				aiRestlt.from=from.coord;
 				aiRestlt.to=to.coord;
 				aiRestlt.wangcheSwitch=false;
-				aiRestlt.promotion=Loop_InternationalChessAIBase.PieceKind(piece)==4&&CanPromoteAt(to,piece);
+				aiRestlt.promotion=Loop_InternationalChessAIBase.PieceKind(piece)==(int)InternationalChessPieceType.兵&&CanPromoteAt(to,piece);
 				aiRestlt.promotionType=InternationalChessPieceType.后;
 				return;
 			}
@@ -215,15 +215,15 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 		int value=Loop_InternationalChessAIBase.PieceWeights[kind];
 		int centreBonus=Loop_InternationalChessAIBase.CentreBonus(grid.coord.x);
 
-		if(kind==1||kind==3||kind==5) {
+		if(kind==(int)InternationalChessPieceType.后||kind==(int)InternationalChessPieceType.车||kind==(int)InternationalChessPieceType.马) {
 			value+=centreBonus*5;
-		} else if(kind==2) {
+		} else if(kind==(int)InternationalChessPieceType.象) {
 			value+=centreBonus*3;
 		}
 
 		// Kind 4 is the kind that can promote. It gains a bonus when standing on a grid owned by
 		// the other side.
-		if(kind==4) {
+		if(kind==(int)InternationalChessPieceType.兵) {
 			if(grid.owner!=piece.owner) {
 				value+=80;
 			}
@@ -232,13 +232,13 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 			}
 		}
 
-		if(kind==0) {
+		if(kind==(int)InternationalChessPieceType.王) {
 			if(grid.coord.y==3||grid.coord.y==10) {
 				value+=25;
 			}
 		}
 
-		if(kind==3) {
+		if(kind==(int)InternationalChessPieceType.车) {
 			InternationalChessPieceBase targetKing=isAI?enemyKing:aiKing;
 			if(targetKing!=null&&targetKing.ParentGrid!=null&&grid.coord.x==targetKing.ParentGrid.coord.x) {
 				value+=30;
@@ -260,7 +260,7 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 			}
 			int kind=Loop_InternationalChessAIBase.PieceKind(piece);
 			// Kinds 0 and 4 do not count toward approaching the enemy king.
-			if(kind==0||kind==4) {
+			if(kind==(int)InternationalChessPieceType.王||kind==(int)InternationalChessPieceType.兵) {
 				continue;
 			}
 			Vector2Int pos=piece.ParentGrid.coord;
@@ -298,7 +298,7 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 				if(to.Piece!=null&&(to.Piece as InternationalChessPieceBase).owner==piece.owner) {
 					continue;
 				}
-				bool isPromotion=Loop_InternationalChessAIBase.PieceKind(piece)==4&&CanPromoteAt(to,piece);
+				bool isPromotion=Loop_InternationalChessAIBase.PieceKind(piece)==(int)InternationalChessPieceType.兵&&CanPromoteAt(to,piece);
 				// Legality is tested by playing the move and checking for check. The capture
 				// recorded in tempUndo is still read after the undo.
 				MoveUndo tempUndo=DoMove(piece,from,to);
@@ -329,7 +329,7 @@ public class Loop_InternationalChessAI_v4 : Loop_InternationalChessAIBase {
 			// boost.
 			score+=10000+Loop_InternationalChessAIBase.PieceWeights[Loop_InternationalChessAIBase.PieceKind(captured)]*10-
 				   Loop_InternationalChessAIBase.PieceWeights[Loop_InternationalChessAIBase.PieceKind(moving)];
-			if(Loop_InternationalChessAIBase.PieceKind(captured)==0) {
+			if(Loop_InternationalChessAIBase.PieceKind(captured)==(int)InternationalChessPieceType.王) {
 				score+=500000;
 			}
 		}
