@@ -11,12 +11,12 @@ public class InternationalChessPiece_Ma : InternationalChessPieceBase
         // in between blocks the jump.
         void Dir(Vector2Int dir)
         {
-            var offgird = ParentGrid.GetOffsetGrid<InternationalChessGrid>(dir);
+            var offsetGrid = ParentGrid.GetOffsetGrid<InternationalChessGrid>(dir);
 
-            if (offgird != null)
+            if (offsetGrid != null)
             {
-                if(offgird.Piece == null || (offgird.Piece != null && offgird.Piece.owner != owner))
-                    res.Add(offgird);
+                if(offsetGrid.Piece == null || (offsetGrid.Piece != null && offsetGrid.Piece.owner != owner))
+                    res.Add(offsetGrid);
             }
         }
 

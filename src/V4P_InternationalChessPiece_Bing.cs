@@ -20,14 +20,14 @@ public class V4P_InternationalChessPiece_Bing : InternationalChessPiece_Bing
 			var leftForward = forward.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(-1, 0));
 			// Diagonal captures are taken beside the forward square, even when that square is
 			// occupied.
-			var rigFonforward = forward.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, 0));
+			var rightForward = forward.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, 0));
 			if(leftForward != null && leftForward.Piece != null && leftForward.Piece.owner != owner)
 			{
 				result.Add(leftForward);
 			}
-			if (rigFonforward != null && rigFonforward.Piece != null && rigFonforward.Piece.owner != owner)
+			if (rightForward != null && rightForward.Piece != null && rightForward.Piece.owner != owner)
 			{
-				result.Add(rigFonforward);
+				result.Add(rightForward);
 			}
 		}
 		else
@@ -48,14 +48,14 @@ public class V4P_InternationalChessPiece_Bing : InternationalChessPiece_Bing
 					if (item.Piece == null)
 						result.Add(item);
 					var leftForward = item.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(-1, 0));
-					var rigFonforward = item.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, 0));
+					var rightForward = item.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, 0));
 					if (leftForward != null && leftForward.Piece != null && leftForward.Piece.owner != owner)
 					{
 						result.Add(leftForward);
 					}
-					if (rigFonforward != null && rigFonforward.Piece != null && rigFonforward.Piece.owner != owner)
+					if (rightForward != null && rightForward.Piece != null && rightForward.Piece.owner != owner)
 					{
-						result.Add(rigFonforward);
+						result.Add(rightForward);
 					}
 				}
 			}
