@@ -86,14 +86,14 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 
                     }
 
-					int winnerID = -1;
+					int loserID = -1;
 					if (isCanMove_Enemy)
 					{
-						// winnerID holds the owner of the captured 王. CheckWinner passes GameOver
+						// loserID holds the owner of the captured 王. CheckWinner passes GameOver
 						// the same thing, the side left without a king.
 						if (g.Piece != null && (g.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.王 && Model.currentSelected != null && g.Piece.owner != Model.currentSelected.Piece.owner)
 						{
-							winnerID = g.Piece.owner.index;
+							loserID = g.Piece.owner.index;
 						}
 						Model.Network_MoveChess(Model.currentSelected.coord, g.coord);
 					}
@@ -120,11 +120,11 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 					Model.ClearHighlights();
 					Model.Network_SelectChess(null);
 
-					if (winnerID != -1)
+					if (loserID != -1)
 					{
-						Debug.Log(winnerID);
-						PawnDead(winnerID);
-						GameOver(winnerID);
+						Debug.Log(loserID);
+						PawnDead(loserID);
+						GameOver(loserID);
 					}
 
                     //对兵而言
@@ -219,11 +219,11 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 	{
 		base.ReplayProgressUpdated(p);
 
-		List<ChineseChessGrid> grids;
+		List<InternationalChessGrid> grids;
 		List<GridStateRecord> records;
-		string currentChess;
+		string markPos;
 		// Every board copy is rebuilt from the same records so all the copies stay identical.
-		currentPawnID = progressRecorder.GetStepAt(p, out grids, out records, out currentChess);
+		currentPawnID = progressRecorder.GetStepAt(p, out grids, out records, out markPos);
 
 		foreach (var v in (Model as Loop_InternationalChessModelManager).chessBoards)
 		{
@@ -241,20 +241,20 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 		GameUI.txt_current.text= allPawns[currentPawnID].pawnName;
 		GameUI.txt_myChess.text = allPawns[currentPawnID].pawnName;
 
-		var t = currentChess.Split('|');
-		// currentChess holds "x|y" of the last step; when it is empty, the last-step mark is
+		var parts = markPos.Split('|');
+		// markPos holds "x|y" of the last step; when it is empty, the last-step mark is
 		// cleared.
-		if (currentChess != "")
+		if (markPos != "")
 		{
-			int x = int.Parse(t[0]), y = int.Parse(t[1]);
-			List<ChessGridBase> l=new List<ChessGridBase>();
-			List<Transform> l2=new List<Transform>();
+			int x = int.Parse(parts[0]), y = int.Parse(parts[1]);
+			List<ChessGridBase> marks=new List<ChessGridBase>();
+			List<Transform> parents=new List<Transform>();
             foreach (var v in (Model as Loop_InternationalChessModelManager).chessBoards)
             {
-				l.Add(v[new Vector2Int(x, y)]);
-				l2.Add(v.chessboardTrans);
+				marks.Add(v[new Vector2Int(x, y)]);
+				parents.Add(v.chessboardTrans);
 			}
-            Model.LastStepMark(l, l2);
+            Model.LastStepMark(marks, parents);
 		}
         else
         {
