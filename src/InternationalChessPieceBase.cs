@@ -138,12 +138,12 @@ public abstract class InternationalChessPieceBase : PieceBase
         #region
         //改为红方在上时方向正确
         float direction = 0f;
-        InternationalChessGrid child = ParentGrid as InternationalChessGrid;
-        if (owner.Equals(child.owner))
+        InternationalChessGrid grid = ParentGrid as InternationalChessGrid;
+        if (owner.Equals(grid.owner))
         {
-            if (child.HasForwardDir)
+            if (grid.HasForwardDir)
             {
-                if (child.forwardDir == 1)
+                if (grid.forwardDir == 1)
                 {
                     direction = 0.0f;
                 }
@@ -155,9 +155,9 @@ public abstract class InternationalChessPieceBase : PieceBase
         }
         else
         {
-            if (child.HasForwardDir)
+            if (grid.HasForwardDir)
             {
-                if (child.forwardDir == 1)
+                if (grid.forwardDir == 1)
                 {
                     direction = 180.0f;
                 }
