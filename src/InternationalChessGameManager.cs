@@ -49,13 +49,13 @@ public class InternationalChessGameManager : GameManagerBase
     }
 
     /// <summary>
-    /// Scans only Model.board. The killer and d lists are parallel: entry i pairs a checked pawn
-    /// with its first attacker found, and each checked pawn is listed once.
+    /// Scans only Model.board. The killer and checkedPawns lists are parallel: entry i pairs a
+    /// checked pawn with its first attacker found, and each checked pawn is listed once.
     /// </summary>
     protected virtual void CheckWangDanger()
     {
         List<int> killer = new List<int>();
-        List<int> d = new List<int>();
+        List<int> checkedPawns = new List<int>();
 
         foreach (var grid in Model.board.Grids)
         {
@@ -82,49 +82,49 @@ public class InternationalChessGameManager : GameManagerBase
                 {
                     continue;
                 }
-                if (d.Contains(grid.Piece.owner.index))
+                if (checkedPawns.Contains(grid.Piece.owner.index))
                 {
                     continue;
                 }
                 killer.Add(grid2.Piece.owner.index);
-                d.Add(grid.Piece.owner.index);
+                checkedPawns.Add(grid.Piece.owner.index);
             }
         }
-        Network_SetWangDanger(killer, d);
+        Network_SetWangDanger(killer, checkedPawns);
     }
 
     /// <summary>
     /// Applied locally, then broadcast; the lists are read back as arrays under "0" and "1".
     /// </summary>
-    protected virtual void Network_SetWangDanger(List<int> killer, List<int> d)
+    protected virtual void Network_SetWangDanger(List<int> killer, List<int> checkedPawns)
     {
-        SetWangDangerRpc(killer, d);
-        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", new object[] { killer, d });
+        SetWangDangerRpc(killer, checkedPawns);
+        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", new object[] { killer, checkedPawns });
     }
 
     /// <summary>
     /// Rebuilds both texts in full: one line per checked pawn, and one line per dead pawn.
     /// </summary>
-    protected virtual void SetWangDangerRpc(List<int> killer, List<int> d)
+    protected virtual void SetWangDangerRpc(List<int> killer, List<int> checkedPawns)
     {
-        string t = "";
+        string checkText = "";
         for (int i = 0; i < killer.Count; i++)
         {
-            t = t + allPawns[d[i]].pawnName + "被" + allPawns[killer[i]].pawnName + "将军";
-            t += "\n";
+            checkText = checkText + allPawns[checkedPawns[i]].pawnName + "被" + allPawns[killer[i]].pawnName + "将军";
+            checkText += "\n";
         }
-        (GameUI as InternationalChess_GameUI).txt_wangDanger.text = t;
+        (GameUI as InternationalChess_GameUI).txt_wangDanger.text = checkText;
 
-        string t2 = "";
+        string deadText = "";
         foreach (var p in allPawns)
         {
             if (p.isDead)
             {
-                t2 = t2 + p.pawnName + "已被消灭";
-                t2 += "\n";
+                deadText = deadText + p.pawnName + "已被消灭";
+                deadText += "\n";
             }
         }
-        (GameUI as InternationalChess_GameUI).txt_diedPawn.text = t2;
+        (GameUI as InternationalChess_GameUI).txt_diedPawn.text = deadText;
     }
 
     /// <summary>
@@ -141,14 +141,14 @@ public class InternationalChessGameManager : GameManagerBase
     {
         // Values are applied by index into Model.board.Grids, so grid order must match the order
         // used by RecordStepRpc.
-        currentPawnID = progressRecorder.GetStepAt<InternationalChessGrid, GridStateRecord>(p, out var ks, out var vs, out string boardMarkPos);
+        currentPawnID = progressRecorder.GetStepAt<InternationalChessGrid, GridStateRecord>(p, out var grids, out var records, out string boardMarkPos);
 
-        for (int i = 0; i < ks.Count; i++)
+        for (int i = 0; i < grids.Count; i++)
         {
-            (Model.board.Grids[i] as InternationalChessGrid).ClearAndCreateChess(vs[i].pawnName, vs[i].prefabName);
-            if ((Model.board.Grids[i] as InternationalChessGrid).Piece != null)
+            (Model.board.Grids[i] as InternationalChessGrid).ClearAndCreateChess(records[i].pawnName, records[i].prefabName);
+            if (Model.board.Grids[i].Piece != null)
             {
-                (Model.board.Grids[i].Piece as InternationalChessPieceBase).RestorePieceData(vs[i].chessData);
+                (Model.board.Grids[i].Piece as InternationalChessPieceBase).RestorePieceData(records[i].chessData);
             }
         }
 
