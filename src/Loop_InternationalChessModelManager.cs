@@ -31,13 +31,12 @@ public class Loop_InternationalChessModelManager : InternationalChessModelManage
     protected virtual Dictionary<Vector2Int, (string, InternationalChessPieceType)> GetConfigs()
     {
         // Here the up side is "白方" and the down side is "黑方".
-        var config = new Loop_InternationalChessGridInitConfig().GetInitConfigs("白方", "黑方");
-        return config;
+        return new Loop_InternationalChessGridInitConfig().GetInitConfigs("白方", "黑方");
     }
 
 
     /// <summary>
-    /// Arguments arrive under keys "0", "1", ... in the order they were packed into objs.
+    /// Arguments arrive under keys "0", "1", ... in the order they were sent.
     /// </summary>
     protected override void ProcessMessage(string message, NetworkParas para)
     {
@@ -70,8 +69,7 @@ public class Loop_InternationalChessModelManager : InternationalChessModelManage
         if (g == null)
         {
             // Board ID -1 means clear the selection; the coordinates are ignored.
-            object[] objs = new object[3] { -1, 0, 0 };
-            ChessMessageManager.Instance.SendMessageToRoomPlayer("SelectChessRPC", objs);
+            ChessMessageManager.Instance.SendMessageToRoomPlayer("SelectChessRPC", new object[3] { -1, 0, 0 });
 
             // The selection is applied locally as well as sent.
             SelectChessRPC(-1, 0, 0);
@@ -88,22 +86,21 @@ public class Loop_InternationalChessModelManager : InternationalChessModelManage
             }
         }
         {
-            object[] objs = new object[3] { boardID, g.coord.x, g.coord.y };
-            ChessMessageManager.Instance.SendMessageToRoomPlayer("SelectChessRPC", objs);
+            ChessMessageManager.Instance.SendMessageToRoomPlayer("SelectChessRPC", new object[3] { boardID, g.coord.x, g.coord.y });
             SelectChessRPC(boardID, g.coord.x, g.coord.y);
         }
     }
 
-    void SelectChessRPC(int board, int x, int y)
+    void SelectChessRPC(int boardID, int x, int y)
     {
-        if (board == -1)
+        if (boardID == -1)
         {
             currentSelected = null;
             return;
         }
         // The indexer wraps y, so any x in 0..7 yields a grid. A board ID outside the array
         // throws.
-        currentSelected = chessBoards[board][new Vector2Int(x, y)] as InternationalChessGrid;
+        currentSelected = chessBoards[boardID][new Vector2Int(x, y)] as InternationalChessGrid;
     }
 
     /// <summary>
