@@ -21,9 +21,9 @@ public class Vertical_4P_InternationalChessModelManager : InternationalChessMode
         }
     }
 
-    public void AlphaChange(float id)
+    public void AlphaChange(float alpha)
     {
-        if (id > 0.9f)
+        if (alpha > 0.9f)
         {
             foreach (var c in boards)
             {
@@ -33,7 +33,7 @@ public class Vertical_4P_InternationalChessModelManager : InternationalChessMode
         else
         {
             Color c = Color.white;
-            c.a = id;
+            c.a = alpha;
             boardMats[1].SetColor("_BaseColor", c);
             foreach (var d in boards)
             {
@@ -118,31 +118,31 @@ public class Vertical_4P_InternationalChessModelManager : InternationalChessMode
         ChessMessageManager.Instance.SendMessageToRoomPlayer("SelectChessRPC", BoardIndex(g.ParentBoard as InternationalChessboard), g.coord.x, g.coord.y);
         SelectChessRPC(BoardIndex(g.ParentBoard as InternationalChessboard), g.coord.x, g.coord.y);
     }
-    protected void SelectChessRPC(int board, int x, int y)
+    protected void SelectChessRPC(int boardID, int x, int y)
     {
-        if (board == -1)
+        if (boardID == -1)
         {
             currentSelected = null;
             return;
         }
-        currentSelected = boards[board][new Vector2Int(x, y)] as InternationalChessGrid;
+        currentSelected = boards[boardID][new Vector2Int(x, y)] as InternationalChessGrid;
     }
     public virtual InternationalChessGrid WorldToGrid(InternationalChessboard b, Vector3 worldPos)
     {
-        float dis = 1;
-        Vector2Int a = new Vector2Int();
+        float minDis = 1;
+        Vector2Int coord = new Vector2Int();
         foreach (ChessGridBase grid in b.Grids)
         {
             float distance = Vector3.Distance(grid.WorldPos, worldPos);
-            if (distance < dis)
+            if (distance < minDis)
             {
-                a = grid.coord;
-                dis = distance;
+                coord = grid.coord;
+                minDis = distance;
             }
         }
-        if (dis < 1)
+        if (minDis < 1)
         {
-            return b[a] as InternationalChessGrid;
+            return b[coord] as InternationalChessGrid;
         }
         return null;
     }
@@ -169,7 +169,7 @@ public class Vertical_4P_InternationalChessModelManager : InternationalChessMode
         }
         SetHighLights(boards, x, y);
     }
-    public virtual void SetHighLights(int[] board, int[] x, int[] y)
+    public virtual void SetHighLights(int[] boardIDs, int[] x, int[] y)
     {
         foreach (GameObject h in highLights)
         {
@@ -179,11 +179,11 @@ public class Vertical_4P_InternationalChessModelManager : InternationalChessMode
         if (x == null || x.Length == 0) return;
         for (int i = 0; i < x.Length; i++)
         {
-            Vector3 dir = boards[board[i]][new Vector2Int(x[i], y[i])].WorldPos;
-            GameObject inc = GameObject.Instantiate(highLightPrefab, dir, Quaternion.identity, boards[board[i]].chessboardTrans);
-            inc.transform.localEulerAngles = Vector3.zero;
-            inc.transform.localScale = new Vector3(1.1f, 1.35f, 1.92f);
-            highLights.Add(inc);
+            Vector3 pos = boards[boardIDs[i]][new Vector2Int(x[i], y[i])].WorldPos;
+            GameObject highLight = GameObject.Instantiate(highLightPrefab, pos, Quaternion.identity, boards[boardIDs[i]].chessboardTrans);
+            highLight.transform.localEulerAngles = Vector3.zero;
+            highLight.transform.localScale = new Vector3(1.1f, 1.35f, 1.92f);
+            highLights.Add(highLight);
         }
     }
 
