@@ -88,11 +88,9 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
             case 4:
                 return base.MasterRandomPawnOwnerList();
             case 2:
-                List<int> tarList2 = new() { 0, 1, 0, 1 };
-                return tarList2;
+                return new() { 0, 1, 0, 1 };
             case 1:
-                List<int> tarList1 = new() { 0, 0, 0, 0 };
-                return tarList1;
+                return new() { 0, 0, 0, 0 };
         }
 
         return base.MasterRandomPawnOwnerList();
@@ -207,8 +205,7 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
             }
             // The hit board's sibling index is used as the index into Model.boards, so the board
             // transforms must be ordered the same way.
-            var indx = hit.transform.GetSiblingIndex();
-            var board = Model.boards[indx];
+            var board = Model.boards[hit.transform.GetSiblingIndex()];
             grid = Model.WorldToGrid(board, hit.point);
 
             if (grid == null)
@@ -288,10 +285,8 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
             if (killPawn != -1)
             {
                 PawnDead(killPawn);
-                var roomt = ChessRoomManager.Instance.myRoom;
-                var rp = roomt.maxPlayer;
-                var ru = roomt.roomUnique;
-                if (rp == 1 || rp == 4)
+                var maxPlayer = ChessRoomManager.Instance.myRoom.maxPlayer;
+                if (maxPlayer == 1 || maxPlayer == 4)
                 {
                     if (DeadPawnCount() == 3)
                     {
@@ -374,7 +369,7 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
         while (list.Count > 0)
         {
             var piece = list[UnityEngine.Random.Range(0, list.Count)];
-            var moveables = piece.GetMoveable().Select(v => (InternationalChessGrid)v).ToList();
+            var moveables = piece.GetMoveable();
             if (moveables.Count > 0)
             {
                 var grid = moveables[UnityEngine.Random.Range(0, moveables.Count)];
@@ -439,15 +434,15 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
             }
         }
 
-        int v = ChessRoomManager.Instance.myRoom.maxPlayer;
-        if (v == 1 || v == 4)
+        int maxPlayer = ChessRoomManager.Instance.myRoom.maxPlayer;
+        if (maxPlayer == 1 || maxPlayer == 4)
         {
             if (DeadPawnCount() == 3)
             {
                 // This is the one seat still alive once three are dead.
-                var t = allPawns.Where(v => !v.isDead).FirstOrDefault().index;
-                GameOverWinPara(t);
-                return t;
+                var winner = allPawns.Where(v => !v.isDead).FirstOrDefault().index;
+                GameOverWinPara(winner);
+                return winner;
             }
             else if (DeadPawnCount() == 4)
             {
@@ -456,7 +451,7 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
                 return -2;
             }
         }
-        else if (v == 2)
+        else if (maxPlayer == 2)
         {
             var other = ChessRoomManager.Instance.TwoPlayerRoomOtherClientID;
             if (DeadPawnCountByPlayerId(other) == 2)
@@ -549,8 +544,7 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
     {
         // The prefab is loaded on every call. The effect is rotated to match its board and is not
         // destroyed here.
-        var effectPrefab = Resources.Load<GameObject>("KillEffect");
-        var effect = Instantiate(effectPrefab, grid.WorldPos, grid.ParentBoard.chessboardTrans.rotation);
+        Instantiate(Resources.Load<GameObject>("KillEffect"), grid.WorldPos, grid.ParentBoard.chessboardTrans.rotation);
     }
 
     protected override void RecordStepRpc()
@@ -599,19 +593,18 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
         // current and own.
         currentPawnID = progressRecorder.GetStepAt<InternationalChessGrid, GridStateRecord>(p, out grids, out records, out lastMarks);
 
-        int indx = 0;
+        int index = 0;
         foreach (var board in Model.boards)
         {
             foreach (InternationalChessGrid grid in board.Grids)
             {
-                grid.ClearAndCreateChess(records[indx].pawnName, records[indx].prefabName, 0.4f);
+                grid.ClearAndCreateChess(records[index].pawnName, records[index].prefabName, 0.4f);
                 if (grid.Piece != null)
                 {
-                    var piece = grid.Piece as InternationalChessPieceBase;
-                    piece.RestorePieceData(records[indx].chessData);
+                    (grid.Piece as InternationalChessPieceBase).RestorePieceData(records[index].chessData);
                 }
 
-                indx++;
+                index++;
             }
         }
 
@@ -621,12 +614,11 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
 
         if (lastMarks != "")
         {
-            var v = lastMarks.Split('|');
-            var bid = int.Parse(v[0]);
-            var x = int.Parse(v[1]);
-            var y = int.Parse(v[2]);
-            var trans = Model.boards[bid].chessboardTrans;
-            Model.LastStepMarkSingle(Model.boards[bid][new Vector2Int(x, y)], trans);
+            var parts = lastMarks.Split('|');
+            var bid = int.Parse(parts[0]);
+            var x = int.Parse(parts[1]);
+            var y = int.Parse(parts[2]);
+            Model.LastStepMarkSingle(Model.boards[bid][new Vector2Int(x, y)], Model.boards[bid].chessboardTrans);
         }
         else
         {
