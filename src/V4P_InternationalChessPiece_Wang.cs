@@ -31,10 +31,10 @@ public class V4P_InternationalChessPiece_Wang : InternationalChessPieceBase
 		if (stepCount == 0)
 		{
 			int y = ParentGrid.coord.y;
-			List<Vector2Int> ys = new List<Vector2Int>();
-			ys.Add(new Vector2Int(0, y));
-			ys.Add(new Vector2Int(7, y));
-			foreach (var item in ys)
+			List<Vector2Int> rowEnds = new List<Vector2Int>();
+			rowEnds.Add(new Vector2Int(0, y));
+			rowEnds.Add(new Vector2Int(7, y));
+			foreach (var item in rowEnds)
 			{
 				var piece = ParentBoard[item].Piece;
 				if (RowEmptyTo(item.x) && piece != null && piece.owner == owner && (piece as InternationalChessPieceBase).stepCount == 0)

@@ -16,14 +16,13 @@ public class V4P_InternationalChessPiece_Xiang : InternationalChessPieceBase
 				if (x * y == 0) continue;
 				var dir = new Vector2Int(x, y);
 				//从栈里出来表示已检查完成，知道方向是没有下一个棋子为止
-				Stack<Vertical_4P_InternationalChessGrid> list = new Stack<Vertical_4P_InternationalChessGrid>();
+				Stack<Vertical_4P_InternationalChessGrid> pending = new Stack<Vertical_4P_InternationalChessGrid>();
 				// Empty grids continue the diagonal, enemy grids end it, and own pieces end it
 				// unlisted.
-				var startGrid = ParentGrid as Vertical_4P_InternationalChessGrid;
-				list.Push(startGrid);
-				while (list.Count > 0)
+				pending.Push(ParentGrid as Vertical_4P_InternationalChessGrid);
+				while (pending.Count > 0)
 				{
-					var sourceGrid = list.Pop();
+					var sourceGrid = pending.Pop();
 					var offset = dir;
 					//路线转到对面棋盘计算时坐标方向变为相反方向
 					if (ParentGrid.forwardDir == sourceGrid.forwardDir && ParentBoard != sourceGrid.ParentBoard)
@@ -38,7 +37,7 @@ public class V4P_InternationalChessPiece_Xiang : InternationalChessPieceBase
 						if (item.Piece == null)
 						{
 							result.Add(item);
-							list.Push(item);
+							pending.Push(item);
 						}
 						else if (item.Piece.owner != owner)
 						{
