@@ -13,10 +13,10 @@ public class InternationalChess_GameUI : GameUIBase
     }
 
     /// <summary>
-    /// Each button's child-order index is passed to OnSelect. One click removes every listener and
+    /// Each button's child-order index is passed to onSelect. One click removes every listener and
     /// hides the panel, so each call gets a single answer.
     /// </summary>
-    public void ShowBingChange(Action<int> OnSelect)
+    public void ShowBingChange(Action<int> onSelect)
     {
         panel_bingChange.SetActive(true);
 
@@ -25,10 +25,10 @@ public class InternationalChess_GameUI : GameUIBase
         for (int i = 0; i < buttons.Length; i++)
         {
             // Copies i so each listener keeps its own index instead of the loop's final value.
-            int _index = i;
-            buttons[_index].onClick.AddListener(delegate ()
+            int index = i;
+            buttons[index].onClick.AddListener(delegate ()
             {
-                OnSelect?.Invoke(_index);
+                onSelect?.Invoke(index);
 
                 //解除事件绑定
                 var buttons = panel_bingChange.GetComponentsInChildren<UnityEngine.UI.Button>();

@@ -18,35 +18,35 @@ public class Loop_InternationalChessGameUI : InternationalChess_GameUI
     {
         base.Start();
 
-		EventTrigger.Entry entry1 = new EventTrigger.Entry();
-		entry1.eventID = EventTriggerType.PointerDown;
-		entry1.callback.AddListener(v =>
+		EventTrigger.Entry upPress = new EventTrigger.Entry();
+		upPress.eventID = EventTriggerType.PointerDown;
+		upPress.callback.AddListener(v =>
 		{
 			dir = -1;
 		});
-		EventTrigger.Entry entry2 = new EventTrigger.Entry();
-		entry2.eventID = EventTriggerType.PointerUp;
-		entry2.callback.AddListener(v =>
+		EventTrigger.Entry upRelease = new EventTrigger.Entry();
+		upRelease.eventID = EventTriggerType.PointerUp;
+		upRelease.callback.AddListener(v =>
 		{
 			dir = 0;
 		});
-		e_up.triggers.Add(entry1);
-		e_up.triggers.Add(entry2);
+		e_up.triggers.Add(upPress);
+		e_up.triggers.Add(upRelease);
 
-		EventTrigger.Entry entry3 = new EventTrigger.Entry();
-		entry3.eventID = EventTriggerType.PointerDown;
-		entry3.callback.AddListener(v =>
+		EventTrigger.Entry downPress = new EventTrigger.Entry();
+		downPress.eventID = EventTriggerType.PointerDown;
+		downPress.callback.AddListener(v =>
 		{
 			dir = 1;
 		});
-		EventTrigger.Entry entry4 = new EventTrigger.Entry();
-		entry4.eventID = EventTriggerType.PointerUp;
-		entry4.callback.AddListener(v =>
+		EventTrigger.Entry downRelease = new EventTrigger.Entry();
+		downRelease.eventID = EventTriggerType.PointerUp;
+		downRelease.callback.AddListener(v =>
 		{
 			dir = 0;
 		});
-		e_down.triggers.Add(entry3);
-		e_down.triggers.Add(entry4);
+		e_down.triggers.Add(downPress);
+		e_down.triggers.Add(downRelease);
 
 		slider_scale.onValueChanged.AddListener(v =>
 		{
