@@ -104,10 +104,10 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 						{
 							// En passant: the grid one step back against forwardDir holds the
 							// enemy pawn. It is cleared before the move is sent.
-							var v = Model.currentSelected.Piece.ParentGrid.ParentBoard[g.coord - new Vector2Int(0, (Model.currentSelected.Piece as InternationalChessPiece_Bing).forwardDir)];
-							if (v != null && v.Piece != null && v.Piece.owner != Model.currentSelected.Piece.owner && (v.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (v.Piece as InternationalChessPiece_Bing).CanBepassant)
+							var passantGrid = Model.currentSelected.Piece.ParentGrid.ParentBoard[g.coord - new Vector2Int(0, (Model.currentSelected.Piece as InternationalChessPiece_Bing).forwardDir)];
+							if (passantGrid != null && passantGrid.Piece != null && passantGrid.Piece.owner != Model.currentSelected.Piece.owner && (passantGrid.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (passantGrid.Piece as InternationalChessPiece_Bing).CanBepassant)
 							{
-								Model.Network_ClearChess(v.coord);
+								Model.Network_ClearChess(passantGrid.coord);
 							}
 						}
 						Model.Network_MoveChess(Model.currentSelected.coord, g.coord);
@@ -225,14 +225,14 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 		// Every board copy is rebuilt from the same records so all the copies stay identical.
 		currentPawnID = progressRecorder.GetStepAt(p, out grids, out records, out markPos);
 
-		foreach (var v in (Model as Loop_InternationalChessModelManager).chessBoards)
+		foreach (var board in (Model as Loop_InternationalChessModelManager).chessBoards)
 		{
 			for (int i = 0; i < grids.Count; i++)
 			{
-				(v.Grids[i] as InternationalChessGrid).ClearAndCreateChess(records[i].pawnName, records[i].prefabName, 0.4f);
-				if ((v.Grids[i] as InternationalChessGrid).Piece!=null)
+				(board.Grids[i] as InternationalChessGrid).ClearAndCreateChess(records[i].pawnName, records[i].prefabName, 0.4f);
+				if (board.Grids[i].Piece!=null)
 				{
-					(v.Grids[i].Piece as InternationalChessPieceBase).RestorePieceData(records[i].chessData);
+					(board.Grids[i].Piece as InternationalChessPieceBase).RestorePieceData(records[i].chessData);
 				}
 			}
 		}
@@ -249,10 +249,10 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 			int x = int.Parse(parts[0]), y = int.Parse(parts[1]);
 			List<ChessGridBase> marks=new List<ChessGridBase>();
 			List<Transform> parents=new List<Transform>();
-            foreach (var v in (Model as Loop_InternationalChessModelManager).chessBoards)
+            foreach (var board in (Model as Loop_InternationalChessModelManager).chessBoards)
             {
-				marks.Add(v[new Vector2Int(x, y)]);
-				parents.Add(v.chessboardTrans);
+				marks.Add(board[new Vector2Int(x, y)]);
+				parents.Add(board.chessboardTrans);
 			}
             Model.LastStepMark(marks, parents);
 		}
