@@ -24,7 +24,7 @@ public class InternationalChessPiece_Bing:InternationalChessPieceBase
     /// <summary>
     /// 是否可以吃过路兵
     /// </summary>
-    public virtual bool CanBepassant
+    public virtual bool CanBePassant
     {
         get
         {
@@ -162,12 +162,12 @@ public class InternationalChessPiece_Bing:InternationalChessPieceBase
             // En passant applies when an enemy pawn stands beside this one and has just made its
             // two-row first move. The target is the diagonal square ahead, using the pawn's
             // forwardDir.
-            if (offsetLeft != null && offsetLeft.Piece != null && offsetLeft.Piece.owner != owner && (offsetLeft.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (offsetLeft.Piece as InternationalChessPiece_Bing).CanBepassant)
+            if (offsetLeft != null && offsetLeft.Piece != null && offsetLeft.Piece.owner != owner && (offsetLeft.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (offsetLeft.Piece as InternationalChessPiece_Bing).CanBePassant)
             {
                 positionList.Add(ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(-1, forwardDir)));
             }
 
-            if (offsetRight != null && offsetRight.Piece != null && offsetRight.Piece.owner != owner && (offsetRight.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (offsetRight.Piece as InternationalChessPiece_Bing).CanBepassant)
+            if (offsetRight != null && offsetRight.Piece != null && offsetRight.Piece.owner != owner && (offsetRight.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (offsetRight.Piece as InternationalChessPiece_Bing).CanBePassant)
             {
                 positionList.Add(ParentGrid.GetOffsetGrid<InternationalChessGrid>(new Vector2Int(1, forwardDir)));
             }

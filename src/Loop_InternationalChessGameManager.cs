@@ -105,7 +105,7 @@ public class Loop_InternationalChessGameManager : InternationalChessGameManager
 							// En passant: the grid one step back against forwardDir holds the
 							// enemy pawn. It is cleared before the move is sent.
 							var passantGrid = Model.currentSelected.Piece.ParentGrid.ParentBoard[g.coord - new Vector2Int(0, (Model.currentSelected.Piece as InternationalChessPiece_Bing).forwardDir)];
-							if (passantGrid != null && passantGrid.Piece != null && passantGrid.Piece.owner != Model.currentSelected.Piece.owner && (passantGrid.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (passantGrid.Piece as InternationalChessPiece_Bing).CanBepassant)
+							if (passantGrid != null && passantGrid.Piece != null && passantGrid.Piece.owner != Model.currentSelected.Piece.owner && (passantGrid.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (passantGrid.Piece as InternationalChessPiece_Bing).CanBePassant)
 							{
 								Model.Network_ClearChess(passantGrid.coord);
 							}

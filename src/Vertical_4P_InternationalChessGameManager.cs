@@ -262,9 +262,9 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
                 {
                     // En passant checks the square one step behind the target against the pawn's
                     // forwardDir. With forwardDir 1 and target (3,5), it checks (3,4). That
-                    // square's piece is removed only if it is an enemy pawn flagged CanBepassant.
+                    // square's piece is removed only if it is an enemy pawn flagged CanBePassant.
                     var other = Model.currentSelected.Piece.ParentGrid.ParentBoard[grid.coord - new Vector2Int(0, (Model.currentSelected.Piece as InternationalChessPiece_Bing).forwardDir)];
-                    if (other != null && other.Piece != null && other.Piece.owner != Model.currentSelected.Piece.owner && (other.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (other.Piece as InternationalChessPiece_Bing).CanBepassant)
+                    if (other != null && other.Piece != null && other.Piece.owner != Model.currentSelected.Piece.owner && (other.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.兵 && (other.Piece as InternationalChessPiece_Bing).CanBePassant)
                     {
                         KillEffect(other as Vertical_4P_InternationalChessGrid);
                         Model.Network_ClearChess(other.ParentBoard as InternationalChessboard, other.coord);
