@@ -68,17 +68,17 @@ public class InternationalChessGameManager : GameManagerBase
                 continue;
             }
 
-            foreach (var grid2 in Model.board.Grids)
+            foreach (var attackerGrid in Model.board.Grids)
             {
-                if (grid2.Piece == null)
+                if (attackerGrid.Piece == null)
                 {
                     continue;
                 }
-                if (grid2.Piece.owner == grid.Piece.owner)
+                if (attackerGrid.Piece.owner == grid.Piece.owner)
                 {
                     continue;
                 }
-                if (!(grid2.Piece as InternationalChessPieceBase).IsReachable(grid as InternationalChessGrid))
+                if (!(attackerGrid.Piece as InternationalChessPieceBase).IsReachable(grid as InternationalChessGrid))
                 {
                     continue;
                 }
@@ -86,7 +86,7 @@ public class InternationalChessGameManager : GameManagerBase
                 {
                     continue;
                 }
-                killer.Add(grid2.Piece.owner.index);
+                killer.Add(attackerGrid.Piece.owner.index);
                 checkedPawns.Add(grid.Piece.owner.index);
             }
         }

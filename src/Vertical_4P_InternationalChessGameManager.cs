@@ -627,11 +627,11 @@ public class Vertical_4P_InternationalChessGameManager : InternationalChessGameM
 
         Model.Network_SelectChess(null);
         Model.SetHighlights(null);
-        foreach (var p1 in allPawns)
+        foreach (var pawn in allPawns)
         {
             // After a replay jump, a seat counts as dead exactly when no king of its own remains
             // on any board.
-            p1.isDead = Model.AllGrids.Where(d => d.Piece != null).Where(d => d.Piece.owner == p1 && (d.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.王).FirstOrDefault() == null;
+            pawn.isDead = Model.AllGrids.Where(d => d.Piece != null).Where(d => d.Piece.owner == pawn && (d.Piece as InternationalChessPieceBase).type == InternationalChessPieceType.王).FirstOrDefault() == null;
         }
         CheckWangDanger();
     }
