@@ -74,9 +74,9 @@ public class GameManager3DWuziqi : GameManager3D
     protected override void AIRandomMove()
     {
         // The computer places the colour opposite GetMyState.
-        GridBWState my = (GetMyState() == GridBWState.Black ? GridBWState.White : GridBWState.Black);
+        GridBWState aiColor = (GetMyState() == GridBWState.Black ? GridBWState.White : GridBWState.Black);
         var bestPoint = AIWuZiQi();
-        modelMgr3D.SetGridStateByPoint(bestPoint, my, true,this.gameType);
+        modelMgr3D.SetGridStateByPoint(bestPoint, aiColor, true,this.gameType);
         Dictionary<Vector3Int, int> directionAndCount = new Dictionary<Vector3Int, int>();
         bool win = false;
         for (int i = -1; i < 2; i++)
@@ -95,10 +95,10 @@ public class GameManager3DWuziqi : GameManager3D
                     {
                         n += d;
                         ChessGrid3D temp = modelMgr3D.Get(n);
-                        if (temp != null && temp.State == my)
+                        if (temp != null && temp.State == aiColor)
                             count++;
                     }
-                    while (modelMgr3D.Valid(n) && modelMgr3D.Get(n).State == my);
+                    while (modelMgr3D.Valid(n) && modelMgr3D.Get(n).State == aiColor);
                     directionAndCount.Add(d, count);
                 }
             }
@@ -125,8 +125,8 @@ public class GameManager3DWuziqi : GameManager3D
     // AI:计算最佳落子点
     private Vector3Int AIWuZiQi()
     {
-        GridBWState aiColor = GetMyState();
-        GridBWState humanColor = (aiColor == GridBWState.Black) ? GridBWState.White : GridBWState.Black;
+        GridBWState humanColor = GetMyState();
+        GridBWState aiColor = (humanColor == GridBWState.Black) ? GridBWState.White : GridBWState.Black;
 
         var grids = modelMgr3D.chessGrid3Ds;
         int w = grids.GetLength(0);
@@ -150,8 +150,8 @@ public class GameManager3DWuziqi : GameManager3D
                         continue;
 
                     // 计算该点的进攻和防守分数（13个方向）
-                    long defenseScore = EvaluatePoint(x, y, z, humanColor, grids);
                     long attackScore = EvaluatePoint(x, y, z, aiColor, grids);
+                    long defenseScore = EvaluatePoint(x, y, z, humanColor, grids);
 
                     // 这里采用简单的和：Score = Attack + Defense
                     long totalScore = defenseScore + attackScore;
