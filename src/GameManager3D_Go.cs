@@ -176,7 +176,7 @@ public class GameManager3D_Go : GameManager3D
                 Go12_ResultManager.GetQi(modelMgr3D.GetDirectNeighbors, v, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int qi);
                 if (qi == 0)
                 {
-                    removedGrids.Add(v as ChessGrid3D);
+                    removedGrids.Add(v);
                 }
             }
         }
@@ -281,7 +281,7 @@ public class GameManager3D_Go : GameManager3D
                     Go12_ResultManager.GetQi(modelMgr3D.GetDirectNeighbors, v, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int qi);
                     if (qi == 0)
                     {
-                        removedGrids.Add(v as ChessGrid3D);
+                        removedGrids.Add(v);
                     }
                 }
             }
@@ -342,12 +342,10 @@ public class GameManager3D_Go : GameManager3D
     {
         lastStepInfo = new StepInfo();
         ChessGrid3D current = modelMgr3D.Get(new Vector3Int(currentGridX, currentGridY, currentGridZ));
-        ChessGridChange cur = new ChessGridChange(current, current.State);
-        lastStepInfo.current = cur;
+        lastStepInfo.current = new ChessGridChange(current, current.State);
         for (int i = 0; i < removedGridsX.Length; i++)
         {
-            ChessGridChange v = new ChessGridChange(modelMgr3D.Get(new Vector3Int(removedGridsX[i], removedGridsY[i], removedGridsZ[i])), GridBWState.Null);
-            lastStepInfo.otherChanges.Add(v);
+            lastStepInfo.otherChanges.Add(new ChessGridChange(modelMgr3D.Get(new Vector3Int(removedGridsX[i], removedGridsY[i], removedGridsZ[i])), GridBWState.Null));
         }
     }
 }
