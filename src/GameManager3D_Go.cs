@@ -183,9 +183,9 @@ public class GameManager3D_Go : GameManager3D
 
         foreach (var v in removedGrids)
         {
-            ChessGridChange i = new ChessGridChange(v, GridBWState.Null);
-            i.Do();
-            changes.Add(i);
+            ChessGridChange removal = new ChessGridChange(v, GridBWState.Null);
+            removal.Do();
+            changes.Add(removal);
         }
 
         // Ko applies when this move captures exactly one stone and the previous move also captured
@@ -206,8 +206,8 @@ public class GameManager3D_Go : GameManager3D
 
         // Checked after removals, so only a move that still has no liberties once its captures are
         // gone is rejected.
-        Go12_ResultManager.GetQi(modelMgr3D.GetDirectNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int q);//判断自杀
-        if (q == 0)
+        Go12_ResultManager.GetQi(modelMgr3D.GetDirectNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int ownQi);//判断自杀
+        if (ownQi == 0)
         {
             foreach (var v in changes)
             {
@@ -218,11 +218,11 @@ public class GameManager3D_Go : GameManager3D
         }
 
 
-        Vector3Int[] remain = changes.Select(v => (v.target as ChessGrid3D).coord).ToArray();//经过判定后，状态才修改
+        Vector3Int[] coords = changes.Select(v => (v.target as ChessGrid3D).coord).ToArray();//经过判定后，状态才修改
         GridBWState[] newstate = changes.Select(v => v.newState).ToArray();
         // Coordinates and new states are taken from the same list in the same order, so they pair
         // up index by index.
-        modelMgr3D.SetManyGridState(remain, newstate, true,true);
+        modelMgr3D.SetManyGridState(coords, newstate, true,true);
 
         // The ko record is updated locally and on the other player with the same coordinates
         // before the turn passes.
@@ -288,9 +288,9 @@ public class GameManager3D_Go : GameManager3D
 
             foreach (var v in removedGrids)
             {
-                ChessGridChange i = new ChessGridChange(v, GridBWState.Null);
-                i.Do();
-                changes.Add(i);
+                ChessGridChange removal = new ChessGridChange(v, GridBWState.Null);
+                removal.Do();
+                changes.Add(removal);
             }
 
             if(removedGrids.Count == 1 && lastStepInfo.otherChanges.Count == 1)//打劫
@@ -306,8 +306,8 @@ public class GameManager3D_Go : GameManager3D
                 }
             }
 
-            Go12_ResultManager.GetQi(modelMgr3D.GetDirectNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int q);//判断自杀
-            if (q == 0)
+            Go12_ResultManager.GetQi(modelMgr3D.GetDirectNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int ownQi);//判断自杀
+            if (ownQi == 0)
             {
                 foreach (var v in changes)
                 {
@@ -318,9 +318,9 @@ public class GameManager3D_Go : GameManager3D
             }
 
             find = true;
-            Vector3Int[] remain = changes.Select(v => (v.target as ChessGrid3D).coord).ToArray();//经过判定后，状态才修改
+            Vector3Int[] coords = changes.Select(v => (v.target as ChessGrid3D).coord).ToArray();//经过判定后，状态才修改
             GridBWState[] newstate = changes.Select(v => v.newState).ToArray();
-            modelMgr3D.SetManyGridState(remain, newstate,true,true);
+            modelMgr3D.SetManyGridState(coords, newstate,true,true);
 
             UpdateStepInfoRPC(g.coord.x, g.coord.y, g.coord.z, removedGrids.Select(v => v.coord.x).ToArray(), removedGrids.Select(v => v.coord.y).ToArray(), removedGrids.Select(v => v.coord.z).ToArray());
             CalCulateNum();
