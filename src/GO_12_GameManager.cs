@@ -183,13 +183,11 @@ public class GO_12_GameManager : GameManagerBase
     {
         lastStepInfo = new StepInfo();
         FaceChessGrid g = modelMgr.faces[currentFace].grids[new Vector2Int(currentGridX, currentGridY)];
-        var c = new ChessGridChange(g, g.State);
-        lastStepInfo.current = c;
+        lastStepInfo.current = new ChessGridChange(g, g.State);
         for (int i = 0; i < removedFaces.Length; i++)
         {
             FaceChessGrid gg = modelMgr.faces[removedFaces[i]].grids[new Vector2Int(removedGridsX[i], removedGridsY[i])];
-            var cc = new ChessGridChange(gg, GridBWState.Null);
-            lastStepInfo.otherChanges.Add(cc);
+            lastStepInfo.otherChanges.Add(new ChessGridChange(gg, GridBWState.Null));
         }
     }
     void RotateAction(int id, bool down)
@@ -227,8 +225,7 @@ public class GO_12_GameManager : GameManagerBase
             Ray r = Camera.main.ScreenPointToRay(Input.mousePosition);
             if (Physics.Raycast(r, out var hit) && hit.transform.CompareTag("Face"))
             {
-                var g = modelMgr.GetGridPos(hit.point);
-                TryClick(g);
+                TryClick(modelMgr.GetGridPos(hit.point));
             }
         }
     }
