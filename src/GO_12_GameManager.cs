@@ -186,8 +186,8 @@ public class GO_12_GameManager : GameManagerBase
         lastStepInfo.current = new ChessGridChange(g, g.State);
         for (int i = 0; i < removedFaces.Length; i++)
         {
-            FaceChessGrid gg = modelMgr.faces[removedFaces[i]].grids[new Vector2Int(removedGridsX[i], removedGridsY[i])];
-            lastStepInfo.otherChanges.Add(new ChessGridChange(gg, GridBWState.Null));
+            FaceChessGrid removedGrid = modelMgr.faces[removedFaces[i]].grids[new Vector2Int(removedGridsX[i], removedGridsY[i])];
+            lastStepInfo.otherChanges.Add(new ChessGridChange(removedGrid, GridBWState.Null));
         }
     }
     void RotateAction(int id, bool down)
@@ -261,8 +261,8 @@ public class GO_12_GameManager : GameManagerBase
                 if (oth.State == otherState)
                 {
                  
-                    Go12_ResultManager.GetQi(modelMgr.GetNeighbors, oth, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out var oths);
-                    if (oths == 0)
+                    Go12_ResultManager.GetQi(modelMgr.GetNeighbors, oth, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out var otherQi);
+                    if (otherQi == 0)
                     {
                         otherReachZero.Add(oth);
                     }
@@ -334,22 +334,22 @@ public class GO_12_GameManager : GameManagerBase
 
         GridBWState myState = GetMyState();
         GridBWState otherState = myState == GridBWState.Black ? GridBWState.White : GridBWState.Black;
-        List<FaceChessGrid> emptys = new List<FaceChessGrid>();
+        List<FaceChessGrid> empties = new List<FaceChessGrid>();
         foreach (var face in modelMgr.faces)
         {
             foreach (var g in face.grids.Values)
             {
                 if (g.Piece == null || g.Piece.state == GridBWState.Null)
                 {
-                    emptys.Add(g);
+                    empties.Add(g);
                 }
             }
         }
-        while (emptys.Count > 0)
+        while (empties.Count > 0)
         {
 
-            FaceChessGrid g = emptys[UnityEngine.Random.Range(0, emptys.Count)];
-            emptys.Remove(g);
+            FaceChessGrid g = empties[UnityEngine.Random.Range(0, empties.Count)];
+            empties.Remove(g);
 
 
             List<ChessGridChange> changes = new List<ChessGridChange>();
@@ -364,8 +364,8 @@ public class GO_12_GameManager : GameManagerBase
                     if (oth.State == myState)
                     {
                        
-                        Go12_ResultManager.GetQi(modelMgr.GetNeighbors, oth, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out var oths);
-                        if (oths == 0)
+                        Go12_ResultManager.GetQi(modelMgr.GetNeighbors, oth, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out var otherQi);
+                        if (otherQi == 0)
                         {
                             otherReachZero.Add(oth);
                         }
