@@ -298,12 +298,12 @@ public static class Go12_ResultManager
         }
 
         // 2. 迭代提子循环
-        bool hasCaptures = false;
-        // hasCaptures is true when a pass removed nothing. The loop repeats after every pass that
+        bool stable = false;
+        // stable is true when a pass removed nothing. The loop repeats after every pass that
         // removed a string. Each repeat empties at least one stone, so it ends.
-        while (!hasCaptures)
+        while (!stable)
         {
-            hasCaptures = true;
+            stable = true;
 
             // Clusters are rebuilt every pass because removals merge empty regions.
             HashSet<ChessGridBase> totalVisited = new HashSet<ChessGridBase>();
@@ -349,7 +349,7 @@ public static class Go12_ResultManager
                     {
                         boardState[gridInString] = GridBWState.Null;
                     }
-                    hasCaptures = false;
+                    stable = false;
                 }
             }
         }
@@ -481,10 +481,10 @@ public static class Go12_ResultManager
             var neighbors = getNeighbors(grid); //四边相邻
             var biasNeighbours = getBiasNeighbors(grid);//八边相邻
             int count = 0;
-            GridBWState chessType = region.owner == GridBWState.Black ? GridBWState.White : GridBWState.Black;
+            GridBWState enemyColor = region.owner == GridBWState.Black ? GridBWState.White : GridBWState.Black;
             foreach (var biasNeighbor in biasNeighbours)
             {
-                if (boardState[biasNeighbor] == chessType)
+                if (boardState[biasNeighbor] == enemyColor)
                 {
                     count++;
                 }
@@ -542,14 +542,14 @@ public static class Go12_ResultManager
 
         // 统计有效眼位
         int trueEyes = 0;
-        int enemyEyes = 0;
+        int eyeRegions = 0;
         foreach (var region in adjacentRegions)
         {
             if (region.owner == stoneString.type && !region.isFalseEye)
             {
                 // 它是己方的，按大小计算
                 trueEyes += region.members.Count;
-                enemyEyes++;
+                eyeRegions++;
             }
         }
 
