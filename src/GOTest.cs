@@ -51,9 +51,9 @@ public class GOTest
                     data.block = blockCells;
                     AnalyzeGas(deadSet, out blackOwnableEmpty, out whiteOwnableEmpty, ref data);
                     bool allInBlackOwn = true;
-                    foreach (var stone in blockLiberties)
+                    foreach (var liberty in blockLiberties)
                     {
-                        if (!blackOwnableEmpty.Contains(stone))
+                        if (!blackOwnableEmpty.Contains(liberty))
                         {
                             allInBlackOwn = false;
                             break;
@@ -79,9 +79,9 @@ public class GOTest
                     data.block = blockCells;
                     AnalyzeGas(deadSet, out blackOwnableEmpty, out whiteOwnableEmpty, ref data);
                     bool allInWhiteOwn = true;
-                    foreach (var stone in blockLiberties)
+                    foreach (var liberty in blockLiberties)
                     {
-                        if (!whiteOwnableEmpty.Contains(stone))
+                        if (!whiteOwnableEmpty.Contains(liberty))
                         {
                             allInWhiteOwn = false;
                             break;
