@@ -168,17 +168,16 @@ public class GOTest
 
         foreach (var cell in data.allGrids)
         {
-            var current = cell;
-            if (current == null) continue;
+            if (cell == null) continue;
             // 如果这个点是空点 (或 deadSet)，且还没被访问过，则 BFS 收集其连通空区域
-            if (IsLogicallyEmpty(current, ref data) && !visited.Contains(cell))
+            if (IsLogicallyEmpty(cell, ref data) && !visited.Contains(cell))
             {
                 // 收集该连通空区域
                 List<ChessGridBase> emptyRegion = new List<ChessGridBase>();
                 // neighborLiving记录：这个空区域邻接了哪些“活子颜色”(可能既有黑又有白)
                 int neighborLiving = 0;
                 visited.Add(cell);
-                q.Enqueue(current);
+                q.Enqueue(cell);
 
                 while (q.Count > 0)
                 {
@@ -247,18 +246,17 @@ public class GOTest
 
         foreach (var cell in data.allGrids)
         {
-            var current = cell;
-            if (current == null)
+            if (cell == null)
                 continue;
 
-            if (IsLivingStone(current, ref data) && !visitedStone.Contains(cell))
+            if (IsLivingStone(cell, ref data) && !visitedStone.Contains(cell))
             {
-                var curState = current.State;
+                var curState = cell.State;
                 List<ChessGridBase> blockStones = new List<ChessGridBase>();
                 HashSet<ChessGridBase> blockLiberties = new HashSet<ChessGridBase>();
 
                 visitedStone.Add(cell);
-                q.Enqueue(current);
+                q.Enqueue(cell);
 
                 while (q.Count > 0)
                 {
