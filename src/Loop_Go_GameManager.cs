@@ -209,12 +209,10 @@ public class Loop_Go_GameManager : GameManagerBase
         }
         lastStepInfo = new StepInfo();
         ChessGridBase current = modelManager.boardParts[0][new Vector2Int(currentGridX, currentGridY)];
-        ChessGridChange currentChange = new ChessGridChange(current, current.State);
-        lastStepInfo.current = currentChange;
+        lastStepInfo.current = new ChessGridChange(current, current.State);
         for (int i = 0; i < removedGridsX.Length; i++)
         {
-            ChessGridChange otherChange = new ChessGridChange(modelManager.boardParts[0][new Vector2Int(removedGridsX[i], removedGridsY[i])], GridBWState.Null);
-            lastStepInfo.otherChanges.Add(otherChange);
+            lastStepInfo.otherChanges.Add(new ChessGridChange(modelManager.boardParts[0][new Vector2Int(removedGridsX[i], removedGridsY[i])], GridBWState.Null));
         }
     }
 
@@ -266,8 +264,7 @@ public class Loop_Go_GameManager : GameManagerBase
             Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit) &&
             hit.transform.CompareTag("Board"))
         {
-            ChessGridBase hitGrid = modelManager.GetGridPos(hit.point);
-            TryClick(hitGrid);
+            TryClick(modelManager.GetGridPos(hit.point));
         }
     }
 
@@ -480,8 +477,7 @@ public class Loop_Go_GameManager : GameManagerBase
     protected override void ReplayProgressUpdated(float p)
     {
         base.ReplayProgressUpdated(p);
-        var t = progressRecorder.GetStepAt<ChessGridBase, GridStateRecord>(p, out var g, out var rs, out var lastInfo);
-        currentPawnID = t;
+        currentPawnID = progressRecorder.GetStepAt<ChessGridBase, GridStateRecord>(p, out var g, out var rs, out var lastInfo);
         modelManager.SetManyGridStateLocal(g,rs.Select(v=>v.state).ToList());
         myPawnID = currentPawnID;
         GameUI.txt_current.text = allPawns[currentPawnID].pawnName;
