@@ -38,9 +38,9 @@ public class Loop_Go_GameManager : GameManagerBase
 
     protected virtual void OnCloseCalculatePanel()
     {
-        foreach (Loop_Go_BoardPart boardParts in modelManager.boardParts)
+        foreach (Loop_Go_BoardPart part in modelManager.boardParts)
         {
-            foreach (ChessGridBase grid in boardParts.Grids)
+            foreach (ChessGridBase grid in part.Grids)
             {
                 grid.Piece.ShowCross(false, false);
             }
@@ -283,11 +283,11 @@ public class Loop_Go_GameManager : GameManagerBase
         if (!IsMyTurn()) return;
         if (!g.ParentBoard.IsValid(g.coord)) return;
         if (g.Piece.state != GridBWState.Null) return;
-        GridBWState gbw = GetMyState();
-        GridBWState enemyGbw = gbw == GridBWState.Black ? GridBWState.White : GridBWState.Black;
+        GridBWState myState = GetMyState();
+        GridBWState enemyState = myState == GridBWState.Black ? GridBWState.White : GridBWState.Black;
         List<ChessGridChange> actions = new List<ChessGridChange>();
         
-        ChessGridChange main = new ChessGridChange(g, gbw);
+        ChessGridChange main = new ChessGridChange(g, myState);
         main.Do();
         actions.Add(main);
         
@@ -296,7 +296,7 @@ public class Loop_Go_GameManager : GameManagerBase
         // liberty is legal if it captures.
         foreach (var grid in g.ParentBoard.Grids)
         {
-            if (grid.State == enemyGbw)
+            if (grid.State == enemyState)
             {
                 // Fresh sets on each call. Every stone in a dead group reports zero liberties, so
                 // the whole group is collected stone by stone.
@@ -328,8 +328,8 @@ public class Loop_Go_GameManager : GameManagerBase
         }
 
         // Suicide: after captures, the placed stone's group must still have a liberty.
-        Go12_ResultManager.GetQi(modelManager.GetNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int _qi);
-        if (_qi == 0)
+        Go12_ResultManager.GetQi(modelManager.GetNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int ownQi);
+        if (ownQi == 0)
         {
             foreach (var v in actions)
             {
@@ -362,8 +362,8 @@ public class Loop_Go_GameManager : GameManagerBase
     /// </summary>
     protected override void AIRandomMove()
     {
-        GridBWState gbw = GetMyState();
-        GridBWState enemyGbw = gbw == GridBWState.Black ? GridBWState.White : GridBWState.Black;
+        GridBWState myState = GetMyState();
+        GridBWState enemyState = myState == GridBWState.Black ? GridBWState.White : GridBWState.Black;
         List<ChessGridBase> empty = new List<ChessGridBase>();
         foreach (var grid in modelManager.boardParts[0].Grids)
         {
@@ -382,14 +382,14 @@ public class Loop_Go_GameManager : GameManagerBase
 
             List<ChessGridChange> actions = new List<ChessGridChange>();
 
-            ChessGridChange main = new ChessGridChange(g, enemyGbw);
+            ChessGridChange main = new ChessGridChange(g, enemyState);
             main.Do();
             actions.Add(main);
 
             List<ChessGridBase> removed = new List<ChessGridBase>();
             foreach (var grid in g.ParentBoard.Grids)
             {
-                if (grid.State == gbw)
+                if (grid.State == myState)
                 {
                     Go12_ResultManager.GetQi(modelManager.GetNeighbors, grid, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int qi);
                     if (qi == 0)
@@ -418,8 +418,8 @@ public class Loop_Go_GameManager : GameManagerBase
                 continue;
             }
 
-            Go12_ResultManager.GetQi(modelManager.GetNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int _qi);
-            if (_qi == 0)
+            Go12_ResultManager.GetQi(modelManager.GetNeighbors, g, new HashSet<ChessGridBase>(), new HashSet<ChessGridBase>(), out int ownQi);
+            if (ownQi == 0)
             {
                 foreach (var v in actions)
                 {
@@ -488,14 +488,14 @@ public class Loop_Go_GameManager : GameManagerBase
             var datas = lastInfo.Split('|');
             int x = int.Parse(datas[0]);
             int y = int.Parse(datas[1]);
-            List<ChessGridBase> coords = new List<ChessGridBase>();
+            List<ChessGridBase> markGrids = new List<ChessGridBase>();
             List<Transform> trans = new List<Transform>();
             foreach (var part in modelManager.boardParts)
             {
-                coords.Add(part[new Vector2Int(x,y)]);
+                markGrids.Add(part[new Vector2Int(x,y)]);
                 trans.Add(part.chessboardTrans);
             }
-            modelManager.LastStepMark(coords,trans);
+            modelManager.LastStepMark(markGrids,trans);
         }
         else
         {
