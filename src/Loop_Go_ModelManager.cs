@@ -31,7 +31,7 @@ public class Loop_Go_ModelManager : ModelManagerBase
         boardParts = new List<Loop_Go_BoardPart>();
         // Offset that centres the middle part on the origin. Example: 3 parts, 19 points, scale 1
         // gives (1.5 - 0.5) * 19 = 19, so the parts sit at -19, 0 and 19.
-        float innerLimit = ((float)totalPartSize / 2.0f - 0.5f) * (float)baseSize.x * boardScale;
+        float innerLimit = (totalPartSize / 2.0f - 0.5f) * baseSize.x * boardScale;
         transform.position = new Vector3(-innerLimit, 0, -innerLimit);
         for (int i = 0; i < totalPartSize; i++)
         {
@@ -224,8 +224,8 @@ public class Loop_Go_ModelManager : ModelManagerBase
         // Half the span of the tiling, so a part that jumps lands inside the limits. Example: 3
         // parts, 19 points, scale 1 gives 1.5 * 19 + 3 = 31.5. A mini board gives 1.5 * 2.1 * 9 +
         // 3 = 31.35.
-        float innerX = (float)totalPartSize / 2.0f * boardScale * baseSize.x + buff;
-        float innerY = (float)totalPartSize / 2.0f * boardScale * baseSize.y + buff;
+        float innerX = totalPartSize / 2.0f * boardScale * baseSize.x + buff;
+        float innerY = totalPartSize / 2.0f * boardScale * baseSize.y + buff;
 
         foreach (var item in boardParts)
         {
