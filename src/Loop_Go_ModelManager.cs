@@ -38,11 +38,11 @@ public class Loop_Go_ModelManager : ModelManagerBase
             for (int j = 0; j < totalPartSize; j++)
             {
                 var coord = new Vector2Int(i, j);
-                var b = GameObject.Instantiate(boardPrefab, transform);
-                b.transform.localPosition = boardScale * new Vector3(coord.x * baseSize.x, 0, coord.y * baseSize.y);
-                b.transform.name = coord.ToString();
+                var board = GameObject.Instantiate(boardPrefab, transform);
+                board.transform.localPosition = boardScale * new Vector3(coord.x * baseSize.x, 0, coord.y * baseSize.y);
+                board.transform.name = coord.ToString();
                 // Only baseSize.x is passed here, so the part receives a single edge length.
-                boardParts.Add(new Loop_Go_BoardPart(coord, b.transform, b.transform.Find("Origin"), baseSize.x));
+                boardParts.Add(new Loop_Go_BoardPart(coord, board.transform, board.transform.Find("Origin"), baseSize.x));
             }
         }
     }
