@@ -116,8 +116,7 @@ public class GameManager3D : GameManagerBase
             if (Physics.Raycast(ray, out RaycastHit hit) && hit.transform.name.Contains("3DChessPlane"))
             {
                 // The hit point snaps to the nearest grid point.
-                ChessGrid3D newg = modelMgr3D.GetGrid3DByHitPos(hit.point);
-                TryClick(newg);
+                TryClick(modelMgr3D.GetGrid3DByHitPos(hit.point));
             }
         }
     }
@@ -150,7 +149,7 @@ public class GameManager3D : GameManagerBase
         if (modelMgr3D.currentMarks != null && modelMgr3D.currentMarks.Count > 0)
         {
             Vector3Int vector3Int = (modelMgr3D.currentMarks[0] as ChessGrid3D).coord;
-            lastMark = string.Format($"{vector3Int.x}|{vector3Int.y}|{vector3Int.z}");
+            lastMark = $"{vector3Int.x}|{vector3Int.y}|{vector3Int.z}";
         }
         progressRecorder.Record(grids, gridState, currentPawnID,lastMark);
     }
