@@ -138,18 +138,18 @@ public class GameManager3D : GameManagerBase
         List<GridStateRecord> gridState = new List<GridStateRecord>();
         if(modelMgr3D.chessGrid3Ds == null)
             return;
-        foreach (ChessGrid3D obj in modelMgr3D.chessGrid3Ds)
+        foreach (ChessGrid3D grid in modelMgr3D.chessGrid3Ds)
         { 
-            grids.Add(obj);
-            gridState.Add(new GridStateRecord(obj.State));
+            grids.Add(grid);
+            gridState.Add(new GridStateRecord(grid.State));
         }
         // The last move is stored as "x|y|z", for example "3|0|5", and stays empty when no mark
         // exists. ReplayProgressUpdated parses this format back.
         string lastMark = "";
         if (modelMgr3D.currentMarks != null && modelMgr3D.currentMarks.Count > 0)
         {
-            Vector3Int vector3Int = (modelMgr3D.currentMarks[0] as ChessGrid3D).coord;
-            lastMark = $"{vector3Int.x}|{vector3Int.y}|{vector3Int.z}";
+            Vector3Int coord = (modelMgr3D.currentMarks[0] as ChessGrid3D).coord;
+            lastMark = $"{coord.x}|{coord.y}|{coord.z}";
         }
         progressRecorder.Record(grids, gridState, currentPawnID,lastMark);
     }
