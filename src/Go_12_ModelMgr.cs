@@ -623,13 +623,13 @@ public class Go_12_ModelMgr : ModelManagerBase
             xs = coords.Select(v => v.x).ToArray(),
             ys = coords.Select(v => v.y).ToArray();
         int[]
-            scont = states.Select(v => (int)v).ToArray();
+            intStates = states.Select(v => (int)v).ToArray();
 
-        if (toAll) SetManyGridStateRPC(faces, xs, ys, scont);
+        if (toAll) SetManyGridStateRPC(faces, xs, ys, intStates);
         ChessMessageManager.Instance.SendMessageToRoomPlayer(
             "SetManyGridStateRPC",
             new object[] {
-                faces, xs, ys, scont
+                faces, xs, ys, intStates
             }
         );
 
