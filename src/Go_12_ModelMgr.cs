@@ -790,7 +790,7 @@ public class Go_12_ModelMgr : ModelManagerBase
         }
 
         Go_12_ModelMgr model = FindAnyObjectByType<Go_12_ModelMgr>();
-        foreach (var grid in model.faces)
+        foreach (var face in model.faces)
         {
 
             // Lines sit at cell centres, not face edges. For segment 3 they fall at 1/6, 1/2 and
@@ -799,18 +799,18 @@ public class Go_12_ModelMgr : ModelManagerBase
             for (int i = 0; i < model.segment; i++)
             {
                 Vector3
-                    a0 = Vector3.Lerp(grid.verts[0].position, grid.verts[1].position, (i + 0.5f) * gap),
-                    a1 = Vector3.Lerp(grid.verts[3].position, grid.verts[2].position, (i + 0.5f) * gap);
+                    a0 = Vector3.Lerp(face.verts[0].position, face.verts[1].position, (i + 0.5f) * gap),
+                    a1 = Vector3.Lerp(face.verts[3].position, face.verts[2].position, (i + 0.5f) * gap);
 
 
-                GenLine(a0, a1, model.lineMat, 0.02f).SetParent(grid.face);
+                GenLine(a0, a1, model.lineMat, 0.02f).SetParent(face.face);
 
                 Vector3
-                    b0 = Vector3.Lerp(grid.verts[1].position, grid.verts[2].position, (i + 0.5f) * gap),
-                    b1 = Vector3.Lerp(grid.verts[0].position, grid.verts[3].position, (i + 0.5f) * gap);
+                    b0 = Vector3.Lerp(face.verts[1].position, face.verts[2].position, (i + 0.5f) * gap),
+                    b1 = Vector3.Lerp(face.verts[0].position, face.verts[3].position, (i + 0.5f) * gap);
 
 
-                GenLine(b0, b1, model.lineMat, 0.02f).SetParent(grid.face);
+                GenLine(b0, b1, model.lineMat, 0.02f).SetParent(face.face);
             }
 
 
@@ -825,22 +825,22 @@ public class Go_12_ModelMgr : ModelManagerBase
     {
         Go_12_ModelMgr model = FindAnyObjectByType<Go_12_ModelMgr>();
         int fi = 0;
-        foreach (var grid in model.faces)
+        foreach (var face in model.faces)
         {
             // Cleared so a rebuild leaves no stale points.
-            grid.grids.Clear();
+            face.grids.Clear();
             float gap = 1.0f / model.segment;
 
             for (int i = 0; i < model.segment; i++)
             {
                 Vector3
-                    a0 = Vector3.Lerp(grid.verts[0].position, grid.verts[1].position, (i + 0.5f) * gap),
-                    a1 = Vector3.Lerp(grid.verts[3].position, grid.verts[2].position, (i + 0.5f) * gap);
+                    a0 = Vector3.Lerp(face.verts[0].position, face.verts[1].position, (i + 0.5f) * gap),
+                    a1 = Vector3.Lerp(face.verts[3].position, face.verts[2].position, (i + 0.5f) * gap);
                 for (int j = 0; j < model.segment; j++)
                 {
                     Vector3
-                    b0 = Vector3.Lerp(grid.verts[1].position, grid.verts[2].position, (j + 0.5f) * gap),
-                    b1 = Vector3.Lerp(grid.verts[0].position, grid.verts[3].position, (j + 0.5f) * gap);
+                    b0 = Vector3.Lerp(face.verts[1].position, face.verts[2].position, (j + 0.5f) * gap),
+                    b1 = Vector3.Lerp(face.verts[0].position, face.verts[3].position, (j + 0.5f) * gap);
 
                     Vector3
                         crosspoint =
@@ -879,11 +879,11 @@ public class Go_12_ModelMgr : ModelManagerBase
                         GameObject.Instantiate(
                             model.chessPrefab,
                             crosspoint,
-                            Quaternion.LookRotation(b1 - b0, -grid.localUp),
-                            grid.face
+                            Quaternion.LookRotation(b1 - b0, -face.localUp),
+                            face.face
                             );
                     // fi is the face's index in faces, used later as parentFace.
-                    grid.grids[new(i, j)] =
+                    face.grids[new(i, j)] =
                         new FaceChessGrid(
                             crosspoint,
                             new(i, j),
