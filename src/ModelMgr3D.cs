@@ -327,13 +327,13 @@ public class ModelMgr3D : ModelManagerBase
             // with gridSize 1 give 6.5.
             Vector3 scale = Vector3.one * (loop - 1) * m.gridSize;
             Vector3 plus = new Vector3(0.5f, 0, 0.5f);
-            GameObject obj = Instantiate(m.planePrefab, meshs);
+            GameObject plane = Instantiate(m.planePrefab, meshs);
             //本层级的Layer对象
-            ChessBoardLayer thisLayer = new ChessBoardLayer(obj.transform);
+            ChessBoardLayer thisLayer = new ChessBoardLayer(plane.transform);
             m.layers[i] = thisLayer;
-            AddMat(obj.transform, thisLayer);
-            obj.transform.localScale = scale + plus;
-            obj.transform.localPosition = new Vector3(0, i * m.gridSize, 0);
+            AddMat(plane.transform, thisLayer);
+            plane.transform.localScale = scale + plus;
+            plane.transform.localPosition = new Vector3(0, i * m.gridSize, 0);
             for (int j = 0; j < loop; j++)
             {
                 // Centres the lines on the origin. With loop 7 and gridSize 1 the offsets run from
@@ -342,7 +342,7 @@ public class ModelMgr3D : ModelManagerBase
                     Quaternion.LookRotation(new Vector3(0, 0, 1), Vector3.up));
                 // The line length spans loop - 1 cells.
                 line.transform.localScale = new Vector3(0.02f, 0.02f, m.gridSize * (loop - 1));
-                line.transform.SetParent(obj.transform);
+                line.transform.SetParent(plane.transform);
                 AddMat(line.transform, thisLayer);
             }
             for (int j = 0; j < loop; j++)
@@ -350,7 +350,7 @@ public class ModelMgr3D : ModelManagerBase
                 GameObject line = Instantiate(m.linePrefab, new Vector3(0, i * m.gridSize, (loop / 2f - j - 0.5f) * m.gridSize),
                     Quaternion.LookRotation(new Vector3(1, 0, 0), Vector3.up));
                 line.transform.localScale = new Vector3(0.02f, 0.02f, m.gridSize * (loop - 1));
-                line.transform.SetParent(obj.transform);
+                line.transform.SetParent(plane.transform);
                 AddMat(line.transform, thisLayer);
             }
         }
