@@ -57,7 +57,7 @@ public class ChineseChessGrid : ChessGridBase
                     
                     Piece = GameObject.Instantiate(p, ParentBoard.chessboardTrans);
                     Piece.transform.name = p.name;
-                    (Piece as ChinesePieceBase).OnCreated(this, pw);
+                    Piece.OnCreated(this, pw);
                     Piece.transform.position = WorldPos;
                     // A forwardDir of 1 faces 0 degrees; any other value turns the piece 180
                     // degrees.
@@ -87,7 +87,7 @@ public class ChineseChessGrid : ChessGridBase
 
                     Piece = GameObject.Instantiate(p, ParentBoard.chessboardTrans);
                     Piece.transform.name = p.name;
-                    (Piece as ChinesePieceBase).OnCreated(this, pw);
+                    Piece.OnCreated(this, pw);
                     Piece.transform.position = WorldPos;
                     Piece.transform.localEulerAngles = new Vector3(0, forwardDir==1?0:180, 0);
                     // Stops at the first prefab with this name.

@@ -66,11 +66,11 @@ public abstract class ChinesePieceBase : PieceBase
 
     public bool InRange(Vector2Int coord, Vector2Int min, Vector2Int max)
     {
-        return (ParentGrid as ChineseChessGrid).ParentBoard.InRange(coord, min, max);
+        return ParentGrid.ParentBoard.InRange(coord, min, max);
     }
 
     public bool IsValid(Vector2Int coord)
     {
-        return (ParentGrid as ChineseChessGrid).ParentBoard.IsValid(coord);
+        return ParentGrid.ParentBoard.IsValid(coord);
     }
 }

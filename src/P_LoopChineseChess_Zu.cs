@@ -57,9 +57,9 @@ public class P_LoopChineseChess_Zu : LoopChineseChessPieceBase{
 
         // On a looping board a wrap makes the raw gap close to the full height, and subtracting
         // Size.y gives the short way round. With Size.y 10, a raw gap of 9 becomes -1, one row.
-        if (deviation >= (ParentGrid as ChineseChessGrid).ParentBoard.Size.y - 1)
+        if (deviation >= ParentGrid.ParentBoard.Size.y - 1)
         {
-            deviation -= (ParentGrid as ChineseChessGrid).ParentBoard.Size.y;
+            deviation -= ParentGrid.ParentBoard.Size.y;
         }
         // The river counts as passed once the soldier is more than one row from startY.
         return Mathf.Abs(deviation) > 1;
