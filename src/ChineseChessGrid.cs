@@ -26,14 +26,14 @@ public class ChineseChessGrid : ChessGridBase
         Piece = source.Piece;
         // Local angles are saved before reparenting and put back afterwards, so the piece keeps
         // its facing under chessboardTrans.
-        Vector3 oE = Piece.transform.localEulerAngles;
+        Vector3 localEuler = Piece.transform.localEulerAngles;
         // The source is emptied before OnMove runs, so OnMove sees the source grid already empty.
         source.Piece = null;
 
         Piece.ParentGrid = this;
         Piece.transform.SetParent(ParentBoard.chessboardTrans);
         Piece.transform.position = WorldPos;
-        Piece.transform.localEulerAngles = oE;
+        Piece.transform.localEulerAngles = localEuler;
 
         Piece.OnMove();
     }
@@ -45,19 +45,19 @@ public class ChineseChessGrid : ChessGridBase
         // prefabs whose owner name matches pawnName are candidates.
         ChinesePieceBase[] pieces = Resources.LoadAll<ChinesePieceBase>(PiecePath);
 
-        var v = GameObject.FindAnyObjectByType<GameManagerBase>();           
+        var manager = GameObject.FindAnyObjectByType<GameManagerBase>();           
         foreach (var p in pieces)
         {
             if (!DifferentPiece || (DifferentPiece && p.owner.pawnName == pawnName))
             {
                 if (p.type == t)
                 {
-                    // pw is null when no pawn has this name.
-                    Pawn pw = v.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
+                    // pawn is null when no pawn has this name.
+                    Pawn pawn = manager.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
                     
                     Piece = GameObject.Instantiate(p, ParentBoard.chessboardTrans);
                     Piece.transform.name = p.name;
-                    Piece.OnCreated(this, pw);
+                    Piece.OnCreated(this, pawn);
                     Piece.transform.position = WorldPos;
                     // A forwardDir of 1 faces 0 degrees; any other value turns the piece 180
                     // degrees.
@@ -76,18 +76,18 @@ public class ChineseChessGrid : ChessGridBase
 
         ChinesePieceBase[] pieces = Resources.LoadAll<ChinesePieceBase>(PiecePath);
 
-        var v = GameObject.FindAnyObjectByType<GameManagerBase>();
+        var manager = GameObject.FindAnyObjectByType<GameManagerBase>();
         foreach (var p in pieces)
         {
             if (!DifferentPiece || (DifferentPiece && p.owner.pawnName == pawnName))
             {
                 if (p.name == name)
                 {
-                    Pawn pw = v.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
+                    Pawn pawn = manager.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
 
                     Piece = GameObject.Instantiate(p, ParentBoard.chessboardTrans);
                     Piece.transform.name = p.name;
-                    Piece.OnCreated(this, pw);
+                    Piece.OnCreated(this, pawn);
                     Piece.transform.position = WorldPos;
                     Piece.transform.localEulerAngles = new Vector3(0, forwardDir==1?0:180, 0);
                     // Stops at the first prefab with this name.

@@ -49,18 +49,18 @@ public class DL_ChineseChessGrid : ChineseChessGrid
         ClearChess();
         var prefabs = Resources.LoadAll<DL_ChineseChessPieceBase>(PiecePath);
         var manager = UnityEngine.Object.FindAnyObjectByType<GameManagerBase>();
-        foreach (var name in prefabs)
+        foreach (var prefab in prefabs)
         {
-            if (!DifferentPiece || (DifferentPiece && name.owner.pawnName == pawnName))
-                if (name.type == t)
+            if (!DifferentPiece || (DifferentPiece && prefab.owner.pawnName == pawnName))
+                if (prefab.type == t)
                 {
-                    Pawn currentName = manager.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
+                    Pawn pawn = manager.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
                     DL_ChineseChessPieceBase item = null;
                     for (int i = 0; i < maxLayer; i++)
                     {
-                        item = UnityEngine.Object.Instantiate(name, ParentBoard.chessboardTrans);
-                        item.transform.name = name.name;
-                        item.OnCreated(this, currentName);
+                        item = UnityEngine.Object.Instantiate(prefab, ParentBoard.chessboardTrans);
+                        item.transform.name = prefab.name;
+                        item.OnCreated(this, pawn);
                         item.transform.position = WorldPos + WorldUp * layerHeight * i;
                         // forwardDir 1 faces 0 degrees, any other value faces 180.
                         item.transform.localEulerAngles = new Vector3(0, forwardDir == 1 ? 0 : 180, 0);
@@ -76,18 +76,18 @@ public class DL_ChineseChessGrid : ChineseChessGrid
         if (name == "") return;
         var prefabs = Resources.LoadAll<DL_ChineseChessPieceBase>(PiecePath);
         var manager = UnityEngine.Object.FindAnyObjectByType<GameManagerBase>();
-        foreach (var next in prefabs)
+        foreach (var prefab in prefabs)
         {
-            if (!DifferentPiece || (DifferentPiece && next.owner.pawnName == pawnName))
-                if (next.name == name)
+            if (!DifferentPiece || (DifferentPiece && prefab.owner.pawnName == pawnName))
+                if (prefab.name == name)
                 {
-                    Pawn currentName = manager.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
+                    Pawn pawn = manager.allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
                     DL_ChineseChessPieceBase item = null;
                     for (int i = 0; i < maxLayer; i++)
                     {
-                        item = UnityEngine.Object.Instantiate(next, ParentBoard.chessboardTrans);
-                        item.transform.name = next.name;
-                        item.OnCreated(this, currentName);
+                        item = UnityEngine.Object.Instantiate(prefab, ParentBoard.chessboardTrans);
+                        item.transform.name = prefab.name;
+                        item.OnCreated(this, pawn);
                         item.transform.position = WorldPos + WorldUp * layerHeight * i;
                         item.transform.localEulerAngles = new Vector3(0, forwardDir == 1 ? 0 : 180, 0);
                         LayerPieces.Push(item);
@@ -114,14 +114,14 @@ public class DL_ChineseChessGrid : ChineseChessGrid
                 if (!DifferentPiece || (DifferentPiece && piece.owner.pawnName == next.pawnName))
                     if (piece.name == next.prefabName)
                     {
-                        Pawn currentName = manager.allPawns.Where(v => v.pawnName == next.pawnName).FirstOrDefault();
+                        Pawn pawn = manager.allPawns.Where(v => v.pawnName == next.pawnName).FirstOrDefault();
                         DL_ChineseChessPieceBase item = null;
                         item = UnityEngine.Object.Instantiate(piece, ParentBoard.chessboardTrans);
                         item.transform.name = piece.name;
-                        item.OnCreated(this, currentName);
+                        item.OnCreated(this, pawn);
                         item.RestorePieceData(next.chessData);
                         item.transform.position = WorldPos + WorldUp * layerHeight * LayerPieces.Count;
-                        item.transform.localEulerAngles = new Vector3(0, currentName.index == 0 ? 0 : 180, 0);
+                        item.transform.localEulerAngles = new Vector3(0, pawn.index == 0 ? 0 : 180, 0);
                         LayerPieces.Push(item);
                     }
 
