@@ -134,13 +134,13 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
                 {
                     if (canEat)
                     {
-                        bool eat1 = g.Piece != null;
-                        bool eat2 = (g.Piece as DL_ChineseChessPieceBase).type == ChinesePieceType.将;
-                        bool eat3 = g.Piece.owner != Model.currentSelected.Piece.owner;
+                        bool hasPiece = g.Piece != null;
+                        bool isGeneral = (g.Piece as DL_ChineseChessPieceBase).type == ChinesePieceType.将;
+                        bool isEnemy = g.Piece.owner != Model.currentSelected.Piece.owner;
                         // The count is taken before the move removes anything. A value of 1 means
                         // this capture takes that side's last general. Capturing the first of a
                         // stacked pair does not end the game.
-                        if (eat1 && eat2 && eat3 && GetPieceCount(g.owner.index, ChinesePieceType.将) == 1)
+                        if (hasPiece && isGeneral && isEnemy && GetPieceCount(g.owner.index, ChinesePieceType.将) == 1)
                             pawnIndex = g.owner.index;
                         // Runs before the move, while g still has the captured piece on top.
                         KillEffect(g);
@@ -271,7 +271,7 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
     }
     protected override void ReplayProgressUpdated(float p)
     {
-        currentPawnID = progressRecorder.GetStepAt(p, out List<V4P_ChineseChessGrid> chessboard, out List<GridStateRecord> infoPieces, out string lastStepMark);
+        currentPawnID = progressRecorder.GetStepAt(p, out List<DL_ChineseChessGrid> grids, out List<GridStateRecord> infoPieces, out string lastStepMark);
         int index = 0;
         foreach (var item in Model.board.Grids)
         {
@@ -287,8 +287,7 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
             var para = lastStepMark.Split('|');
             int xx = int.Parse(para[0]);
             int yy = int.Parse(para[1]);
-            Transform parent = Model.board.chessboardTrans;
-            Model.LastStepMarkSingle(Model.board[new Vector2Int(xx, yy)], parent);
+            Model.LastStepMarkSingle(Model.board[new Vector2Int(xx, yy)], Model.board.chessboardTrans);
         }
         else
         {
