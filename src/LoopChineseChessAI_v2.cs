@@ -48,10 +48,10 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
             // The best move from the previous depth is searched first, which raises alpha early
             // and lets later moves be cut off sooner.
             principalVariationMove = bestMove;
-            int alpha = -1000000;
+            int alpha = -MateScore;
             int beta = MateScore;
             SearchMove depthBest = null;
-            int depthBestScore = -1000000;
+            int depthBestScore = -MateScore;
 
             // The move list is regenerated at each depth because OrderMoves adds its bonus into
             // Order, so reusing the list would stack the bonus.
@@ -107,9 +107,9 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
         // Mate scores are offset by ply, so a faster win scores higher: a win at ply 1 scores
         // MateScore - 1, and one at ply 3 scores MateScore - 3.
         if (!aiGeneralAlive)
-            return aiToMove ? -1000000 + ply : MateScore - ply;
+            return aiToMove ? -MateScore + ply : MateScore - ply;
         if (!enemyGeneralAlive)
-            return aiToMove ? MateScore - ply : -1000000 + ply;
+            return aiToMove ? MateScore - ply : -MateScore + ply;
 
         ulong key = PositionKey(aiToMove);
         if (transposition.TryGetValue(key, out TTEntry saved) && saved.Depth >= depth)
@@ -122,10 +122,10 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
         // Having no legal move counts as a loss for the side to move, whether or not it is in
         // check.
         if (moves.Count == 0)
-            return -1000000 + ply;
+            return -MateScore + ply;
         OrderMoves(moves, null);
 
-        int best = -1000000;
+        int best = -MateScore;
         int alphaAtEntry = alpha;
         bool pruned = false;
         foreach (var move in moves)
@@ -210,7 +210,7 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
         // of 90 captured by 10 give 10000 + 1440 - 10 = 11430.
         if (captured != null)
             order += 10000 + GetPieceWeight(captured) * 16 - GetPieceWeight(moving);
-        if (captured != null && PieceKind(captured) == 4)
+        if (captured != null && PieceKind(captured) == (int)ChinesePieceType.将)
             order += 500000;
         if (GivesCheckAfterMove(forAI))
             order += 4000;
@@ -279,10 +279,10 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
     {
         ChineseChessGrid pos = piece.ParentGrid as ChineseChessGrid;
         int kind = PieceKind(piece);
-        int score = GetPieceWeight(piece) + CentreBonus(pos.coord.x) * (kind == 0 || kind == 1 || kind == 5 ? 4 : 1);
-        if (kind == 6 && piece.GetMoveable().Count > 1)
+        int score = GetPieceWeight(piece) + CentreBonus(pos.coord.x) * (kind == (int)ChinesePieceType.车 || kind == (int)ChinesePieceType.马 || kind == (int)ChinesePieceType.炮 ? 4 : 1);
+        if (kind == (int)ChinesePieceType.卒 && piece.GetMoveable().Count > 1)
             score += 65;
-        if ((kind == 0 || kind == 5) && AlignedWithEnemyGeneral(piece))
+        if ((kind == (int)ChinesePieceType.车 || kind == (int)ChinesePieceType.炮) && AlignedWithEnemyGeneral(piece))
             score += 18;
         return score;
     }

@@ -165,7 +165,7 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
             // +200 favours a capture that removes a piece attacking one of our hanging pieces.
             if (threatened.Count > 0 && IsAttackerOfThreatened(target, threatened)) score += 200;
             // Kind 4 adds MateScore so taking it outranks any material gain.
-            if (PieceKind(target) == 4) score += MateScore;
+            if (PieceKind(target) == (int)ChinesePieceType.将) score += MateScore;
 
             // Strict > keeps the earliest of equally scored captures.
             if (score > bestScore && score >= CaptureThreshold)
@@ -333,10 +333,10 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
             if (IsTimeUp()) break;
             aborted = false;
 
-            int alpha = -1000000;
+            int alpha = -MateScore;
             int beta = MateScore;
             SearchMove depthBest = null;
-            int depthBestScore = -1000000;
+            int depthBestScore = -MateScore;
 
             // Regenerated each depth so Order values are fresh; OrderMoves adds its bonus to
             // Order, and reusing the list would stack it.
@@ -387,11 +387,11 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
         // better.
         if (!aiPieces.Contains(aiGeneral))
         {
-            return aiToMove ? -1000000 + ply : MateScore - ply;
+            return aiToMove ? -MateScore + ply : MateScore - ply;
         }
         if (!enemyPieces.Contains(enemyGeneral))
         {
-            return aiToMove ? MateScore - ply : -1000000 + ply;
+            return aiToMove ? MateScore - ply : -MateScore + ply;
         }
 
         if (depth == 0)
@@ -403,11 +403,11 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
 
         List<SearchMove> moves = GenerateSearchMoves(aiToMove);
         // No legal move scores as a loss for the side to move.
-        if (moves.Count == 0) return -1000000 + ply;
+        if (moves.Count == 0) return -MateScore + ply;
 
         OrderMoves(moves, null);
 
-        int best = -1000000;
+        int best = -MateScore;
         for (int i = 0; i < moves.Count; i++)
         {
             SearchMove move = moves[i];
@@ -518,7 +518,7 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
             // gives 10000 + 14400 - 200 = 24200.
             score += 10000 + GetPieceWeight(captured) * 16 - GetPieceWeight(moving);
         }
-        if (captured != null && PieceKind(captured) == 4) score += 500000;
+        if (captured != null && PieceKind(captured) == (int)ChinesePieceType.将) score += 500000;
         score += CentreBonus(to.coord.x) * 3;
         return score;
     }
@@ -593,13 +593,13 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
         int value = GetPieceWeight(piece);
 
         // Kinds 0, 1 and 5 get four times the centre bonus; the rest get it once.
-        value += CentreBonus(grid.coord.x) * (type == 0 || type == 1 || type == 5 ? 4 : 1);
+        value += CentreBonus(grid.coord.x) * (type == (int)ChinesePieceType.车 || type == (int)ChinesePieceType.马 || type == (int)ChinesePieceType.炮 ? 4 : 1);
 
         // Kind 6 earns 65 once it has more than one move available.
-        if (type == 6 && piece.GetMoveable().Count > 1) value += 65;
+        if (type == (int)ChinesePieceType.卒 && piece.GetMoveable().Count > 1) value += 65;
 
         // Kinds 0 and 5 gain 20 for standing on the opposing general's file.
-        if (type == 0 || type == 5)
+        if (type == (int)ChinesePieceType.车 || type == (int)ChinesePieceType.炮)
         {
             ChinesePieceBase opposingGeneral = isAI ? enemyGeneral : aiGeneral;
             if (opposingGeneral != null && opposingGeneral.ParentGrid != null &&

@@ -212,10 +212,10 @@ public class LoopChineseChessAI_v4 : LoopChineseChessAIBase
         int score = GetPieceWeightStatic(kind);
 
         // 中路奖励：按子力类型给不同权重
-        score += CentreBonus(grid.coord.x) * (kind == 0 || kind == 1 || kind == 5 ? 5 : 2);
+        score += CentreBonus(grid.coord.x) * (kind == (int)ChinesePieceType.车 || kind == (int)ChinesePieceType.马 || kind == (int)ChinesePieceType.炮 ? 5 : 2);
 
         // 车炮列线压将
-        if (kind == 0 || kind == 5)
+        if (kind == (int)ChinesePieceType.车 || kind == (int)ChinesePieceType.炮)
         {
             var gen = isAI ? enemyGeneral : aiGeneral;
             // The 40 is given for any shared x, whatever stands between.
@@ -224,10 +224,10 @@ public class LoopChineseChessAI_v4 : LoopChineseChessAIBase
         }
 
         // 过河兵奖励
-        if (kind == 6 && Mathf.Abs(grid.coord.y - 9) <= 4) score += 60;
+        if (kind == (int)ChinesePieceType.卒 && Mathf.Abs(grid.coord.y - 9) <= 4) score += 60;
 
         // 马中心奖励
-        if (kind == 1) score += CentreBonus(grid.coord.x) * 3;
+        if (kind == (int)ChinesePieceType.马) score += CentreBonus(grid.coord.x) * 3;
 
         return score;
     }
@@ -246,7 +246,7 @@ public class LoopChineseChessAI_v4 : LoopChineseChessAIBase
             var p = mySide[i];
             if (p.ParentGrid == null) continue;
             int kind = PieceKind(p);
-            if (kind == 2 || kind == 3 || kind == 4) continue; // 士象将不奖励靠近
+            if (kind == (int)ChinesePieceType.象 || kind == (int)ChinesePieceType.士 || kind == (int)ChinesePieceType.将) continue; // 士象将不奖励靠近
             var c = p.ParentGrid.coord;
             int dist = Mathf.Abs(c.x - targetCoord.x) + Mathf.Abs(c.y - targetCoord.y);
             bonus += Mathf.Max(0, 18 - dist) * 3;
@@ -302,7 +302,7 @@ public class LoopChineseChessAI_v4 : LoopChineseChessAIBase
             // 10000 plus ten times the victim's weight minus the mover's weight. With weights 900
             // and 100 this gives 18900, so cheap attackers on valuable victims come first.
             score += 10000 + GetPieceWeightStatic(PieceKind(captured)) * 10 - GetPieceWeightStatic(PieceKind(moving));
-            if (PieceKind(captured) == 4) score += 500000; // 吃将最高优先
+            if (PieceKind(captured) == (int)ChinesePieceType.将) score += 500000; // 吃将最高优先
         }
 
         score += CentreBonus(to.coord.x) * 2;
