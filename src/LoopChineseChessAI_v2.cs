@@ -20,7 +20,7 @@ public class LoopChineseChessAI_v2 : LoopChineseChessAIBase
     private SearchMove principalVariationMove;
     private readonly Dictionary<ulong, TTEntry> transposition = new Dictionary<ulong, TTEntry>();
 
-    public LoopChineseChessAI_v2(LoopChineseChessModelManager m, Pawn o) : base(m, o)
+    public LoopChineseChessAI_v2(LoopChineseChessModelManager model, Pawn owner) : base(model, owner)
     {
         MaxDepth = 5;
         NodeLimit = 70000;

@@ -25,8 +25,8 @@ public class LoopChineseChessAI_v3 : LoopChineseChessAIBase
     /// </summary>
     public int CaptureThreshold;
 
-    public LoopChineseChessAI_v3(LoopChineseChessModelManager m, Pawn o)
-        : base(m, o)
+    public LoopChineseChessAI_v3(LoopChineseChessModelManager model, Pawn owner)
+        : base(model, owner)
     {
         MaxDepth = 5;
         NodeLimit = 150000;

@@ -17,7 +17,7 @@ public class LoopChineseChessAI_v4 : LoopChineseChessAIBase
     /// </summary>
     private const int Infinity = 2000000;
 
-    public LoopChineseChessAI_v4(LoopChineseChessModelManager m, Pawn o) : base(m, o) { }
+    public LoopChineseChessAI_v4(LoopChineseChessModelManager model, Pawn owner) : base(model, owner) { }
 
     // ══════════════════════════════════════════════════
     // AIBestMove：入口
@@ -279,12 +279,12 @@ public class LoopChineseChessAI_v4 : LoopChineseChessAIBase
                 if (to.Piece != null && IsAIControl(to.Piece as ChinesePieceBase) == forAI) continue;
 
                 var captured = DoMove(p, from, to);
-                bool facingOk = !IsGeneralsFacing() && !IsInCheck(forAI);
+                bool legal = !IsGeneralsFacing() && !IsInCheck(forAI);
                 // Scored while the move is on the board, so the captured piece is known.
-                int  cachedScore = facingOk ? CalcMoveOrderScore(p, captured, to) : 0;
+                int  cachedScore = legal ? CalcMoveOrderScore(p, captured, to) : 0;
                 UndoMove(p, from, to, captured);
 
-                if (!facingOk) continue;
+                if (!legal) continue;
 
                 result.Add(new MoveEntry { Piece = p, From = from, To = to, Score = cachedScore });
             }
