@@ -57,47 +57,47 @@ public class LoopChineseChessGameManager : ChineseChessGameManager
             // Only hits on a collider tagged Board within 100 units count.
             if (Physics.Raycast(r, out RaycastHit rh, 100f) && rh.transform.CompareTag("Board"))
             {
-                var coord = Model.WorldToGrid(rh.point);
-                if (coord == null)
+                var grid = Model.WorldToGrid(rh.point);
+                if (grid == null)
                     return;
 
                 #region MyPawnID Control
 
                 // Selects when nothing is selected and the clicked piece is mine, or switches the
                 // selection to another piece of mine.
-                bool p1 = Model.currentSelected == null && coord.Piece != null && coord.Piece.owner.index == myPawnID;
-                bool p2 = Model.currentSelected != null &&
-                         coord.Piece != null &&
-                         Model.currentSelected != coord &&
+                bool select = Model.currentSelected == null && grid.Piece != null && grid.Piece.owner.index == myPawnID;
+                bool otherSelect = Model.currentSelected != null &&
+                         grid.Piece != null &&
+                         Model.currentSelected != grid &&
                          Model.currentSelected.Piece.owner.index == myPawnID &&
-                         Model.currentSelected.Piece.owner.pawnName == coord.Piece.owner.pawnName;
-                if (p1 || p2)
+                         Model.currentSelected.Piece.owner.pawnName == grid.Piece.owner.pawnName;
+                if (select || otherSelect)
                 {
-                    Model.Network_SelectChess(coord);
+                    Model.Network_SelectChess(grid);
                     // The piece's own grid is highlighted along with its targets.
-                    var list = (coord.Piece as ChinesePieceBase).GetMoveable();
-                    list.Add(coord);
+                    var list = (grid.Piece as ChinesePieceBase).GetMoveable();
+                    list.Add(grid);
                     Model.SetHighlights(list);
                     return;
                 }
 
                 // A move needs a selection and either an empty grid or one held by another pawn,
                 // and the grid must be among the selected piece's targets.
-                bool p3 = Model.currentSelected != null && coord.Piece == null;
-                bool p4 = Model.currentSelected != null && coord.Piece != null && coord.Piece.owner != allPawns[myPawnID];
-                if ((p3 || p4) &&
-                    (Model.currentSelected.Piece as ChinesePieceBase).GetMoveable().Contains(coord))
+                bool moveOnly = Model.currentSelected != null && grid.Piece == null;
+                bool moveAndKill = Model.currentSelected != null && grid.Piece != null && grid.Piece.owner != allPawns[myPawnID];
+                if ((moveOnly || moveAndKill) &&
+                    (Model.currentSelected.Piece as ChinesePieceBase).GetMoveable().Contains(grid))
                 {
                     // Read before the move is sent, while the grid still holds the target piece.
-                    bool win = coord.Piece != null && (coord.Piece as ChinesePieceBase).type == ChinesePieceType.将;
-                    Model.Network_MoveChess(Model.currentSelected.coord, coord.coord);
+                    bool win = grid.Piece != null && (grid.Piece as ChinesePieceBase).type == ChinesePieceType.将;
+                    Model.Network_MoveChess(Model.currentSelected.coord, grid.coord);
                     Model.ClearHighlights();
                     Model.Network_SelectChess(null);
                     // Generals facing after my own move end the game against myPawnID.
                     var bFacingWang = CheckWangFacing();
                     if (win)
                     {
-                        GameOverWinPara(coord.Piece.owner.index);
+                        GameOverWinPara(grid.Piece.owner.index);
                     }
                     else if (bFacingWang)
                     {
@@ -187,14 +187,14 @@ public class LoopChineseChessGameManager : ChineseChessGameManager
 
         // The record holds board 0 only. Its state is written into every board, grid by grid, in
         // the index order RecordStepRpc used.
-        foreach (LoopChineseChessboard v in Model.chessBoards)
+        foreach (LoopChineseChessboard board in Model.chessBoards)
         {
             for (int i = 0; i < grids.Count; i++)
             {
-                (v.Grids[i] as ChineseChessGrid).ClearAndCreateChess(chesses[i].pawnName, chesses[i].prefabName);
-                if ((v.Grids[i] as ChineseChessGrid).Piece != null)
+                (board.Grids[i] as ChineseChessGrid).ClearAndCreateChess(chesses[i].pawnName, chesses[i].prefabName);
+                if ((board.Grids[i] as ChineseChessGrid).Piece != null)
                 {
-                    (v.Grids[i].Piece as ChinesePieceBase).RestorePieceData(chesses[i].chessData);
+                    (board.Grids[i].Piece as ChinesePieceBase).RestorePieceData(chesses[i].chessData);
                 }
             }
         }
