@@ -17,23 +17,23 @@ public class LoopChineseChessGameUI : ChineseChessGameUI
     protected override void Start()
     {
         base.Start();
-        EventTrigger.Entry entry0 = new EventTrigger.Entry();
-        entry0.eventID = EventTriggerType.PointerDown;
-        entry0.callback.AddListener((v) => { dir = -1; });
-        EventTrigger.Entry entry1 = new EventTrigger.Entry();
-        entry1.eventID = EventTriggerType.PointerUp;
-        entry1.callback.AddListener((v) => { dir = 0; });
-        e_up.triggers.Add(entry0);
-        e_up.triggers.Add(entry1);
+        EventTrigger.Entry upPress = new EventTrigger.Entry();
+        upPress.eventID = EventTriggerType.PointerDown;
+        upPress.callback.AddListener((v) => { dir = -1; });
+        EventTrigger.Entry upRelease = new EventTrigger.Entry();
+        upRelease.eventID = EventTriggerType.PointerUp;
+        upRelease.callback.AddListener((v) => { dir = 0; });
+        e_up.triggers.Add(upPress);
+        e_up.triggers.Add(upRelease);
         
-        EventTrigger.Entry entry_0 = new EventTrigger.Entry();
-        entry_0.eventID = EventTriggerType.PointerDown;
-        entry_0.callback.AddListener((v) => { dir = 1; });
-        EventTrigger.Entry entry_1 = new EventTrigger.Entry();
-        entry_1.eventID = EventTriggerType.PointerUp;
-        entry_1.callback.AddListener((v) => { dir = 0; });
-        e_down.triggers.Add(entry_0);
-        e_down.triggers.Add(entry_1);
+        EventTrigger.Entry downPress = new EventTrigger.Entry();
+        downPress.eventID = EventTriggerType.PointerDown;
+        downPress.callback.AddListener((v) => { dir = 1; });
+        EventTrigger.Entry downRelease = new EventTrigger.Entry();
+        downRelease.eventID = EventTriggerType.PointerUp;
+        downRelease.callback.AddListener((v) => { dir = 0; });
+        e_down.triggers.Add(downPress);
+        e_down.triggers.Add(downRelease);
         
         slider_scale.onValueChanged.AddListener((v) =>
         {
