@@ -32,18 +32,18 @@ public class LoopChineseChessboard : ChineseChessboard
                     pawnName = initConfig[new(0, 11)].Item1;
                 }
                 p = GameObject.FindAnyObjectByType<GameManagerBase>().allPawns.Where(v => v.pawnName == pawnName).FirstOrDefault();
-                var _t = new ChineseChessGrid(this, new Vector2Int(i, j), p);
+                var grid = new ChineseChessGrid(this, new Vector2Int(i, j), p);
 
 
-                Grids.Add(_t);
+                Grids.Add(grid);
 
                 if (initConfig.ContainsKey(new Vector2Int(i, j)))
                 {
-                    _t.ClearAndCreateChess(initConfig[new(i, j)].Item1, initConfig[new(i, j)].Item2);
-                    _t.Piece.OnGameStart();
+                    grid.ClearAndCreateChess(initConfig[new(i, j)].Item1, initConfig[new(i, j)].Item2);
+                    grid.Piece.OnGameStart();
                 }
 
-                gridDicCache.Add(new Vector2Int(i, j), _t);
+                gridDicCache.Add(new Vector2Int(i, j), grid);
             }
         }
     }
