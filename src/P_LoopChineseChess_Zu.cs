@@ -47,8 +47,7 @@ public class P_LoopChineseChess_Zu : LoopChineseChessPieceBase{
 
     bool HasReachedMax()
     {
-        int curY = ParentGrid.coord.y;
-        return maxY == curY;
+        return maxY == ParentGrid.coord.y;
     }
 
     bool HasPassRiver()
@@ -72,25 +71,25 @@ public class P_LoopChineseChess_Zu : LoopChineseChessPieceBase{
 
         void Do(Vector2Int dir) {
             Vector2Int check = myCoord + dir;
-            bool v = IsValid(check);
+            bool valid = IsValid(check);
 
-            bool emptyGrid = v && ChineseParentGrid.ParentBoard[check].Piece == null;
+            bool emptyGrid = valid && ChineseParentGrid.ParentBoard[check].Piece == null;
 
-            bool hasFriendlyPiece = v && !emptyGrid && ChineseParentGrid.ParentBoard[check].Piece.owner.pawnName == owner.pawnName;
+            bool hasFriendlyPiece = valid && !emptyGrid && ChineseParentGrid.ParentBoard[check].Piece.owner.pawnName == owner.pawnName;
 
-            bool hasEnemyPiece = v && !emptyGrid && ChineseParentGrid.ParentBoard[check].Piece.owner.pawnName != owner.pawnName;
+            bool hasEnemyPiece = valid && !emptyGrid && ChineseParentGrid.ParentBoard[check].Piece.owner.pawnName != owner.pawnName;
 
             // Rejects the direction opposite allowedDir, so the soldier never steps back.
-            bool forward = dir.y + allowedDir != 0;
+            bool notBackward = dir.y + allowedDir != 0;
 
             // Before the river only straight ahead; after it any non-backward step until row maxY;
             // on row maxY only sideways.
-            bool forward1 = !HasPassRiver() && allowedDir == dir.y;
-            bool forward2 = HasPassRiver() && !HasReachedMax();
-            bool forward3 = HasReachedMax() && dir.y == 0;
+            bool straightBeforeRiver = !HasPassRiver() && allowedDir == dir.y;
+            bool anyAfterRiver = HasPassRiver() && !HasReachedMax();
+            bool sidewaysAtMaxY = HasReachedMax() && dir.y == 0;
 
             // The target must be on the board and either empty or holding another owner's piece.
-            if(forward && (forward1|| forward2|| forward3) && (emptyGrid || hasEnemyPiece))
+            if(notBackward && (straightBeforeRiver|| anyAfterRiver|| sidewaysAtMaxY) && (emptyGrid || hasEnemyPiece))
             {
                 res.Add(ChineseParentGrid.ParentBoard[check] as ChineseChessGrid);
             }
