@@ -406,10 +406,10 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     /// </summary>
     protected void CheckWangDanger()
     {
-        // killer and d stay index-aligned: killer[i] can reach the general of seat d[i]. Each
+        // killer and victims stay index-aligned: killer[i] can reach the general of seat victims[i]. Each
         // checked seat appears once, paired with the first attacker found in board and grid order.
         List<int> killer = new List<int>();//杀
-        List<int> d = new List<int>();//可杀
+        List<int> victims = new List<int>();//可杀
         foreach(V4P_ChineseChessBoard board in Model.boards)
         {
             foreach(ChessGridBase grid in board.Grids)
@@ -429,10 +429,10 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                                 {
                                     //可以击杀将
                                     //玩家被将军
-                                    if(!d.Contains(grid.Piece.owner.index))
+                                    if(!victims.Contains(grid.Piece.owner.index))
                                     {
                                         killer.Add(other.Piece.owner.index);
-                                        d.Add(grid.Piece.owner.index);
+                                        victims.Add(grid.Piece.owner.index);
                                     }
                                 }
                             }
@@ -441,7 +441,7 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                 }
             }
         }
-        Network_SetWangDanger(killer, d);
+        Network_SetWangDanger(killer, victims);
     }
     /// <summary>
     /// Only boards 0 and 1 are scanned. From each general, a walk steps forward across boards.
@@ -495,21 +495,21 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     /// <summary>
     /// Applies the warning locally and sends it to the room, so every client shows the same text.
     /// </summary>
-    protected virtual void Network_SetWangDanger(List<int> killer, List<int> d)
+    protected virtual void Network_SetWangDanger(List<int> killer, List<int> victims)
     {
-        SetWangDangerRpc(killer, d);
-        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", killer, d);
+        SetWangDangerRpc(killer, victims);
+        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", killer, victims);
     }
     /// <summary>
-    /// Requires killer and d to have equal length and valid seat indices. The eliminated list is
-    /// rebuilt from isDead on every call.
+    /// Requires killer and victims to have equal length and valid seat indices. The eliminated list
+    /// is rebuilt from isDead on every call.
     /// </summary>
-    protected virtual void SetWangDangerRpc(List<int> killer, List<int> d)
+    protected virtual void SetWangDangerRpc(List<int> killer, List<int> victims)
     {
         string text1 = "";
         for (int i = 0; i < killer.Count; i++)
         {
-            text1 += $"{allPawns[d[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
+            text1 += $"{allPawns[victims[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
             text1 += "\n";
         }
         (GameUI as V4P_ChineseChessGameUI).txt_wangDanger.text = text1;
