@@ -418,9 +418,9 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                 if((grid.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将)
                 {
                     //是将
-                    foreach (V4P_ChineseChessBoard OtherBoard in Model.boards)
+                    foreach (V4P_ChineseChessBoard otherBoard in Model.boards)
                     {
-                        foreach (ChessGridBase other in OtherBoard.Grids)
+                        foreach (ChessGridBase other in otherBoard.Grids)
                         {
                             if (other.Piece == null)continue;
                             if(other.Piece.owner != grid.Piece.owner)
@@ -456,28 +456,28 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
         foreach (ChessGridBase wangGrid in wangs)
         {
             int forward = (wangGrid as V4P_ChineseChessGrid).forwardDir;
-            V4P_ChineseChessGrid eastsouth = wangGrid as V4P_ChineseChessGrid;
+            V4P_ChineseChessGrid current = wangGrid as V4P_ChineseChessGrid;
             Vector2Int offset = new Vector2Int(0, forward);
             Stack<V4P_ChineseChessGrid> grids = new Stack<V4P_ChineseChessGrid>();
             List<V4P_ChineseChessGrid> meetWangGrid = new List<V4P_ChineseChessGrid>();
-            grids.Push(eastsouth);
+            grids.Push(current);
             while (grids.Count != 0)
             {
-                eastsouth = grids.Pop();
+                current = grids.Pop();
                 Vector2Int currentOffset = offset;//默认Y上下
                 // The y step is reversed when the walk reaches a grid on the other board that has
                 // the same forwardDir as the starting general.
-                if(forward == eastsouth.forwardDir && wangGrid.ParentBoard != eastsouth.ParentBoard)
+                if(forward == current.forwardDir && wangGrid.ParentBoard != current.ParentBoard)
                 {
                     currentOffset.y = -offset.y;
                 }
-                foreach (V4P_ChineseChessGrid up in eastsouth.GetOffsetGridsCrossBoard(currentOffset))
+                foreach (V4P_ChineseChessGrid next in current.GetOffsetGridsCrossBoard(currentOffset))
                 {
-                    if (up.Piece == null)
-                    { grids.Push(up); }
-                    else if (up.Piece.owner != wangGrid.Piece.owner && (up.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将)
+                    if (next.Piece == null)
+                    { grids.Push(next); }
+                    else if (next.Piece.owner != wangGrid.Piece.owner && (next.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将)
                     {
-                        meetWangGrid.Add(up);
+                        meetWangGrid.Add(next);
                     }
                 }
             }
@@ -506,24 +506,24 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     /// </summary>
     protected virtual void SetWangDangerRpc(List<int> killer, List<int> victims)
     {
-        string text1 = "";
+        string checkText = "";
         for (int i = 0; i < killer.Count; i++)
         {
-            text1 += $"{allPawns[victims[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
-            text1 += "\n";
+            checkText += $"{allPawns[victims[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
+            checkText += "\n";
         }
-        (GameUI as V4P_ChineseChessGameUI).txt_wangDanger.text = text1;
+        (GameUI as V4P_ChineseChessGameUI).txt_wangDanger.text = checkText;
 
-        string text2 = "";
+        string deadText = "";
         foreach (Pawn pawn in allPawns)
         {
             if (pawn.isDead)
             {
-                text2 += $"{pawn.pawnName}已被消灭";
-                text2 += "\n";
+                deadText += $"{pawn.pawnName}已被消灭";
+                deadText += "\n";
             }
         }
-        (GameUI as V4P_ChineseChessGameUI).txt_diedPawn.text = text2;
+        (GameUI as V4P_ChineseChessGameUI).txt_diedPawn.text = deadText;
     }
     /// <summary>
     /// Records the elimination order for scoring. With two players, the dead seat's pieces stay and
