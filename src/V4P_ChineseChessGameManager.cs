@@ -555,8 +555,7 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     }
     protected virtual void KillEffect(V4P_ChineseChessGrid grid)
     {
-        GameObject gameObject = Resources.Load<GameObject>("KillEffect");
-        Instantiate(gameObject, grid.WorldPos, grid.ParentBoard.chessboardTrans.rotation);
+        Instantiate(Resources.Load<GameObject>("KillEffect"), grid.WorldPos, grid.ParentBoard.chessboardTrans.rotation);
     }
 
     /// <summary>
@@ -625,8 +624,7 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
             int boardId = int.Parse(strings[0]);
             int x = int.Parse(strings[1]);
             int y = int.Parse(strings[2]);
-            Transform boardTrans = Model.boards[boardId].chessboardTrans;
-            Model.LastStepMarkSingle(Model.boards[boardId][new Vector2Int(x, y)], boardTrans);
+            Model.LastStepMarkSingle(Model.boards[boardId][new Vector2Int(x, y)], Model.boards[boardId].chessboardTrans);
         }
         else
         {
