@@ -269,10 +269,6 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
             {
                 if (moveAndKill)
                 {
-                    if (hitGrid.Piece != null && (hitGrid.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将 && Model.currentSelected != null && hitGrid.Piece.owner != Model.currentSelected.Piece.owner)
-                    {
-                        int hitPawnId = hitGrid.Piece.owner.index;
-                    }
                     KillEffect(hitGrid as V4P_ChineseChessGrid);
                 }
                 Model.Network_MoveChess(Model.currentSelected.ParentBoard as V4P_ChineseChessBoard, Model.currentSelected.coord, hitGrid.ParentBoard as V4P_ChineseChessBoard, hitGrid.coord);
