@@ -50,9 +50,9 @@ public class V4P_ChineseChessModelManager : ModelManagerBase
     /// In 3D both boards sit at the origin, with board 1 turned -90° about X to stand against board
     /// 0. In flat mode they sit side by side 26 units apart, both tilted -40°.
     /// </summary>
-    public void Set3DMode(bool d3)
+    public void Set3DMode(bool is3D)
     {
-        if (d3)
+        if (is3D)
         {
             boards[0].chessboardTrans.localPosition = Vector3.zero;
             boards[0].chessboardTrans.localEulerAngles = Vector3.zero;
@@ -91,9 +91,9 @@ public class V4P_ChineseChessModelManager : ModelManagerBase
     /// boardMats[1] itself, which both boards then share, so they always show the same
     /// transparency.
     /// </summary>
-    public void AlphaChange(float id)
+    public void AlphaChange(float alpha)
     {
-        if (id > 0.9f)
+        if (alpha > 0.9f)
         {
             foreach (var item in boards)
             {
@@ -103,7 +103,7 @@ public class V4P_ChineseChessModelManager : ModelManagerBase
         else
         {
             var color = Color.white;
-            color.a = id;
+            color.a = alpha;
             boardMats[1].SetColor("_BaseColor", color);
             foreach (var item in boards)
             {
@@ -251,13 +251,13 @@ public class V4P_ChineseChessModelManager : ModelManagerBase
         if (FindGrid(fromBoard, fromX, fromY) == null || FindGrid(toBoard, toX, toY) == null) return;
         (boards[toBoard][new Vector2Int(toX, toY)] as ChineseChessGrid)
             .ClearChess();
-        List<ChessGridBase> transList = new();
-        List<Transform> transParent = new();
+        List<ChessGridBase> markGrids = new();
+        List<Transform> markBoards = new();
         (boards[toBoard][new Vector2Int(toX, toY)] as ChineseChessGrid)
             .ReceiveChess(boards[fromBoard][new Vector2Int(fromX, fromY)] as ChineseChessGrid);
 
-        transList.Add(boards[toBoard][new Vector2Int(toX, toY)]);
-        transParent.Add(boards[toBoard].chessboardTrans);
-        LastStepMark(transList,transParent);
+        markGrids.Add(boards[toBoard][new Vector2Int(toX, toY)]);
+        markBoards.Add(boards[toBoard].chessboardTrans);
+        LastStepMark(markGrids,markBoards);
     }
 }
