@@ -22,8 +22,8 @@ public class V4P_ChinesePiece_Jiang : V4P_ChinesePieceBase
         {
             var valid = IsValid(coord);
             // The valid check comes first so the indexer is never given an off-board coordinate.
-            var f = valid && ParentGrid.ParentBoard[coord].Piece != null && ParentGrid.ParentBoard[coord].Piece.owner.pawnName == owner.pawnName;
-            if (valid && InRange(coord, min, max) && !f)
+            var ownPiece = valid && ParentGrid.ParentBoard[coord].Piece != null && ParentGrid.ParentBoard[coord].Piece.owner.pawnName == owner.pawnName;
+            if (valid && InRange(coord, min, max) && !ownPiece)
                 res.Add(ParentGrid.ParentBoard[coord] as ChineseChessGrid);
         }
         var left = coord + Vector2Int.left;

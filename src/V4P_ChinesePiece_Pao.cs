@@ -6,7 +6,7 @@ public class V4P_ChinesePiece_Pao : V4P_ChinesePieceBase
 {
     /// <summary>
     /// Slides like the rook onto empty squares but captures only by jumping exactly one piece.
-    /// stack2 records, for each path, whether that screen has been passed.
+    /// screenStack records, for each path, whether that screen has been passed.
     /// </summary>
     public override List<ChineseChessGrid> GetMoveable()
     {
@@ -21,13 +21,13 @@ public class V4P_ChinesePiece_Pao : V4P_ChinesePieceBase
                 var dir = new Vector2Int(i, j);
                 var currentTempGrid = ParentGrid as V4P_ChineseChessGrid;
                 var stack = new Stack<V4P_ChineseChessGrid>();
-                var stack2 = new Stack<bool>();
+                var screenStack = new Stack<bool>();
                 stack.Push(currentTempGrid);
-                stack2.Push(false);
+                screenStack.Push(false);
                 while (stack.Count != 0)
                 {
                     currentTempGrid = stack.Pop();
-                    var founded = stack2.Pop();
+                    var passedScreen = screenStack.Pop();
                     var dirTemp = dir;
                     // The same y mirroring as the rook uses on the other board.
                     if (ParentGrid.forwardDir == currentTempGrid.forwardDir && ParentGrid.ParentBoard != currentTempGrid.ParentBoard)
@@ -38,25 +38,25 @@ public class V4P_ChinesePiece_Pao : V4P_ChinesePieceBase
                     {
                         if (item.Piece == null)
                         {
-                            if (!founded)
+                            if (!passedScreen)
                             {
                                 result.Add(item);
                                 stack.Push(item);
-                                stack2.Push(founded);
+                                screenStack.Push(passedScreen);
                             }
                             else
                             {
                                 // Past the screen, empty squares are walked through but are not
                                 // reachable.
                                 stack.Push(item);
-                                stack2.Push(founded);
+                                screenStack.Push(passedScreen);
                             }
                         }
                         else
                         {
                             // The first piece after the screen ends the path. It is added only if
                             // it belongs to an enemy.
-                            if (founded)
+                            if (passedScreen)
                             {
                                 if (item.Piece.owner != owner)
                                 {
@@ -68,7 +68,7 @@ public class V4P_ChinesePiece_Pao : V4P_ChinesePieceBase
                                 // A piece of any owner can act as the screen. It is not itself a
                                 // destination.
                                 stack.Push(item);
-                                stack2.Push(true);
+                                screenStack.Push(true);
                             }
                         }
                     }

@@ -22,8 +22,8 @@ public class V4P_ChinesePiece_Shi : V4P_ChinesePieceBase
         void Do(Vector2Int coord)
         {
             var valid = IsValid(coord);
-            var f = valid && ParentGrid.ParentBoard[coord].Piece != null && ParentGrid.ParentBoard[coord].Piece.owner.pawnName == owner.pawnName;
-            if (valid && InRange(coord, min, max) && !f)
+            var ownPiece = valid && ParentGrid.ParentBoard[coord].Piece != null && ParentGrid.ParentBoard[coord].Piece.owner.pawnName == owner.pawnName;
+            if (valid && InRange(coord, min, max) && !ownPiece)
                 res.Add(ParentGrid.ParentBoard[coord] as ChineseChessGrid);
         }
         var xlu = coord;
