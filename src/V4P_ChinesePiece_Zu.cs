@@ -15,16 +15,15 @@ public class V4P_ChinesePiece_Zu : V4P_ChinesePieceBase
     }
     public override void RestorePieceData(string data)
     {
-        var d = data.Split('|');
-        startY = int.Parse(d[0]);
-        startBoardIndex = int.Parse(d[1]);
+        var parts = data.Split('|');
+        startY = int.Parse(parts[0]);
+        startBoardIndex = int.Parse(parts[1]);
     }
 
     public override void OnGameStart()
     {
         base.OnGameStart();
-        var d = ParentGrid.coord.y;
-        startY = d;
+        startY = ParentGrid.coord.y;
         startBoardIndex = (ParentGrid.ParentBoard as V4P_ChineseChessBoard).boardIndex;
     }
     /// <summary>
@@ -37,8 +36,8 @@ public class V4P_ChinesePiece_Zu : V4P_ChinesePieceBase
         {
             return true;
         }
-        var d = Mathf.Abs(ParentGrid.coord.y - startY);
-        return Mathf.Abs(d) > 1;
+        var deviation = Mathf.Abs(ParentGrid.coord.y - startY);
+        return Mathf.Abs(deviation) > 1;
     }
     public override List<ChineseChessGrid> GetMoveable()
     {
@@ -47,21 +46,21 @@ public class V4P_ChinesePiece_Zu : V4P_ChinesePieceBase
         void Do(Vector2Int dir)
         {
             // Since y is an integer this is +1 on rows 0..4 and -1 on rows 5..9, never 0.
-            var ff = (int)Mathf.Sign(4.5f - ParentGrid.coord.y);// 是否过河            
+            var towardRiver = (int)Mathf.Sign(4.5f - ParentGrid.coord.y);// 是否过河            
             foreach (var item in ChineseParentGrid.GetOffsetGridsCrossBoard(dir))
             {
                 var haveNoPiece = item.Piece == null;
                 var hasMyPiece = haveNoPiece ? false : item.Piece.owner == owner;
                 var hasEnemyPiece = haveNoPiece ? false : item.Piece.owner != owner;
                 // Sideways steps pass this test. Before crossing, a vertical step must have dir.y
-                // == ff, toward the river. After crossing it must have dir.y == -ff, e.g. at y=6
-                // ff is -1 so only up is allowed.
-                var IsForwardForward = dir.y == 0 || (
-                    HasPassRiver() || (ff != dir.y) ? (HasPassRiver() ? !(ff == dir.y) : false) : true
+                // == towardRiver. After crossing it must have dir.y == -towardRiver, e.g. at y=6
+                // towardRiver is -1 so only up is allowed.
+                var notBackward = dir.y == 0 || (
+                    HasPassRiver() || (towardRiver != dir.y) ? (HasPassRiver() ? !(towardRiver == dir.y) : false) : true
                     ); // 竖着走 && (没过河 || (过河前 && 方向是过后的 || 过河后 && 方向相反))      
                 // Sideways moves are allowed only after HasPassRiver.
-                var IsNotSideMove = !HasPassRiver() && dir.x != 0; // 没过河不能横着走
-                if (IsForwardForward && !IsNotSideMove && (haveNoPiece || hasEnemyPiece))
+                var sideBeforeRiver = !HasPassRiver() && dir.x != 0; // 没过河不能横着走
+                if (notBackward && !sideBeforeRiver && (haveNoPiece || hasEnemyPiece))
                 {
                     res.Add(item);
                 }
