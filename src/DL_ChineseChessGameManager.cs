@@ -65,14 +65,14 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
     /// Counts every layer, not just the top pieces. Setup puts two identical pieces on each
     /// starting point, so one untouched general point already gives 2.
     /// </summary>
-    protected int GetPieceCount(int pawn, ChinesePieceType type)
+    protected int GetPieceCount(int pawnIndex, ChinesePieceType type)
     {
         int count = 0;
         foreach (var item in Model.AllGrids)
         {
             foreach (var piece in item.LayerPieces)
             {
-                if (piece.owner.index == pawn && piece.type == type)
+                if (piece.owner.index == pawnIndex && piece.type == type)
                     count++;
             }
         }
@@ -285,9 +285,9 @@ public class DL_ChineseChessGameManager : ChineseChessGameManager
         if (lastStepMark != "")
         {
             var para = lastStepMark.Split('|');
-            int xx = int.Parse(para[0]);
-            int yy = int.Parse(para[1]);
-            Model.LastStepMarkSingle(Model.board[new Vector2Int(xx, yy)], Model.board.chessboardTrans);
+            int x = int.Parse(para[0]);
+            int y = int.Parse(para[1]);
+            Model.LastStepMarkSingle(Model.board[new Vector2Int(x, y)], Model.board.chessboardTrans);
         }
         else
         {
