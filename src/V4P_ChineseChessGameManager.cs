@@ -269,10 +269,6 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
             {
                 if (moveAndKill)
                 {
-                    if (hitGrid.Piece != null && (hitGrid.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将 && Model.currentSelected != null && hitGrid.Piece.owner != Model.currentSelected.Piece.owner)
-                    {
-                        int hitPawnId = hitGrid.Piece.owner.index;
-                    }
                     KillEffect(hitGrid as V4P_ChineseChessGrid);
                 }
                 Model.Network_MoveChess(Model.currentSelected.ParentBoard as V4P_ChineseChessBoard, Model.currentSelected.coord, hitGrid.ParentBoard as V4P_ChineseChessBoard, hitGrid.coord);
@@ -406,10 +402,10 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     /// </summary>
     protected void CheckWangDanger()
     {
-        // killer and d stay index-aligned: killer[i] can reach the general of seat d[i]. Each
+        // killer and victims stay index-aligned: killer[i] can reach the general of seat victims[i]. Each
         // checked seat appears once, paired with the first attacker found in board and grid order.
         List<int> killer = new List<int>();//杀
-        List<int> d = new List<int>();//可杀
+        List<int> victims = new List<int>();//可杀
         foreach(V4P_ChineseChessBoard board in Model.boards)
         {
             foreach(ChessGridBase grid in board.Grids)
@@ -418,9 +414,9 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                 if((grid.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将)
                 {
                     //是将
-                    foreach (V4P_ChineseChessBoard OtherBoard in Model.boards)
+                    foreach (V4P_ChineseChessBoard otherBoard in Model.boards)
                     {
-                        foreach (ChessGridBase other in OtherBoard.Grids)
+                        foreach (ChessGridBase other in otherBoard.Grids)
                         {
                             if (other.Piece == null)continue;
                             if(other.Piece.owner != grid.Piece.owner)
@@ -429,10 +425,10 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                                 {
                                     //可以击杀将
                                     //玩家被将军
-                                    if(!d.Contains(grid.Piece.owner.index))
+                                    if(!victims.Contains(grid.Piece.owner.index))
                                     {
                                         killer.Add(other.Piece.owner.index);
-                                        d.Add(grid.Piece.owner.index);
+                                        victims.Add(grid.Piece.owner.index);
                                     }
                                 }
                             }
@@ -441,7 +437,7 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                 }
             }
         }
-        Network_SetWangDanger(killer, d);
+        Network_SetWangDanger(killer, victims);
     }
     /// <summary>
     /// Only boards 0 and 1 are scanned. From each general, a walk steps forward across boards.
@@ -456,28 +452,28 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
         foreach (ChessGridBase wangGrid in wangs)
         {
             int forward = (wangGrid as V4P_ChineseChessGrid).forwardDir;
-            V4P_ChineseChessGrid eastsouth = wangGrid as V4P_ChineseChessGrid;
+            V4P_ChineseChessGrid current = wangGrid as V4P_ChineseChessGrid;
             Vector2Int offset = new Vector2Int(0, forward);
             Stack<V4P_ChineseChessGrid> grids = new Stack<V4P_ChineseChessGrid>();
             List<V4P_ChineseChessGrid> meetWangGrid = new List<V4P_ChineseChessGrid>();
-            grids.Push(eastsouth);
+            grids.Push(current);
             while (grids.Count != 0)
             {
-                eastsouth = grids.Pop();
+                current = grids.Pop();
                 Vector2Int currentOffset = offset;//默认Y上下
                 // The y step is reversed when the walk reaches a grid on the other board that has
                 // the same forwardDir as the starting general.
-                if(forward == eastsouth.forwardDir && wangGrid.ParentBoard != eastsouth.ParentBoard)
+                if(forward == current.forwardDir && wangGrid.ParentBoard != current.ParentBoard)
                 {
                     currentOffset.y = -offset.y;
                 }
-                foreach (V4P_ChineseChessGrid up in eastsouth.GetOffsetGridsCrossBoard(currentOffset))
+                foreach (V4P_ChineseChessGrid next in current.GetOffsetGridsCrossBoard(currentOffset))
                 {
-                    if (up.Piece == null)
-                    { grids.Push(up); }
-                    else if (up.Piece.owner != wangGrid.Piece.owner && (up.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将)
+                    if (next.Piece == null)
+                    { grids.Push(next); }
+                    else if (next.Piece.owner != wangGrid.Piece.owner && (next.Piece as V4P_ChinesePieceBase).type == ChinesePieceType.将)
                     {
-                        meetWangGrid.Add(up);
+                        meetWangGrid.Add(next);
                     }
                 }
             }
@@ -495,35 +491,35 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     /// <summary>
     /// Applies the warning locally and sends it to the room, so every client shows the same text.
     /// </summary>
-    protected virtual void Network_SetWangDanger(List<int> killer, List<int> d)
+    protected virtual void Network_SetWangDanger(List<int> killer, List<int> victims)
     {
-        SetWangDangerRpc(killer, d);
-        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", killer, d);
+        SetWangDangerRpc(killer, victims);
+        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", killer, victims);
     }
     /// <summary>
-    /// Requires killer and d to have equal length and valid seat indices. The eliminated list is
-    /// rebuilt from isDead on every call.
+    /// Requires killer and victims to have equal length and valid seat indices. The eliminated list
+    /// is rebuilt from isDead on every call.
     /// </summary>
-    protected virtual void SetWangDangerRpc(List<int> killer, List<int> d)
+    protected virtual void SetWangDangerRpc(List<int> killer, List<int> victims)
     {
-        string text1 = "";
+        string checkText = "";
         for (int i = 0; i < killer.Count; i++)
         {
-            text1 += $"{allPawns[d[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
-            text1 += "\n";
+            checkText += $"{allPawns[victims[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
+            checkText += "\n";
         }
-        (GameUI as V4P_ChineseChessGameUI).txt_wangDanger.text = text1;
+        (GameUI as V4P_ChineseChessGameUI).txt_wangDanger.text = checkText;
 
-        string text2 = "";
+        string deadText = "";
         foreach (Pawn pawn in allPawns)
         {
             if (pawn.isDead)
             {
-                text2 += $"{pawn.pawnName}已被消灭";
-                text2 += "\n";
+                deadText += $"{pawn.pawnName}已被消灭";
+                deadText += "\n";
             }
         }
-        (GameUI as V4P_ChineseChessGameUI).txt_diedPawn.text = text2;
+        (GameUI as V4P_ChineseChessGameUI).txt_diedPawn.text = deadText;
     }
     /// <summary>
     /// Records the elimination order for scoring. With two players, the dead seat's pieces stay and
@@ -555,8 +551,7 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     }
     protected virtual void KillEffect(V4P_ChineseChessGrid grid)
     {
-        GameObject gameObject = Resources.Load<GameObject>("KillEffect");
-        Instantiate(gameObject, grid.WorldPos, grid.ParentBoard.chessboardTrans.rotation);
+        Instantiate(Resources.Load<GameObject>("KillEffect"), grid.WorldPos, grid.ParentBoard.chessboardTrans.rotation);
     }
 
     /// <summary>
@@ -625,8 +620,7 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
             int boardId = int.Parse(strings[0]);
             int x = int.Parse(strings[1]);
             int y = int.Parse(strings[2]);
-            Transform boardTrans = Model.boards[boardId].chessboardTrans;
-            Model.LastStepMarkSingle(Model.boards[boardId][new Vector2Int(x, y)], boardTrans);
+            Model.LastStepMarkSingle(Model.boards[boardId][new Vector2Int(x, y)], Model.boards[boardId].chessboardTrans);
         }
         else
         {
