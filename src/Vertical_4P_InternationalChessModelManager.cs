@@ -53,9 +53,9 @@ public class Vertical_4P_InternationalChessModelManager : InternationalChessMode
                                                                     new InternationalChessGridInitConfig().GetInitConfigs(manager.allPawns[1].pawnName, manager.allPawns[3].pawnName));
     }
 
-    public void Set3DMode(bool d3)
+    public void Set3DMode(bool is3D)
     {
-        if (d3)
+        if (is3D)
         {
             boards[0].chessboardTrans.localPosition = Vector3.zero;
             boards[0].chessboardTrans.localEulerAngles = Vector3.zero;
