@@ -22,14 +22,13 @@ public class ChessMessageManager : NetworkBehaviour
     {
         if (GameManagerBase.offlineMode) return;//在离线模式下不会给其他成员发送消息。
 
-        string s = funcName;
-        SendMessageToRoomPlayer(s, new NetworkParas(p).GetStr());
+        SendMessageToRoomPlayer(funcName, new NetworkParas(p).GetStr());
     }
     public void SendMessageToRoomPlayer(string funcName, string message)
     {
         if (GameManagerBase.offlineMode) return;
-        ChessGameType gameManagerIndex = FindAnyObjectByType<GameManagerBase>().gameType;
-        SendMessageViaServerRpc(NetworkManager.Singleton.LocalClientId, gameManagerIndex, funcName, message);
+        ChessGameType gameType = FindAnyObjectByType<GameManagerBase>().gameType;
+        SendMessageViaServerRpc(NetworkManager.Singleton.LocalClientId, gameType, funcName, message);
     }
     //服务器消息。由客户端发送消息至服务器，再转发给同一房间的其他玩家，不含自己。
     [ServerRpc(RequireOwnership = false)]
@@ -46,7 +45,7 @@ public class ChessMessageManager : NetworkBehaviour
     private void SendMessageToClientRpc(ulong id, ChessGameType gType, string funcName, string message)
     {
         Debug.Log($"{id},{funcName},{gType},{message}");
-        if (gType != (ChessGameType)999)
+        if (gType != ChessGameType.None)
         {
             RoomInfo roomInfo = FindFirstObjectByType<ChessRoomManager>().roomInfos.Find(v => v.roomUnique.type == gType);
             if (roomInfo == null) return;
