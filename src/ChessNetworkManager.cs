@@ -40,7 +40,7 @@ public class ChessNetworkManager : MonoBehaviour
     {
         if (data.EventType == ConnectionEvent.ClientDisconnected)
         {
-            FindFirstObjectByType<ChessRoomManager>().ClientDisConnected(data.ClientId);
+            FindFirstObjectByType<ChessRoomManager>().ClientDisconnected(data.ClientId);
         }
     }
 

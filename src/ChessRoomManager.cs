@@ -224,7 +224,7 @@ public partial class ChessRoomManager : NetworkBehaviour
         }
         List<RoomInfo> startingRooms = roomInfos.Where(v => v.roomState == RoomState.Start).ToList();
         List<RoomInfo> waitJoinRoom = roomInfos.Where(v => v.roomState == RoomState.Wait).ToList();
-        List<ulong> sendedClients = new List<ulong>();
+        List<ulong> sentClients = new List<ulong>();
 
         foreach (RoomInfo roomInfo in startingRooms)
         {
@@ -243,7 +243,7 @@ public partial class ChessRoomManager : NetworkBehaviour
                 result.Add(new UserCountInGame(roomInfo.roomUnique) { count = roomInfo.maxPlayer });
             }
         }
-        int ii = 0;
+        int roomIndex = 0;
         foreach (RoomUnique roomUnique in cachedRoom60s)
         {
             bool exist = false;
@@ -252,7 +252,7 @@ public partial class ChessRoomManager : NetworkBehaviour
                 if (item.roomUnique == roomUnique)
                 {
                     int v = 30;
-                    System.Random r = new System.Random(DateTime.Now.Minute + ii);
+                    System.Random r = new System.Random(DateTime.Now.Minute + roomIndex);
                     v += r.Next(-7, 8);
                     item.count += v;
                     exist = true;
@@ -263,12 +263,12 @@ public partial class ChessRoomManager : NetworkBehaviour
                 var userCountInGame = new UserCountInGame();
                 userCountInGame.roomUnique = roomUnique;
                 int v = 30;
-                System.Random r = new System.Random(DateTime.Now.Minute + ii);
+                System.Random r = new System.Random(DateTime.Now.Minute + roomIndex);
                 v += r.Next(-7, 8);
                 userCountInGame.count += v;
                 result.Add(userCountInGame);
             }
-            ii++;
+            roomIndex++;
         }
         foreach (RoomInfo roomInfo in waitJoinRoom)
         {
@@ -300,12 +300,11 @@ public partial class ChessRoomManager : NetworkBehaviour
             {
                 if (item != 0 && item!=ChessRoomManager.aiID)
                 {
-                    sendedClients.Add(item);
+                    sentClients.Add(item);
                     var tosend = result.Where(d => d.roomUnique == roomInfo.roomUnique).FirstOrDefault();
                     var finalSend = new List<UserCountInGame>();
                     finalSend.Add(tosend);
-                    var t = JArray.Serialize(finalSend);
-                    NetworkParas paras = new(t);
+                    NetworkParas paras = new(JArray.Serialize(finalSend));
                     ChessMessageManager.Instance.SendMessageToClientRpc(ChessGameType.None, "Query", paras.GetStr(), RpcTarget.Single(item, RpcTargetUse.Temp));
                 }
             }
@@ -313,7 +312,7 @@ public partial class ChessRoomManager : NetworkBehaviour
         var sendString = JArray.Serialize(result);
         foreach (var item in NetworkManager.Singleton.ConnectedClientsIds)
         {
-            if (!sendedClients.Contains(item))
+            if (!sentClients.Contains(item))
             {
                 ChessMessageManager.Instance.SendMessageToClientRpc(ChessGameType.None, "Query", new NetworkParas(sendString).GetStr(), RpcTarget.Single(item, RpcTargetUse.Temp));
             }
@@ -345,7 +344,7 @@ public partial class ChessRoomManager : NetworkBehaviour
         }
         return null;
     }
-    public void ClientDisConnected(ulong user)
+    public void ClientDisconnected(ulong user)
     {
         if (IsServer)
         {
