@@ -73,7 +73,7 @@ public class DBManager : NetworkBehaviour
 
         var query = _connection.Table<User>().Where(v => v.UserName == userName).FirstOrDefault();
 
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
 
         if (query != null)
         {
@@ -104,7 +104,7 @@ public class DBManager : NetworkBehaviour
         {
             string userName = $"test{UnityEngine.Random.Range(-9999, 9999)}";
             _connection.Insert(new User { UserName = userName, Password = HashPassword("111"), Name = userName });
-            var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+            var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
 
             foreach (var item in scoreTables)
             {
@@ -144,7 +144,7 @@ public class DBManager : NetworkBehaviour
                 _connection.Update(user);
             }
         }
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             //create database
@@ -243,7 +243,7 @@ public class DBManager : NetworkBehaviour
     public void ScoreChange(string userName, int chessGameType, int scoreChange, int win, int lose, int draw)
     {
         var gameType = ((ChessGameType)chessGameType).ToString();
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             if (item.Name == ("UserGameScore_" + gameType))
@@ -333,7 +333,7 @@ public class DBManager : NetworkBehaviour
         ChessGameType gameType = (ChessGameType)chessGameType;
         var gameName = gameType.ToString();
 
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             if (item.Name == ("UserGameScore_" + gameName))
@@ -403,7 +403,7 @@ public class DBManager : NetworkBehaviour
             {
                 string newRandomPW = GenerateRandomPassword(8);
                 _connection.Insert(new User { UserName = name, Password = HashPassword(newRandomPW), Name = name });
-                var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+                var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
                 foreach (var item in scoreTables)
                 {
                     object score_db = Activator.CreateInstance(item);
@@ -473,7 +473,7 @@ public class DBManager : NetworkBehaviour
         }
         _connection.Insert(new User { UserName = userName, Password = HashPassword(password), Name = name });
 
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             object score_db = Activator.CreateInstance(item);
@@ -502,7 +502,7 @@ public class DBManager : NetworkBehaviour
         void del(string u)
         {
             _connection.Delete(new User { UserName = u });
-            var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+            var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
             foreach (var item in scoreTables)
             {
                 object obj = Activator.CreateInstance(item);
@@ -589,7 +589,7 @@ public class DBManager : NetworkBehaviour
         {
             return;
         }
-        var table = Utility.GetSubclassNames(typeof(UserGameScore)).First(v => v.Name == "UserGameScore_" + type);
+        var table = Utility.GetSubclasses(typeof(UserGameScore)).First(v => v.Name == "UserGameScore_" + type);
         var best = _connection.Query(new TableMapping(table), $"SELECT * FROM {table.Name} ORDER BY Score DESC LIMIT ?", 100);
         Rank100ClientRpc(JArray.Serialize(best).CreateString(), JSON.Serialize(GetUserGameScore(type, userName)).CreateString(),
             RpcTarget.Single(user, RpcTargetUse.Temp));
@@ -610,7 +610,7 @@ public class DBManager : NetworkBehaviour
     public UserGameScore GetUserGameScore(ChessGameType type, string userName)
     {
         string gameName = type.ToString();
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
 
         User user = _connection.Find(userName, new TableMapping(typeof(User))) as User;
         if (user == null)

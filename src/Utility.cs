@@ -23,30 +23,30 @@ public static class Utility
     /// <summary>
     /// 获取字符串传长度，英文为1，中文为2
     /// </summary>
-    public static int Text_Length(string Text)
+    public static int Text_Length(string text)
     {
-        int Len = 0;
-        for (int i = 0; i < Text.Length; i++)
+        int length = 0;
+        for (int i = 0; i < text.Length; i++)
         {
             // A character counts as 2 when Encoding.Default needs more than one byte for it. "a中"
             // gives 3.
-            if (System.Text.Encoding.Default.GetBytes(Text.Substring(i, 1)).Length > 1)
+            if (System.Text.Encoding.Default.GetBytes(text.Substring(i, 1)).Length > 1)
             {
-                Len += 2;
+                length += 2;
             }
             else
             {
-                Len++;
+                length++;
             }
         }
-        return Len;
+        return length;
     }
 
     public static bool IsPointerOnUI()
     {
-        PointerEventData _eventData = new PointerEventData(EventSystem.current);
-        _eventData.position = Input.mousePosition;
-        List<RaycastResult> _raycastResults = new List<RaycastResult>();
+        PointerEventData eventData = new PointerEventData(EventSystem.current);
+        eventData.position = Input.mousePosition;
+        List<RaycastResult> raycastResults = new List<RaycastResult>();
         if(raycasterCache == null)
         {
             // Looked up once and reused after that.
@@ -54,16 +54,16 @@ public static class Utility
         }
         if(raycasterCache != null)
         {
-            raycasterCache.Raycast(_eventData, _raycastResults);
+            raycasterCache.Raycast(eventData, raycastResults);
             // Only the cached raycaster is tested, so UI on other canvases does not count.
-            return _raycastResults.Count > 0;
+            return raycastResults.Count > 0;
         }
         return false;
     }
 
-    public static List<System.Type> GetSubclassNames(System.Type baseType)
+    public static List<System.Type> GetSubclasses(System.Type baseType)
     {
-        List<System.Type> subclassNames = new List<System.Type>();
+        List<System.Type> subclasses = new List<System.Type>();
 
         // 获取程序集中的所有类型
         System.AppDomain currentDomain = System.AppDomain.CurrentDomain;
@@ -82,14 +82,14 @@ public static class Utility
                     // it are included.
                     if(t != baseType && baseType.IsAssignableFrom(t))
                     {
-                        subclassNames.Add(t);
+                        subclasses.Add(t);
                     }
                 }
             }
             catch (System.Reflection.ReflectionTypeLoadException){}
         }
 
-        return subclassNames;
+        return subclasses;
     }
 
     /// <summary>
