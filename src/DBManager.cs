@@ -78,7 +78,7 @@ public class DBManager : NetworkBehaviour
         if (query != null)
         {
 
-            _connection.Delete((User)query);
+            _connection.Delete(query);
             foreach (var item in scoreTables)
             {
                 object old_score = Activator.CreateInstance(item);
@@ -418,9 +418,9 @@ public class DBManager : NetworkBehaviour
         }
     }
     [Rpc(SendTo.SpecifiedInParams)]
-    public void AutoRegisterResultClientRpc(bool success, string u, string p, RpcParams user)
+    public void AutoRegisterResultClientRpc(bool success, string userName, string password, RpcParams user)
     {
-        AutoRegisterCallback?.Invoke(success, u, p);
+        AutoRegisterCallback?.Invoke(success, userName, password);
     }
     private static string GenerateRandomPassword(int length)
     {
@@ -573,8 +573,7 @@ public class DBManager : NetworkBehaviour
 
     public User GetUserInfo(string userName)
     {
-        var query = _connection.Table<User>().Where(v => v.UserName == userName).FirstOrDefault();
-        return query;
+        return _connection.Table<User>().Where(v => v.UserName == userName).FirstOrDefault();
     }
     [Rpc(SendTo.SpecifiedInParams)]
     public void Rank100ClientRpc(string scoresJ, string myScore, RpcParams user)
