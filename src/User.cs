@@ -16,11 +16,11 @@ public class User
 
     public User(){}
 
-    public User(string u, string p, string n)
+    public User(string userName, string password, string name)
     {
-        this.UserName = u;
-        this.Password = p;
-        this.Name = n;
+        this.UserName = userName;
+        this.Password = password;
+        this.Name = name;
     }
 
     /// <summary>
