@@ -35,14 +35,14 @@ public class MenuLogin : MonoBehaviour
         btn_login.onClick.AddListener(() =>
         {
             if (isWaitingServer) return;
-            string un = input_userName.text;
-            string psw = input_password.text;
-            if (string.IsNullOrEmpty(psw) || string.IsNullOrEmpty(un)) return;
+            string userName = input_userName.text;
+            string password = input_password.text;
+            if (string.IsNullOrEmpty(password) || string.IsNullOrEmpty(userName)) return;
             isWaitingServer = true;
 
             tempUser = new User();
             DBManager.Instance.LoginCallback += LoginCallback;
-            DBManager.Instance.TryLoginServerRpc(NetworkManager.Singleton.LocalClientId, un, psw);
+            DBManager.Instance.TryLoginServerRpc(NetworkManager.Singleton.LocalClientId, userName, password);
         });
 
         btn_autoRegister.onClick.AddListener(() =>
@@ -56,13 +56,13 @@ public class MenuLogin : MonoBehaviour
         btn_register_register.onClick.AddListener(() =>
         {
             if (isWaitingServer) return;
-            string un = input_register_userName.text;
-            string pswd = input_register_password.text;
+            string userName = input_register_userName.text;
+            string password = input_register_password.text;
             string nickname = input_register_name.text;
-            if (string.IsNullOrEmpty(pswd) || string.IsNullOrEmpty(un) || string.IsNullOrEmpty(nickname))
+            if (string.IsNullOrEmpty(password) || string.IsNullOrEmpty(userName) || string.IsNullOrEmpty(nickname))
                 return;
 
-            if (Utility.Text_Length(un) > 12 ||
+            if (Utility.Text_Length(userName) > 12 ||
                 Utility.Text_Length(nickname) > 12)
             {
                 ShowInfo("用户名或昵称过长");
@@ -71,7 +71,7 @@ public class MenuLogin : MonoBehaviour
 
             isWaitingServer = true;
             DBManager.Instance.RegisterCallback += RegisterCallback;
-            DBManager.Instance.TryRegisterServerRpc(NetworkManager.Singleton.LocalClientId, un, pswd, nickname);
+            DBManager.Instance.TryRegisterServerRpc(NetworkManager.Singleton.LocalClientId, userName, password, nickname);
 
         });
         btn_exitLogin.onClick.AddListener(() =>
@@ -91,32 +91,32 @@ public class MenuLogin : MonoBehaviour
         });
         btn_delete_delete.onClick.AddListener(() =>
         {
-            string un = input_delete_userName.text;
-            if (string.IsNullOrEmpty(input_delete_password.text) || string.IsNullOrEmpty(un))
+            string userName = input_delete_userName.text;
+            if (string.IsNullOrEmpty(input_delete_password.text) || string.IsNullOrEmpty(userName))
                 return;
             panel_deleteConfirm.SetActive(true);
         });
     }
 
-    private void AutoRegisterCallback(bool s, string u, string p)
+    private void AutoRegisterCallback(bool success, string userName, string password)
     {
-        if (s)
+        if (success)
         {
             panel_autoRegister.SetActive(true);
             panel_login.SetActive(false);
-            panel_autoRegister.transform.Find("GameObject/Username").GetComponent<Text>().text = u;
-            panel_autoRegister.transform.Find("GameObject/Password").GetComponent<Text>().text = p;
-            panel_autoRegister.transform.Find("GameObject/Nickname").GetComponent<Text>().text = u;
-            input_userName.text = u;
-            input_password.text = p;
+            panel_autoRegister.transform.Find("GameObject/Username").GetComponent<Text>().text = userName;
+            panel_autoRegister.transform.Find("GameObject/Password").GetComponent<Text>().text = password;
+            panel_autoRegister.transform.Find("GameObject/Nickname").GetComponent<Text>().text = userName;
+            input_userName.text = userName;
+            input_password.text = password;
         }
         isWaitingServer = false;
         DBManager.Instance.AutoRegisterCallback -= AutoRegisterCallback;
     }
-    private void DeleteCallback(bool success, string m)
+    private void DeleteCallback(bool success, string message)
     {
         isWaitingServer = false;
-        ShowInfo(m);
+        ShowInfo(message);
         DBManager.Instance.DeleteCallback -= DeleteCallback;
     }
     private void LoginCallback(bool success, string message, User u)
@@ -135,9 +135,9 @@ public class MenuLogin : MonoBehaviour
         isWaitingServer = false;
         DBManager.Instance.LoginCallback -= LoginCallback;
     }
-    private void RegisterCallback(bool success,string m)
+    private void RegisterCallback(bool success,string message)
     {
-        ShowInfo(m);
+        ShowInfo(message);
         isWaitingServer = false;
         DBManager.Instance.RegisterCallback -= RegisterCallback;
     }
