@@ -84,9 +84,9 @@ public class RoomInfo : INetworkSerializable
     {
         return players.Where(v=> v!=0 && v!=aiID).Count();
     }
-    public UserGameScore GetScore(int id)
+    public UserGameScore GetScore(int seat)
     {
-        switch (id)
+        switch (seat)
         {
             case 0: return player1Score.ConvertToClass();
             case 1: return player2Score.ConvertToClass();
@@ -95,22 +95,22 @@ public class RoomInfo : INetworkSerializable
         }
         return null;
     }
-    public string GetName(int id)
+    public string GetName(int seat)
     {
-        switch (id)
+        switch (seat)
         {
-            case 0: return player1Name.ToString(); ;
-            case 1: return player2Name.ToString(); ;
-            case 2: return player3Name.ToString(); ;
-            case 3: return player4Name.ToString(); ;
+            case 0: return player1Name.ToString();
+            case 1: return player2Name.ToString();
+            case 2: return player3Name.ToString();
+            case 3: return player4Name.ToString();
             default: return "";
         }
     }
-    public void SetNameAndScoreInfo(int id, string n)
+    public void SetNameAndScoreInfo(int seat, string userName)
     {
-        if (n == "")
+        if (userName == "")
         {
-            switch (id)
+            switch (seat)
             {
                 case 0: player1Name = ""; player1Score = default; break;
                 case 1: player2Name = ""; player2Score = default; break;
@@ -119,13 +119,13 @@ public class RoomInfo : INetworkSerializable
             }
             return;
         }
-        User u = DBManager.Instance.GetUserInfo(n);
-        switch (id)
+        User u = DBManager.Instance.GetUserInfo(userName);
+        switch (seat)
         {
-            case 0: player1Name = u.Name; player1Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, n)); break;
-            case 1: player2Name = u.Name; player2Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, n)); break;
-            case 2: player3Name = u.Name; player3Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, n)); break;
-            case 3: player4Name = u.Name; player4Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, n)); break;
+            case 0: player1Name = u.Name; player1Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, userName)); break;
+            case 1: player2Name = u.Name; player2Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, userName)); break;
+            case 2: player3Name = u.Name; player3Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, userName)); break;
+            case 3: player4Name = u.Name; player4Score.Set(DBManager.Instance.GetUserGameScore(roomUnique.type, userName)); break;
         }
     }
     public void NetworkSerialize<T>(BufferSerializer<T> serializer) where T : IReaderWriter
