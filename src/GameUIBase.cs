@@ -114,16 +114,16 @@ public class GameUIBase : MonoBehaviour
 
         });
 
-        var auto0 = panel_rank100.transform.GetChild(3).GetComponent<EventTrigger>();
-        var auto1 = panel_rank100.transform.GetChild(4).GetComponent<EventTrigger>();
+        var scrollUpTrigger = panel_rank100.transform.GetChild(3).GetComponent<EventTrigger>();
+        var scrollDownTrigger = panel_rank100.transform.GetChild(4).GetComponent<EventTrigger>();
         EventTrigger.Entry entry0 = new EventTrigger.Entry();
         entry0.eventID = EventTriggerType.PointerDown;
         entry0.callback.AddListener((v) => { rankPanelScrollDir = 1; });
         EventTrigger.Entry entry1 = new EventTrigger.Entry();
         entry1.eventID = EventTriggerType.PointerUp;
         entry1.callback.AddListener((v) => { rankPanelScrollDir = 0; });
-        auto0.triggers.Add(entry0);
-        auto0.triggers.Add(entry1);
+        scrollUpTrigger.triggers.Add(entry0);
+        scrollUpTrigger.triggers.Add(entry1);
 
         EventTrigger.Entry entry2 = new EventTrigger.Entry();
         entry2.eventID = EventTriggerType.PointerDown;
@@ -131,8 +131,8 @@ public class GameUIBase : MonoBehaviour
         EventTrigger.Entry entry3 = new EventTrigger.Entry();
         entry3.eventID = EventTriggerType.PointerUp;
         entry3.callback.AddListener((v) => { rankPanelScrollDir = 0; });
-        auto1.triggers.Add(entry2);
-        auto1.triggers.Add(entry3);
+        scrollDownTrigger.triggers.Add(entry2);
+        scrollDownTrigger.triggers.Add(entry3);
     }
     int rankPanelScrollDir;
     protected virtual void Update()
@@ -152,14 +152,14 @@ public class GameUIBase : MonoBehaviour
 
         if (panel_rank100.activeSelf)
         {
-            GameObject g = Instantiate(panel_rankPrefab, rank100Parent);
-            g.GetComponent<RankPanel>().Set(myScore);
-            g.GetComponent<RankPanel>().SetColor(Color.red);
+            GameObject myRow = Instantiate(panel_rankPrefab, rank100Parent);
+            myRow.GetComponent<RankPanel>().Set(myScore);
+            myRow.GetComponent<RankPanel>().SetColor(Color.red);
 
             foreach (var s in scores)
             {
-                GameObject ga = Instantiate(panel_rankPrefab, rank100Parent);
-                ga.GetComponent<RankPanel>().Set(s);
+                GameObject row = Instantiate(panel_rankPrefab, rank100Parent);
+                row.GetComponent<RankPanel>().Set(s);
             }
         }
         LayoutRebuilder.ForceRebuildLayoutImmediate(rank100Parent as RectTransform);
@@ -171,10 +171,10 @@ public class GameUIBase : MonoBehaviour
         txt_timeCurrentLoop.text = ((int)current).ToString() + "s";
     }
 
-    public void SetWin(bool w)
+    public void SetWin(bool win)
     {
         panel_over.SetActive(true);
-        panel_over.GetComponentInChildren<Text>().text = w ?
+        panel_over.GetComponentInChildren<Text>().text = win ?
             LanguageDic.Instance.GetCurrentLanguage("您胜利了！") : LanguageDic.Instance.GetCurrentLanguage("您失败了");
     }
 
