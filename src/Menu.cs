@@ -145,13 +145,13 @@ public class Menu : MonoBehaviour, ILocalized
         });
 
         //未解锁的游戏，打开提示窗口
-        foreach (var v in disablesGamesParents)
+        foreach (var parent in disablesGamesParents)
         {
-            foreach (var v2 in v.GetComponentsInChildren<Button>())
+            foreach (var button in parent.GetComponentsInChildren<Button>())
             {
-                var i = v2.image;
-                i.color = i.color * 0.7f;
-                v2.onClick.AddListener(() =>
+                var image = button.image;
+                image.color = image.color * 0.7f;
+                button.onClick.AddListener(() =>
                 {
                     panel_info.SetActive(true);
                     panel_info.GetComponentInChildren<Text>().text = LanguageDic.Instance.GetCurrentLanguage("您的级别不能解锁此游戏，请继续努力！");
