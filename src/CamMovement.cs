@@ -36,7 +36,7 @@ public class CamMovement : MonoBehaviour
     bool isPointerOnUI;
 
     Vector2 oldPosition1, oldPosition2;
-    bool m_IsSingleFinger;
+    bool isSingleFinger;
 
     private void Awake()
     {
@@ -105,7 +105,7 @@ public class CamMovement : MonoBehaviour
                 // Pitch is held within -90 to 90 so the view cannot flip over the top.
                 targetAngles.x = Mathf.Clamp(targetAngles.x, angleRange.min, angleRange.max);
             }
-            m_IsSingleFinger = true;//获取当前是单指
+            isSingleFinger = true;//获取当前是单指
         }
         if (canScale)
         {
@@ -114,7 +114,7 @@ public class CamMovement : MonoBehaviour
                 // On the first two-finger frame after a single touch, or when the second finger has
                 // just touched down, the baseline is reset so the pinch does not measure against
                 // stale positions.
-                if (m_IsSingleFinger || Input.GetTouch(1).phase == TouchPhase.Began)
+                if (isSingleFinger || Input.GetTouch(1).phase == TouchPhase.Began)
                 {
                     oldPosition1 = Input.GetTouch(0).position;
                     oldPosition2 = Input.GetTouch(1).position;
@@ -134,7 +134,7 @@ public class CamMovement : MonoBehaviour
                     oldPosition1 = tempPosition1;
                     oldPosition2 = tempPosition2;
 
-                    m_IsSingleFinger = false;
+                    isSingleFinger = false;
                 }
             }
         }
