@@ -16,11 +16,11 @@ public class Pawn
 
     public int playerIndexInRoom;
 
-    public void Init(int index, ulong playerID, int pidInRoom)
+    public void Init(int index, ulong playerID, int playerIndexInRoom)
     {
         this.index = index;
         this.playerID = playerID;
-        this.playerIndexInRoom = pidInRoom;
+        this.playerIndexInRoom = playerIndexInRoom;
     }
 
     /// <summary>
