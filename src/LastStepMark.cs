@@ -16,33 +16,33 @@ public class LastStepMark : MonoBehaviour
     {
     }
 
-    public void MoveMark(List<ChessGridBase> g, List<Transform> pars = null)
+    public void MoveMark(List<ChessGridBase> grids, List<Transform> parents = null)
     {
         foreach (var v in lastStepMarks)
         {
             Destroy(v.gameObject);
         }
         lastStepMarks.Clear();
-        if (g == null) return;
-        for (int i = 0; i < g.Count; i++)
+        if (grids == null) return;
+        for (int i = 0; i < grids.Count; i++)
         {
             GameObject go = null;
-            if (pars != null)
+            if (parents != null)
             {
-                go = Instantiate(markPrefab, pars[i]);
+                go = Instantiate(markPrefab, parents[i]);
             }
             else
             {
                 go = Instantiate(markPrefab, transform);
             }
-            go.transform.position = g[i].WorldPos + g[i].WorldUp * 0.005f + offset;
-            if (g[i].HasForwardDir)
+            go.transform.position = grids[i].WorldPos + grids[i].WorldUp * 0.005f + offset;
+            if (grids[i].HasForwardDir)
             {
-                go.transform.rotation = Quaternion.LookRotation(g[i].WorldForward, g[i].WorldUp);
+                go.transform.rotation = Quaternion.LookRotation(grids[i].WorldForward, grids[i].WorldUp);
             }
             else
             {
-                go.transform.up = g[i].WorldUp;
+                go.transform.up = grids[i].WorldUp;
             }
 
             if (!useVectorScale)
