@@ -90,15 +90,15 @@ public class UserGameScore : INetworkSerializable
     /// Levels 0 to 19 count down as 级 (0 gives 20级, 19 gives 1级). From 20 up they count as 段 (20
     /// gives 1段, 28 gives 9段).
     /// </summary>
-    public static string LevelToString(int Level)
+    public static string LevelToString(int level)
     {
-        if(Level <= 19)
+        if(level <= 19)
         {
-            return $"{20 - Level}级";
+            return $"{20 - level}级";
         }
         else
         {
-            return $"{Level - 19}段";
+            return $"{level - 19}段";
         }
     }
     
