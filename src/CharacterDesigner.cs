@@ -26,11 +26,11 @@ public class CharacterDesigner : MonoBehaviour
       Show(t_legs,legs);
    }
 
-   private void Show(Transform[] t, int index)
+   private void Show(Transform[] parts, int index)
    {
-      for (int i = 0; i < t.Length; i++)
+      for (int i = 0; i < parts.Length; i++)
       {
-         t[i].gameObject.SetActive(i == index);
+         parts[i].gameObject.SetActive(i == index);
       }
    }
 }
