@@ -11,32 +11,32 @@ public class ModelManagerBase : MonoBehaviour
     [HideInInspector]
     public List<ChessGridBase> currentMarks;
 
-    public virtual void LastStepMark(List<ChessGridBase> marks, List<Transform> pars = null)
+    public virtual void LastStepMark(List<ChessGridBase> marks, List<Transform> parents = null)
     {
-        FindAnyObjectByType<LastStepMark>().MoveMark(marks, pars);
+        FindAnyObjectByType<LastStepMark>().MoveMark(marks, parents);
 
         currentMarks = marks;
     }
 
-    public virtual void LastStepMarkSingle(ChessGridBase m, Transform par = null)
+    public virtual void LastStepMarkSingle(ChessGridBase mark, Transform parent = null)
     {
-        if (m == null)
+        if (mark == null)
         {
             FindAnyObjectByType<LastStepMark>().MoveMark(null, null);
         }
         else
         {
-            if (par != null)
+            if (parent != null)
             {
-                FindAnyObjectByType<LastStepMark>().MoveMark(new List<ChessGridBase>() { m }, new List<Transform>() { par });
+                FindAnyObjectByType<LastStepMark>().MoveMark(new List<ChessGridBase>() { mark }, new List<Transform>() { parent });
             }
             else
             {
-                FindAnyObjectByType<LastStepMark>().MoveMark(new List<ChessGridBase>() { m }, null);
+                FindAnyObjectByType<LastStepMark>().MoveMark(new List<ChessGridBase>() { mark }, null);
             }
         }
 
-        currentMarks = new List<ChessGridBase>() { m };
+        currentMarks = new List<ChessGridBase>() { mark };
     }
     protected virtual void Awake()
     {
@@ -57,8 +57,7 @@ public class ModelManagerBase : MonoBehaviour
 
     private void MessageGet(ChessGameType t, string m, NetworkParas p)
     {
-        var gm = FindAnyObjectByType<GameManagerBase>();
-        if (t != gm.gameType) return;
+        if (t != FindAnyObjectByType<GameManagerBase>().gameType) return;
         if (GameManagerBase.offlineMode) return;
         ProcessMessage(m,p);
     }
