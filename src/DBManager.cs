@@ -330,8 +330,7 @@ public class DBManager : NetworkBehaviour
             return;
         }
         string userName = ChessRoomManager.Instance.userIdToUserName[user];
-        ChessGameType gameType = (ChessGameType)chessGameType;
-        var gameName = gameType.ToString();
+        var gameName = ((ChessGameType)chessGameType).ToString();
 
         var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
