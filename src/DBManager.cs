@@ -73,12 +73,12 @@ public class DBManager : NetworkBehaviour
 
         var query = _connection.Table<User>().Where(v => v.UserName == userName).FirstOrDefault();
 
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
 
         if (query != null)
         {
 
-            _connection.Delete((User)query);
+            _connection.Delete(query);
             foreach (var item in scoreTables)
             {
                 object old_score = Activator.CreateInstance(item);
@@ -104,7 +104,7 @@ public class DBManager : NetworkBehaviour
         {
             string userName = $"test{UnityEngine.Random.Range(-9999, 9999)}";
             _connection.Insert(new User { UserName = userName, Password = HashPassword("111"), Name = userName });
-            var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+            var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
 
             foreach (var item in scoreTables)
             {
@@ -144,7 +144,7 @@ public class DBManager : NetworkBehaviour
                 _connection.Update(user);
             }
         }
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             //create database
@@ -243,7 +243,7 @@ public class DBManager : NetworkBehaviour
     public void ScoreChange(string userName, int chessGameType, int scoreChange, int win, int lose, int draw)
     {
         var gameType = ((ChessGameType)chessGameType).ToString();
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             if (item.Name == ("UserGameScore_" + gameType))
@@ -330,10 +330,9 @@ public class DBManager : NetworkBehaviour
             return;
         }
         string userName = ChessRoomManager.Instance.userIdToUserName[user];
-        ChessGameType gameType = (ChessGameType)chessGameType;
-        var gameName = gameType.ToString();
+        var gameName = ((ChessGameType)chessGameType).ToString();
 
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             if (item.Name == ("UserGameScore_" + gameName))
@@ -403,7 +402,7 @@ public class DBManager : NetworkBehaviour
             {
                 string newRandomPW = GenerateRandomPassword(8);
                 _connection.Insert(new User { UserName = name, Password = HashPassword(newRandomPW), Name = name });
-                var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+                var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
                 foreach (var item in scoreTables)
                 {
                     object score_db = Activator.CreateInstance(item);
@@ -418,9 +417,9 @@ public class DBManager : NetworkBehaviour
         }
     }
     [Rpc(SendTo.SpecifiedInParams)]
-    public void AutoRegisterResultClientRpc(bool success, string u, string p, RpcParams user)
+    public void AutoRegisterResultClientRpc(bool success, string userName, string password, RpcParams user)
     {
-        AutoRegisterCallback?.Invoke(success, u, p);
+        AutoRegisterCallback?.Invoke(success, userName, password);
     }
     private static string GenerateRandomPassword(int length)
     {
@@ -473,7 +472,7 @@ public class DBManager : NetworkBehaviour
         }
         _connection.Insert(new User { UserName = userName, Password = HashPassword(password), Name = name });
 
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
         foreach (var item in scoreTables)
         {
             object score_db = Activator.CreateInstance(item);
@@ -502,7 +501,7 @@ public class DBManager : NetworkBehaviour
         void del(string u)
         {
             _connection.Delete(new User { UserName = u });
-            var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+            var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
             foreach (var item in scoreTables)
             {
                 object obj = Activator.CreateInstance(item);
@@ -573,8 +572,7 @@ public class DBManager : NetworkBehaviour
 
     public User GetUserInfo(string userName)
     {
-        var query = _connection.Table<User>().Where(v => v.UserName == userName).FirstOrDefault();
-        return query;
+        return _connection.Table<User>().Where(v => v.UserName == userName).FirstOrDefault();
     }
     [Rpc(SendTo.SpecifiedInParams)]
     public void Rank100ClientRpc(string scoresJ, string myScore, RpcParams user)
@@ -589,7 +587,7 @@ public class DBManager : NetworkBehaviour
         {
             return;
         }
-        var table = Utility.GetSubclassNames(typeof(UserGameScore)).First(v => v.Name == "UserGameScore_" + type);
+        var table = Utility.GetSubclasses(typeof(UserGameScore)).First(v => v.Name == "UserGameScore_" + type);
         var best = _connection.Query(new TableMapping(table), $"SELECT * FROM {table.Name} ORDER BY Score DESC LIMIT ?", 100);
         Rank100ClientRpc(JArray.Serialize(best).CreateString(), JSON.Serialize(GetUserGameScore(type, userName)).CreateString(),
             RpcTarget.Single(user, RpcTargetUse.Temp));
@@ -610,7 +608,7 @@ public class DBManager : NetworkBehaviour
     public UserGameScore GetUserGameScore(ChessGameType type, string userName)
     {
         string gameName = type.ToString();
-        var scoreTables = Utility.GetSubclassNames(typeof(UserGameScore));
+        var scoreTables = Utility.GetSubclasses(typeof(UserGameScore));
 
         User user = _connection.Find(userName, new TableMapping(typeof(User))) as User;
         if (user == null)
