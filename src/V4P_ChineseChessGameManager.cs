@@ -402,10 +402,11 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     /// </summary>
     protected void CheckWangDanger()
     {
-        // killer and victims stay index-aligned: killer[i] can reach the general of seat victims[i]. Each
-        // checked seat appears once, paired with the first attacker found in board and grid order.
+        // killer and checkedPawns stay index-aligned: killer[i] can reach the general of seat
+        // checkedPawns[i]. Each checked seat appears once, paired with the first attacker found in
+        // board and grid order.
         List<int> killer = new List<int>();//杀
-        List<int> victims = new List<int>();//可杀
+        List<int> checkedPawns = new List<int>();//可杀
         foreach(V4P_ChineseChessBoard board in Model.boards)
         {
             foreach(ChessGridBase grid in board.Grids)
@@ -425,10 +426,10 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                                 {
                                     //可以击杀将
                                     //玩家被将军
-                                    if(!victims.Contains(grid.Piece.owner.index))
+                                    if(!checkedPawns.Contains(grid.Piece.owner.index))
                                     {
                                         killer.Add(other.Piece.owner.index);
-                                        victims.Add(grid.Piece.owner.index);
+                                        checkedPawns.Add(grid.Piece.owner.index);
                                     }
                                 }
                             }
@@ -437,7 +438,7 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
                 }
             }
         }
-        Network_SetWangDanger(killer, victims);
+        Network_SetWangDanger(killer, checkedPawns);
     }
     /// <summary>
     /// Only boards 0 and 1 are scanned. From each general, a walk steps forward across boards.
@@ -491,21 +492,21 @@ public class V4P_ChineseChessGameManager : ChineseChessGameManager
     /// <summary>
     /// Applies the warning locally and sends it to the room, so every client shows the same text.
     /// </summary>
-    protected virtual void Network_SetWangDanger(List<int> killer, List<int> victims)
+    protected virtual void Network_SetWangDanger(List<int> killer, List<int> checkedPawns)
     {
-        SetWangDangerRpc(killer, victims);
-        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", killer, victims);
+        SetWangDangerRpc(killer, checkedPawns);
+        ChessMessageManager.Instance.SendMessageToRoomPlayer("SetWangDangerRpc", killer, checkedPawns);
     }
     /// <summary>
-    /// Requires killer and victims to have equal length and valid seat indices. The eliminated list
-    /// is rebuilt from isDead on every call.
+    /// Requires killer and checkedPawns to have equal length and valid seat indices. The eliminated
+    /// list is rebuilt from isDead on every call.
     /// </summary>
-    protected virtual void SetWangDangerRpc(List<int> killer, List<int> victims)
+    protected virtual void SetWangDangerRpc(List<int> killer, List<int> checkedPawns)
     {
         string checkText = "";
         for (int i = 0; i < killer.Count; i++)
         {
-            checkText += $"{allPawns[victims[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
+            checkText += $"{allPawns[checkedPawns[i]].pawnName}被{allPawns[killer[i]].pawnName}将军";
             checkText += "\n";
         }
         (GameUI as V4P_ChineseChessGameUI).txt_wangDanger.text = checkText;
