@@ -66,7 +66,8 @@ public class OnlineUserQuery : MonoBehaviour, ILocalized
     }
 
     /// <summary>
-    /// Returns 0 both before any counter list has arrived and when the room has no entry.
+    /// Returns 0 both before any counter list has arrived and when the room has no entry. The first
+    /// entry is the server's total, whose default roomUnique would match Go_12 without a time limit.
     /// </summary>
     public int GetCount(RoomUnique roomUnique)
     {
@@ -74,7 +75,7 @@ public class OnlineUserQuery : MonoBehaviour, ILocalized
         {
             return 0;
         }
-        foreach(var item in counters)
+        foreach(var item in counters.Skip(1))
         {
             if(item.roomUnique == roomUnique)
             {

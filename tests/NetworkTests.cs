@@ -117,6 +117,9 @@ public class NetworkTests : IClassFixture<ServerFixture>
         b.WaitFor("Canvas/panel_selectTimeLimit/btn_time0/txt_count", "1 人在线");
         b.WaitFor("Canvas/panel_selectTimeLimit/btn_time2/txt_count", t => t == $"{AIRoom(8)} 人在线", "the AI rooms' count");
         b.WaitFor("Canvas/txt_userCount", t => t == $"用户人数：{1 + Enumerable.Range(0, 64).Sum(AIRoom)}", "the total");
+        b.Send("click Canvas/panel_selectTimeLimit/btn_back");
+        b.Send("click Canvas/panel_selectGame/btn_Go_12");
+        b.WaitFor("Canvas/panel_selectTimeLimit/btn_time0/txt_count", "0 人在线");
     }
 
     /// <summary>What the server counts for the ii-th of its 64 ten-minute AI rooms (four a game, sixteen for the
